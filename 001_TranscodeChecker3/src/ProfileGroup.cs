@@ -1,0 +1,7 @@
+namespace WELTETIX.Transcode
+{
+    public enum CompressionpProfileGroupFlags
+    {
+        None = 0,
+    }
+}

@@ -1,0 +1,17 @@
+using System.Security;
+
+namespace WELTETIX.TV.ParentalControl
+{
+  public enum ParentControlResult
+  {
+    Success,
+    InvalidPassword,
+  }
+
+  public interface IParentalControlConfig
+  {
+    ParentControlResult EnableParentalControl(SecureString password);
+    ParentControlResult DisableParentalControl(SecureString password);
+    ParentControlResult ChangePassword(SecureString oldPassword, SecureString newPassword);
+  }
+}

@@ -1,0 +1,14 @@
+namespace WELTETIX.TV.PvrManager
+{
+  public enum AcquisitionReason
+  {
+    Unknown,
+    ServiceStopped,
+    External,
+    PlayerStarted,
+    RecorderStarted,
+    ScannerStarted,
+    EpgDecoderStarted,
+    VbiDecoderStarted,
+  }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace WELTETIX.TV.PvrManager
+{
+  public interface IStreams<T> : IEnumerable<T>
+  {
+    T   CurrentStream { get; set; }
+  }
+}

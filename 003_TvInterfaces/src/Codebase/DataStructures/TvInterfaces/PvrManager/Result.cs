@@ -1,0 +1,30 @@
+namespace WELTETIX.TV.PvrManager
+{
+  public enum Result
+  {
+    Ok,
+    False,
+    Running,
+    Stopped,
+    PvrError,
+    InternalError,
+    UnspecifiedError,
+    NullReference,
+    NotInitialized,
+    PvrControlNotSet,
+    SourceNotSet,
+    InputNotSet,
+    InvalidTuner,
+    NotLocked,
+    NotAcquired,
+    AlreadyAcquired,
+    InvalidRecordingFormat,
+    DestinationNotSet,
+    InvalidDestination,
+    InvalidCriteriaType,
+    NoEpgDecoder,
+    NoVbiDecoder,
+    InvalidStream,
+    AccessDenied
+  }
+}

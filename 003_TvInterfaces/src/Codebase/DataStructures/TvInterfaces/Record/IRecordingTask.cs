@@ -1,0 +1,9 @@
+using WELTETIX.TV.Tasks;
+
+namespace WELTETIX.TV.Record
+{
+  public interface IRecordingTask : ITvTask
+  {
+    IRecordingSettings  Settings { get; set; }
+  }
+}

@@ -1,0 +1,9 @@
+namespace WELTETIX.TV.Tasks
+{
+  public enum RecurrenceMode
+  {
+    Daily,
+    Weekly,
+    Monthly
+  }
+}

@@ -1,0 +1,10 @@
+namespace WELTETIX.TV.Tasks
+{
+  public enum ShutdownType
+  {
+    None,
+    Shutdown,
+    Standby,
+    Hibernate
+  }
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace WELTETIX.TV.Tasks
+{
+  [Flags()]
+  public enum TaskFlags
+  {
+    None                  = 0,
+    InstantRecording      = 1 << 0,
+    RecurrenceItem        = 1 << 2,
+    Disabled              = 1 << 3,
+  }
+}

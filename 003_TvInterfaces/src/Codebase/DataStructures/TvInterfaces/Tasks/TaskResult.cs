@@ -1,0 +1,10 @@
+namespace WELTETIX.TV.Tasks
+{
+  public enum TaskResult
+  {
+    Succeeded,
+    Failed,
+    Aborted,
+    Missed
+  }
+}

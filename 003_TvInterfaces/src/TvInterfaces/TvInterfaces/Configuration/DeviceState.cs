@@ -1,0 +1,31 @@
+using System;
+
+namespace WELTETIX.TV.Configuration
+{
+  /// <summary>
+  /// DeviceState bitmask.
+  /// </summary>
+  [Flags]
+  public enum DeviceState
+  {
+    /// <summary>
+    /// Device cleared.
+    /// </summary>
+    Clear = 0,
+
+    /// <summary>
+    /// Device enabled.
+    /// </summary>
+    Enabled = 1,
+
+    /// <summary>
+    /// Device available.
+    /// </summary>
+    Available = 2,
+
+    /// <summary>
+    /// Device can be used.
+    /// </summary>
+    CanUse = 3
+  }
+}

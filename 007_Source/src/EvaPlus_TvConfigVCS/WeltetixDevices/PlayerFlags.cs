@@ -1,0 +1,30 @@
+namespace WELTETIX.TV.Assistant
+{
+    using System;
+
+    [Flags]
+    public enum PlayerAllocFlags
+    {
+        None = 0,
+        AvailableOnly = 1,
+        RecorderPreview = 2,
+        OtherPlayer = 4,
+        NoAcquire = 8,
+
+        // handy combinations
+        DefaultDistanTv = AvailableOnly,
+        DefaultApp = AvailableOnly | RecorderPreview | OtherPlayer,
+    }
+
+    [Flags]
+    public enum RecorderAllocFlags
+    {
+        None = 0,
+        NoAcquire = 1,
+        AvailableOnly = 2,
+        UsedByPlayer = 4,
+
+        // handy combinations
+        DefaultApp = UsedByPlayer | AvailableOnly,
+    }
+}

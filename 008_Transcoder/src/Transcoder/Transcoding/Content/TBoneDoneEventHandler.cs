@@ -1,0 +1,7 @@
+namespace WELTETIX.Transcode
+{
+	/// <summary>
+	/// callback function for TBone transcode done;
+	/// </summary>
+	public delegate void TBoneDoneEventHandler(TBoneResult Result, int HResult);
+}

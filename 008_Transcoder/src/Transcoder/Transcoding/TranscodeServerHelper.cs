@@ -1,0 +1,21 @@
+namespace WELTETIX.Transcode
+{
+	using System.Runtime.Remoting;
+	using System.Runtime.Remoting.Channels;
+	using System.Runtime.Remoting.Channels.Ipc;
+
+	using WELTETIX.Misc.Util;
+	using WELTETIX.Misc.IO;
+	using WELTETIX.BaseMedia;
+
+
+	public abstract class TranscodeServerHelper
+	{
+		#region Variables
+		// channel configuration info for TranscodeServer, must be equal on client (gui) and server (service)
+		public static readonly string ChannelName = "WELTETIX.Transcode";
+		public static readonly string ServiceName = "TranscodeServer.rem";
+		public static readonly string ServiceUrl  = string.Format("ipc://{0}/{1}", ChannelName, ServiceName);
+		#endregion
+	}
+}

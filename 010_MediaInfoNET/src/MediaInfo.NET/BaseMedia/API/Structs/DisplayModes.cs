@@ -1,0 +1,9 @@
+namespace WELTETIX.BaseMedia
+{
+	public enum DisplayModes
+	{
+		Standard,
+		Letterbox,
+		Widescreen,
+	}
+}

@@ -1,0 +1,14 @@
+namespace WELTETIX.BaseMedia
+{
+	public enum StorageTypes
+	{
+		Unknown,
+		File,
+		OfflineFile,
+		URL,
+		UPnP,
+		Database,
+		DVD,
+		iTunes
+	}
+}

@@ -1,0 +1,11 @@
+namespace WELTETIX.BaseMedia
+{
+	public class StorageSubtypes
+	{
+		public StorageSubtypes()
+		{
+		}
+
+        public static readonly string WM_DRM = "WMDRM-ND";
+	}
+}

@@ -1,0 +1,12 @@
+using WELTETIX.TV.Configuration;
+using WELTETIX.WPFCore;
+
+namespace TvApp
+{
+  public class AmplifierModeList : ObservableLocalizedEnumList<AmplifierMode>
+  {
+    public AmplifierModeList()
+    {
+    }
+  }
+}

@@ -1,0 +1,9 @@
+namespace TvApp
+{
+	public enum OsdChannelInfoMode
+	{
+		Normal,
+		ExtendedCurrent,
+		ExtendedNext
+	}
+}

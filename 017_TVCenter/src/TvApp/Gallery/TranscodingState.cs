@@ -1,0 +1,9 @@
+namespace TvApp.Gallery
+{
+	public enum TranscodingState
+	{
+		Idle,
+		Waiting,
+		InProgress
+	}
+}

@@ -1,0 +1,9 @@
+namespace TvApp.SetupWizard
+{
+	public enum ModelScanState
+	{
+		Idle,
+		Scanning,
+		Done
+	}
+}

@@ -1,0 +1,10 @@
+namespace TvApp
+{
+	public enum ClosedCaptionOpacity
+	{
+		AsBroadcast,
+		Solid,
+		Translucent,
+		Transparent
+	}
+}

@@ -1,0 +1,10 @@
+namespace TvApp
+{
+	public enum ClosedCaptionTextSize
+	{
+		AsBroadcast,
+		Small,
+		Standard,
+		Large
+	}
+}

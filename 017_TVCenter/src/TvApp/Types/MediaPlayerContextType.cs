@@ -1,0 +1,8 @@
+namespace TvApp
+{
+	public enum MediaPlayerContextType 
+	{
+		Tv,
+		Radio
+	}
+}

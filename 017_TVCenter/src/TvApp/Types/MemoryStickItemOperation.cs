@@ -1,0 +1,11 @@
+namespace TvApp
+{
+	public enum MemoryStickItemOperation
+	{
+		None,
+		WriteSyncData,
+		ReadSyncData,
+		RestoreInstall,
+		BackupInstall
+	}
+}

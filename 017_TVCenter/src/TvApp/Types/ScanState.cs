@@ -1,0 +1,7 @@
+namespace TvApp
+{
+	public enum ScanState
+	{
+		Waiting, Scanning, Aborted, Done
+	}
+}

@@ -1,0 +1,7 @@
+namespace TvApp
+{
+	public enum TransportControlUsage
+	{
+		Window, Overlay, Floating
+	}
+}

@@ -1,0 +1,9 @@
+namespace TvApp
+{
+	public enum TvWindowControllerMode
+	{
+		Docked,
+		Overlay,
+		Floating
+	}
+}

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace TvApp
+{
+    public partial class OsdVolumeInfo : UserControl
+    {
+        public OsdVolumeInfo()
+        {
+            InitializeComponent();
+        }
+    }
+}

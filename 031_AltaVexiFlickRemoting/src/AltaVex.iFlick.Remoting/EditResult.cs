@@ -1,0 +1,9 @@
+namespace WELTETIX.TV.Remoting
+{
+	public enum EditResult
+	{
+		Ok,
+		OverlappingOffsets,
+		OverlappingTasks,
+	}
+}

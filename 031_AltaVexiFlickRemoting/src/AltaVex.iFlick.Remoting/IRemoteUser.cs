@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace WELTETIX.TV.Remoting
+{
+	public interface IRemoteUser
+	{
+		string Id { get; set; }
+		IDictionary<string, object> Data { get; }
+	}
+}

@@ -1,0 +1,10 @@
+namespace WELTETIX.TV.Remoting
+{
+	public enum TaskResult
+	{
+		Succeeded,
+		Failed,
+		Aborted,
+		Missed,
+	}
+}

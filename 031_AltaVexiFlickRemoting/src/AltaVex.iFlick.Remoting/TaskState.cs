@@ -1,0 +1,11 @@
+namespace WELTETIX.TV.Remoting
+{
+	public enum TaskState
+	{
+		Any,
+		Idle,
+		Prepared,
+		Running,
+		Done,
+	}
+}

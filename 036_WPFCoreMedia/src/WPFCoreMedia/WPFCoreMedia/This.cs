@@ -1,0 +1,6 @@
+using WELTETIX.QUASL;
+
+public class This
+{
+    public static readonly PTraceModule Module = new PTraceModule("#WPFCoreMedia");
+}

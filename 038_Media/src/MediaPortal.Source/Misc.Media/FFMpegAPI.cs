@@ -1,0 +1,10 @@
+namespace WELTETIX.Misc.Media
+{
+  public enum FFMpegCodecType
+  {
+    Unknown = 0,
+    Video,
+    Audio,
+    SubTitle
+  }
+}
