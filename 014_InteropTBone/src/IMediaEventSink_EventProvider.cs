@@ -105,6 +105,25 @@ namespace WELTETIX.TBone
 			this.m_ConnectionPointContainer = ((ComTypes.IConnectionPointContainer)(container));
 		}
 		
+		private void Cleanup() 
+		{
+			System.Threading.Monitor.Enter(this);
+			try 
+			{
+				if (this.m_ConnectionPoint == null) return;
+				foreach (WELTETIX.TBone.IMediaEventSink_SinkHelper helper in this.m_aEventSinkHelpers)
+					this.m_ConnectionPoint.Unadvise(helper.m_dwCookie);
+				this.m_aEventSinkHelpers.Clear();
+				Marshal.ReleaseComObject(this.m_ConnectionPoint);
+				this.m_ConnectionPoint = null;
+				this.m_aEventSinkHelpers = null;
+			}
+			finally 
+			{
+				System.Threading.Monitor.Exit(this);
+			}
+		}
+		
 		public void Dispose() 
 		{
 			this.Cleanup();

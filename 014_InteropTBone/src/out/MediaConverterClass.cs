@@ -35,5 +35,7 @@ namespace WELTETIX.TBone
         [System.Runtime.InteropServices.DispIdAttribute(5)]
         [return: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.Interface)]
         public virtual extern WELTETIX.TBone.IAMStreamSelect GetStreamSelection([System.Runtime.InteropServices.InAttribute()] uint uSrcIdx);
+        
+        public virtual extern event WELTETIX.TBone.IMediaEventSink_NotifyEventHandler Notify;
     }
 }
