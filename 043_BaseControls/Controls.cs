@@ -182,6 +182,12 @@ namespace WELTETIX.BaseControls
       {
          FormBorderStyle = bStandardFormStyle ? FormBorderStyle.Sizable : FormBorderStyle.FixedSingle;
       }
+
+      // A size below MinimumSize grows to it, as on Windows.
+      protected override void SetBoundsCore(int x, int y, int width, int height, BoundsSpecified specified)
+      {
+         base.SetBoundsCore(x, y, Math.Max(width, MinimumSize.Width), Math.Max(height, MinimumSize.Height), specified);
+      }
    }
 
    public class PcleLabel : Label
