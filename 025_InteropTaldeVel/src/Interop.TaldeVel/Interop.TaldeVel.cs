@@ -4,62 +4,6 @@ using System.Runtime.InteropServices;
 
 namespace Interop.TaldeVel
 {
-    [TypeLibType(2)]
-    [Guid("33326715-2A9D-4B41-90CA-9FF33EB7E30D")]
-    [ClassInterface(ClassInterfaceType.None)]
-    [ComSourceInterfaces("Interop.TaldeVel._IPvrEvents\0\0")]
-    [ComImport]
-    public class Pvr3Class : IPvr3, Pvr3, _IPvrEvents_Event
-    {
-        [DispId(1500)]
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
-        public virtual extern void GetDeviceEnumerator([MarshalAs(UnmanagedType.Interface), Out] out IPvrDeviceEnumerator ppDevEnum);
-
-        [DispId(1503)]
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
-        public virtual extern void GetModeEnumerator([MarshalAs(UnmanagedType.Interface), Out] out IPvrModes ppPvrModes);
-
-        [DispId(1504)]
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
-        public virtual extern void Run();
-
-        [DispId(1505)]
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
-        public virtual extern void Pause();
-
-        [DispId(1506)]
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
-        public virtual extern void Stop();
-    }
-
-    [TypeLibType(2)]
-    [Guid("73CDBF4F-AA56-4A82-A815-BE083CCBCBBA")]
-    [ClassInterface(ClassInterfaceType.None)]
-    [ComImport]
-    public class PvrControl3Class : IPvrControl3, PvrControl3
-    {
-        [DispId(2)]
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
-        public virtual extern void SetViewRect([In, MarshalAs(UnmanagedType.BStr)] string pvrId, [In] tagPvr3VideoAlignment align,
-            [In] int left, [In] int top, [In] int right, [In] int bottom);
-    }
-
-    [ComImport]
-    [Guid("49927CE7-C51B-44D9-AAFB-5BBB5005DC3A")]
-    [ComSourceInterfaces("Interop.TaldeVel._ITunerConnectionEvents3\0\0")]
-    [TypeLibType(2)]
-    [ClassInterface(ClassInterfaceType.None)]
-    public class TunerConnection3Class : ITunerConnection, TunerConnection3, _ITunerConnectionEvents3_Event
-    {
-        [DispId(1)]
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
-        public virtual extern bool Connect([In, MarshalAs(UnmanagedType.IDispatch)] object pEventSource);
-
-        [DispId(2)]
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
-        public virtual extern bool Disconnect();
-    }
-
     [ComVisible(false)]
     public delegate void _IPvrEvents_OnDestroyEventHandler();
 

@@ -12,15 +12,15 @@ namespace Interop.TaldeVel
 		_IPvrEvents_Event, 
 		IDisposable
 	{
-		private IConnectionPointContainer m_ConnectionPointContainer;
+		private System.Runtime.InteropServices.ComTypes.IConnectionPointContainer m_ConnectionPointContainer;
 
 		private ArrayList m_aEventSinkHelpers;
 
-		private IConnectionPoint m_ConnectionPoint;
+		private System.Runtime.InteropServices.ComTypes.IConnectionPoint m_ConnectionPoint;
 
 		private void Init()
 		{
-			IConnectionPoint pCP = null;
+			System.Runtime.InteropServices.ComTypes.IConnectionPoint pCP = null;
 			Guid g = new Guid(new byte[]
 				{
 					0x39,
@@ -41,7 +41,7 @@ namespace Interop.TaldeVel
 					0xba
 				});
 			m_ConnectionPointContainer.FindConnectionPoint(ref g, out pCP);
-			m_ConnectionPoint = (IConnectionPoint)pCP;
+			m_ConnectionPoint = (System.Runtime.InteropServices.ComTypes.IConnectionPoint)pCP;
 			m_aEventSinkHelpers = new ArrayList();
 		}
 		public void add_OnRun(_IPvrEvents_OnRunEventHandler handler)
@@ -565,9 +565,19 @@ namespace Interop.TaldeVel
 			}
 		}
 
+		event _IPvrEvents_OnRunEventHandler _IPvrEvents_Event.OnRun { add { add_OnRun(value); } remove { remove_OnRun(value); } }
+		event _IPvrEvents_OnPauseEventHandler _IPvrEvents_Event.OnPause { add { add_OnPause(value); } remove { remove_OnPause(value); } }
+		event _IPvrEvents_OnStopEventHandler _IPvrEvents_Event.OnStop { add { add_OnStop(value); } remove { remove_OnStop(value); } }
+		event _IPvrEvents_OnDestroyEventHandler _IPvrEvents_Event.OnDestroy { add { add_OnDestroy(value); } remove { remove_OnDestroy(value); } }
+		event _IPvrEvents_OnFilterAddedEventHandler _IPvrEvents_Event.OnFilterAdded { add { add_OnFilterAdded(value); } remove { remove_OnFilterAdded(value); } }
+		event _IPvrEvents_OnPreConnectEventHandler _IPvrEvents_Event.OnPreConnect { add { add_OnPreConnect(value); } remove { remove_OnPreConnect(value); } }
+		event _IPvrEvents_OnPostConnectEventHandler _IPvrEvents_Event.OnPostConnect { add { add_OnPostConnect(value); } remove { remove_OnPostConnect(value); } }
+		event _IPvrEvents_OnPreRenderEventHandler _IPvrEvents_Event.OnPreRender { add { add_OnPreRender(value); } remove { remove_OnPreRender(value); } }
+		event _IPvrEvents_OnPostRenderEventHandler _IPvrEvents_Event.OnPostRender { add { add_OnPostRender(value); } remove { remove_OnPostRender(value); } }
+		event _IPvrEvents_OnMediaEventEventHandler _IPvrEvents_Event.OnMediaEvent { add { add_OnMediaEvent(value); } remove { remove_OnMediaEvent(value); } }
 		public _IPvrEvents_EventProvider(object container)
 		{
-			m_ConnectionPointContainer = (IConnectionPointContainer)container;
+			m_ConnectionPointContainer = (System.Runtime.InteropServices.ComTypes.IConnectionPointContainer)container;
 		}
 		public void Dispose()
 		{

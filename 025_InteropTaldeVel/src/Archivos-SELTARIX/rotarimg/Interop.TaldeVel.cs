@@ -331,6 +331,10 @@ namespace Interop.TaldeVel
         [DispId(1506)]
         [MethodImpl(MethodImplOptions.InternalCall)]
         void Stop();
+        [DispId(1507)] IPvrMode Mode { [return: MarshalAs(UnmanagedType.Interface)] get; [param: In, MarshalAs(UnmanagedType.Interface)] set; }
+        [DispId(1508)] ISource Source { [return: MarshalAs(UnmanagedType.Interface)] get; [param: In, MarshalAs(UnmanagedType.Interface)] set; }
+        [DispId(1509)] ICapturer3 Capturer { [return: MarshalAs(UnmanagedType.Interface)] get; }
+        [DispId(1510)] ITimeshiftControl3 TimeshiftControl { [return: MarshalAs(UnmanagedType.Interface)] get; }
     }
     
     [Guid("900CD234-6EBB-41AD-89F8-CD2117F98284")]
@@ -341,6 +345,7 @@ namespace Interop.TaldeVel
         [DispId(2)]
         [MethodImpl(MethodImplOptions.InternalCall)]
         void SetViewRect([In()] [MarshalAs(UnmanagedType.BStr)] string pvrId, [In()] tagPvr3VideoAlignment align, [In()] int left, [In()] int top, [In()] int right, [In()] int bottom);
+        [DispId(3)] IPvrs3 Pvrs { [return: MarshalAs(UnmanagedType.Interface)] get; }
     }
     
     [Guid("193E6A28-75FE-45D9-B8E9-E66D85E63DD9")]
