@@ -2,6 +2,7 @@ using System;
 using Interop.PcleVbiDecoderLib;
 using WELTETIX.TV.PvrManager;
 using WELTETIX.TV.Channels;
+using IVbiDecoder = WELTETIX.TV.PvrManager.IVbiDecoder;
 
 namespace WELTETIX.TV.Teletext {
     public class TeletextAdapter {

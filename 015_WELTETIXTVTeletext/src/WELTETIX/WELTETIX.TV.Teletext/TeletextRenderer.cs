@@ -7,7 +7,7 @@ using System.Runtime.InteropServices;
 
 namespace WELTETIX.TV.Teletext
 {
-    public class TeletextRenderer : IDisposable
+    public partial class TeletextRenderer : IDisposable
     {
         private Bitmap m_PageBitmap;
         private Bitmap m_FontBitmap;
