@@ -4,7 +4,6 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using WELTETIX.Misc;
-using WELTETIX.Localization;
 using WELTETIX.Translation;
 using WELTETIX.TV.Licensing;
 using WELTETIX.QUASL;
