@@ -45,7 +45,6 @@ namespace WELTETIX.Misc.Util
         int Get(string key, int aDefault);
         long Get(string key, long aDefault);
         double Get(string key, double aDefault);
-        byte[] Get(string key, byte[] aDefault);
         DateTime Get(string key, DateTime aDefault);
         void Set(string key, object value, SettingsType type);
         void Set(string key, string value, SettingsType type);
@@ -53,7 +52,6 @@ namespace WELTETIX.Misc.Util
         void Set(string key, int value, SettingsType type);
         void Set(string key, long value, SettingsType type);
         void Set(string key, double value, SettingsType type);
-        void Set(string key, byte[] value, SettingsType type);
         void Set(string key, DateTime value, SettingsType type);
     }
 
