@@ -14,6 +14,9 @@ namespace WELTETIX.Misc.Media
         Ac3,
         Mpeg2,
         EAc3,
+        PCM = 5, Pcm51channel, MPEG1L3, AAC, Dts,
+    NotAvailable = Undefined, AC3 = Ac3, Dolby = Ac3, DolbyDigital = Ac3, EAC3 = EAc3, Ac3Plus = EAc3, MPG = Mpeg2, Mpeg = Mpeg2, MPEG1L2 = Mpeg2,
+    Pcm20channel = PCM, Stereo = PCM
     }
 
     #endregion
@@ -29,6 +32,7 @@ namespace WELTETIX.Misc.Media
         CleanEffects,
         HearingImpaired,
         VisualImpairedComments,
+        NotAvailable = Undefined
     }
 
     #endregion
@@ -70,6 +74,8 @@ namespace WELTETIX.Misc.Media
         Forced_16_9,
         Zoomed_16_9,
         Zoomed_21_9,
+        Normal = Automatic, FullDisplay = Automatic, Letterbox = Forced_4_3, FitInHeight = Forced_4_3, Stretch = Forced_16_9, FitInWidth = Forced_16_9,
+    Zoom = Zoomed_16_9, FillScreen = Zoomed_16_9, PanScan = Zoomed_21_9, UW = Zoomed_21_9
     }
 
     #endregion
@@ -86,7 +92,8 @@ namespace WELTETIX.Misc.Media
     	/// <summary> quarter resolution (180 x [120 or 144]) (low pass filtered) </summary>
         Quarter = 1002,
     	/// <summary> DC resolution (90 x [60 or 72]) (not filtered) </summary>
-      	DC = 1003 
+      	DC = 1003, 
+        Auto = 0, ZoomQuarter = 1004
     };
 
     #endregion

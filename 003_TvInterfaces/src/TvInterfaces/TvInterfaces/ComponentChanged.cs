@@ -21,5 +21,6 @@ namespace WELTETIX.TV
     /// and the filter criteria has been changed, or a channel gets added/removed/modified.
     /// </summary>
     ChannelDb = 2,
+    None = 0, eConfig = AntennaConfigDb, Channels = ChannelDb
   }
 }

@@ -24,5 +24,6 @@ namespace WELTETIX.TV
     /// Not operand.
     /// </summary>
     NOT = 3,
+    None = Undefined, And = AND, Equal_To = AND, Or = OR, AndNot = NOT
   }
 }

@@ -23,6 +23,7 @@ namespace WELTETIX.Misc.Media
     Videoguard = 0x00080000,
     Nagravision2 = 0x00060002,
     Viaccess30 = 0x0007001E,
+    Unknown = NotSet, Any = NotSet, Unsupported = NotSet, Free = None, NotScrambled = None, Unscrambled = None, Unvailable = None
 
   }
 
@@ -34,6 +35,9 @@ namespace WELTETIX.Misc.Media
     Running,
     Paused,
     Intermediate,
+    None = Unknown, Init = Unknown, Uninitialized = Unknown, Stop = Stopped, STOPPED = Stopped, Idle = Stopped,
+    Run = Running, RUNNING = Running, Runnig = Running, Playing = Running, Start = Running, Started = Running,
+    Pause = Paused, Starting = Intermediate, Halted
   }
 
 
@@ -42,7 +46,8 @@ namespace WELTETIX.Misc.Media
     Begin,
     End,
     Absolut,
-    Relativ
+    Relativ,
+    Absolute = Absolut, Relative = Relativ, RelativeTo = Relativ, SeekCurrent = Relativ, EndOfStream = End, SeekTimeshiftBegin = Begin, SeekTimeshiftEnd = End
   }
 
 
@@ -60,6 +65,10 @@ namespace WELTETIX.Misc.Media
     CanJumpStepBw = 0x00000800,
     CanPlaySpeedFw = 0x00010000,
     CanPlaySpeedBw = 0x00020000,
+    Run = CanPlay, CanRun = CanPlay, Pause = CanPause, Seek = CanSeek, Start = CanJumpStart, Forward = CanPlaySpeedFw, Rewind = CanPlaySpeedBw,
+    CanGetPosition = 0x00100000, Position = CanGetPosition, Duration = 0x00200000, LimitedSeek = 0x00400000, CanPreview = 0x00800000,
+    CanSetVideoInformation = 0x01000000, CanSetAudioInformation = 0x02000000, CanSetTextInformation = 0x04000000,
+    HasVideoInformation = 0x08000000, HasAudioInformation = 0x10000000, HasTextInformation = 0x20000000
   }
 
 
@@ -75,6 +84,7 @@ namespace WELTETIX.Misc.Media
     PvrFailed,
     m3uFailed,
     Expired,
+    NoError = Ok, TVERROR_GENERAL = Failed, ChannelNotFound = InvalidChannel, SystemNotReady = 1008, InvalidService = NoFreeDeviceFound
   }
 
 
@@ -87,7 +97,9 @@ namespace WELTETIX.Misc.Media
     VMR9,
     VMR9_Windowless,
     EVR,
-    Network
+    Network,
+    VMR7Windowless = VMR7, VmrRendererless = VMR7, VMR9Windowed = VMR9, DsVmr9 = VMR9, VMR9Windowless = VMR9_Windowless,
+    EvrFilter = EVR, DsEvr = EVR, NoRenderer = Network, VMR9Renderless, Vmr9Renderless = VMR9Renderless, EvrCustom
   }
 
 
@@ -98,6 +110,7 @@ namespace WELTETIX.Misc.Media
     DeinterlacedInterpolated = 2,
     Deinterlaced = 3,
     Interlaced = 4,
+    BilinearInterlace = DeinterlacedInterpolated, ProgressiveNoLumaSmoothing = Deinterlaced, OrigInterlace = Interlaced, InterlacedField1 = Interlaced
   }
   #endregion
 
@@ -114,6 +127,7 @@ namespace WELTETIX.Misc.Media
     CircularL = 3,
     CircularR = 4,
     Max = 5,
+    Horizontal = LinearH, Vertical = LinearV
   };
 
 
@@ -125,7 +139,8 @@ namespace WELTETIX.Misc.Media
   {
     DVD = 0,
     MPAA,
-    FSK
+    FSK,
+    UnRated
   }
 
 
@@ -198,7 +213,14 @@ namespace WELTETIX.Misc.Media
     Undefined = 0x80,
     Mpeg1L2Radio = 0x88,
     Mpeg2MpMlSDTV = 0x90,
-    Mpeg2MpHlHDTV = 0x98
+    Mpeg2MpHlHDTV = 0x98,
+    Television = DigitalTelevision, DTV = DigitalTelevision, Radio = DigitalRadio, DTVAudio = DigitalRadio, Digital_Radio_Sound = DigitalRadio,
+    Data = DataBroadcast, DTVData = DataBroadcast, HDTV = Mpeg2HD_DigitalTelevision,
+    AdvSDTV = ACSD_DigitalTelevision, Advanced_Codec_SD_Digital_Television = ACSD_DigitalTelevision, AdvHDTV = ACHD_DigitalTelevision, Advanced_Codec_HD_Digital_Television = ACHD_DigitalTelevision,
+    DigitalVideoBroadcastMHP = ACSD_DigitalTelevision, DigitalVideoBroadcastMHPTeletext = ACSD_NearVideoOnDemandTimeShifted, DigitalVideoBroadcastMHPVps = ACSD_NearVideoOnDemandReference,
+    DigitalVideoBroadcastMHPWss = ACHD_DigitalTelevision, DigitalVideoBroadcastMHPCCdata = ACHD_NearVideoOnDemandTimeShifted, DigitalVideoBroadcastMHPAudio = ACHD_NearVideoOnDemandReference,
+    AnalogTelevision = PALCodedSignal, AnalogTelevisionSecam = SECAMCodedSignal, AnalogTelevisionNtsc = NTSCCodedSignal, AnalogRadio = FMRadio,
+    SRM = 0x1c, AdvT1, AdvT2, AdvT3, AdvAudio, AdvMosaic, Atsc = 0x81
   }
 
 
@@ -226,6 +248,8 @@ namespace WELTETIX.Misc.Media
     Mpeg4,
     DivX,
     TransportStream,
+    Unknown = Undefined, NotAvailable = Undefined, Exclusive = Analog, MPEG2 = Mpeg2, MediaStream = Mpeg2, DigitalRadio = Mpa,
+    DigitalTV = H264, MPEG4P10AVC = H264, MPEG4 = Mpeg4, MotionJpeg = 8, HDTV = 9, Video4Channel = 10, MPEG2VideoHD = HDTV
   }
 
   public enum TvResource

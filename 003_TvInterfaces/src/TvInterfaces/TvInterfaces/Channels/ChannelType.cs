@@ -25,6 +25,10 @@ namespace WELTETIX.TV.Channels
     /// <summary>
     /// Video channel - provides video content from various sources like componenet, composite, S-Video or IEEE1394 tuners.
     /// </summary>
-    Video = 3
+    Video = 3,
+    TV = Tv, Television = Tv, Analog = Tv, Audio = Radio, TYPE_RADIO = Radio, Input = Video, AvInput = Video,
+    None = Unknown, NotSet = Unknown, Null = Unknown,
+    // channel-list kinds
+    TVTuner = 4, DVB_T = 5, DVB_S = 6, DVB_C = 7, Device = 8, Virtual = 9, Epg = 10, Favourite = 11, Terrestrial = DVB_T, Satellite = DVB_S
   }
 }

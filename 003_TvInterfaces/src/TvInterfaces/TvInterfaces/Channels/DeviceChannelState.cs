@@ -28,5 +28,6 @@ namespace WELTETIX.TV.Channels
     /// Copied device state. Device data was copied to primary data structures.
     /// </summary>
     Copied = 4,
+    NotScanned = Unknown, ValidSignal = Tuned, NotTunable = 8, Watched = 16
   }
 }

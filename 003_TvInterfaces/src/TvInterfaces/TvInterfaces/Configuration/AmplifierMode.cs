@@ -18,6 +18,7 @@ namespace WELTETIX.TV.Configuration
     /// <summary>
     /// Signal amplifier turned to auto.
     /// </summary>
-    Auto = 2
+    Auto = 2,
+    Disabled = Off, APP_IS_FORBIDDEN = Off, Enabled = On, APP_IN_USE = On, Automatic = Auto, Undefined = -1
   }
 }

@@ -26,6 +26,10 @@ namespace WELTETIX.TV.Configuration
     /// <summary>
     /// Antenna power enabled.
     /// </summary>
-    AntennaPowerEnable = 2
+    AntennaPowerEnable = 2,
+    None = Clear, NONE = Clear,
+    AmplifierOn = AmplifierEnable, AntennaPowerAmplifier = AmplifierEnable, LnbPowerDisabled = AmplifierEnable,
+    AmplifierPower = AmplifierAutoModeEnable, ExternalLnbEnabled = AmplifierAutoModeEnable,
+    AntennaPower = AntennaPowerEnable, EnableAntennaPower = AntennaPowerEnable
   }
 }

@@ -26,6 +26,9 @@ namespace WELTETIX.TV.Configuration
     /// <summary>
     /// Device can be used.
     /// </summary>
-    CanUse = 3
+    CanUse = 3,
+    Unknown = Clear, Active = Enabled, Succeeded = Enabled, DeviceStateEnabled = Enabled,
+    Connected = Available, DeviceStateCable = Available,
+    Disabled = 4, Sleepy = 8, Added = 16, InUse = 32
   }
 }

@@ -13,7 +13,12 @@ namespace WELTETIX.TV.Licensing
         DOLBY,
         EAC3,
         DISTANTV,
-        DISTANTV_MOBILE
+        DISTANTV_MOBILE,
+        DistanTVPremium, VideoRecordingFunc, DecodingHD, AudioLOAS, HDTV, STEREO, MultiProgramming, ActivateTvApp, ActivateTvAddin,
+        TV, HARDWARE, Recorder, TvChannelManager, TeletextImport, Epg, DvbcChannelOptimizer, TapeWare, Program_Guide, Add_Search_Wizard, MediaCenter,
+        Teletext_Display, Teletext_Decode, Teletext_Recording, Teletext_Edit, Teletext_Record_Licence,
+        Divx = DIVX, VideoMpg1Mpg2Mpeg4Avi = MPEG2, MpegAdvancedCodec = MPEG2, Mpeg4WbrAndHt = MPEG4, IPod = H264, DecodingAVC = H264,
+        AudioHEAAC = AAC, Mpeg4AacLtHe = AAC, DOLBY51 = DOLBY, DistanTv = DISTANTV, DistanTV = DISTANTV, DistanTVMobile = DISTANTV_MOBILE
     };
 
     public enum ActivationType
@@ -30,7 +35,11 @@ namespace WELTETIX.TV.Licensing
         NOT_ACTIVATED,
         PERMANENT,
         TIME_LIMITED,
-        EXPIRED
+        EXPIRED,
+        Timespan,
+        None = NOT_ACTIVATED, Invalid = NOT_ACTIVATED, Unlimited = PERMANENT, Ok = PERMANENT,
+        Expires = TIME_LIMITED, LicenseWithExpirationDate = TIME_LIMITED, TimeTrial = TIME_LIMITED, TryPeriod = TIME_LIMITED,
+        Expired = EXPIRED, LicenseExpired = EXPIRED
     };
 
     public struct RegisteredData
@@ -48,6 +57,7 @@ namespace WELTETIX.TV.Licensing
         bool Register(string paramExt);
         bool UpdateProfile();
         bool EnterActivationKeys();
+        bool CheckForConnectionToUpdateServer();
         RegisteredData RegisteredData { get; }
 
         bool CanActivate { get; set; }

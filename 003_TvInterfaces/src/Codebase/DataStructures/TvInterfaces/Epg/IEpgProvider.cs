@@ -15,7 +15,8 @@ namespace WELTETIX.TV.Epg
   public enum ProviderType
   {
     Broadcast,
-    Premium
+    Premium,
+    Eit = Broadcast, EpgProviderBroadcast = Broadcast
   }
 
   public enum ProviderId

@@ -6,6 +6,7 @@ namespace WELTETIX.TV.ParentalControl
   {
     Success,
     InvalidPassword,
+    Ok = Success, UnknownPassword = InvalidPassword
   }
 
   public interface IParentalControlConfig

@@ -10,5 +10,7 @@ namespace WELTETIX.TV.PvrManager
     ScannerStarted,
     EpgDecoderStarted,
     VbiDecoderStarted,
+    None = Unknown, UserRelease = ServiceStopped, UserAcquire = External, Playback = PlayerStarted, Recording = RecorderStarted,
+    Scanning = ScannerStarted, EpgDecoding = EpgDecoderStarted, VbiDecoding = VbiDecoderStarted, Exclusive
   }
 }

@@ -15,6 +15,7 @@ namespace WELTETIX.TV.PvrManager
 
     Near                   = NearActualTS,
     Far                    = FarActualTS,
+    Running = NearActualTS, Booked = FarActualTS, OverlaList = NearActualTS | NearOtherTS | FarActualTS | FarOtherTS
   }
 
   public interface IEpgDecoder : IPvrMgrObj, IDisposable

@@ -15,7 +15,15 @@ namespace WELTETIX.TV.PvrManager
     OrderByChannels        = 0x08,
     DeviceInUseByService   = 0x10,
     DeviceNotInUseByService= 0x20,
-    Default                = (AvailableOnly | DeviceInUse | DeviceNotInUse)
+    Default                = (AvailableOnly | DeviceInUse | DeviceNotInUse),
+    // the PvrManager keeps a device when the flag for its state is set: in use (OnlyAvailable) or free (OnlyUnAvailable)
+    OnlyAvailable = DeviceInUse, Running = DeviceInUse, InUse = DeviceInUse, Acquired = DeviceInUse, Aquired = DeviceInUse, GETOBJ_USED = DeviceInUse,
+    OnlyUnAvailable = DeviceNotInUse, Free = DeviceNotInUse, NotAquired = DeviceNotInUse, IfAvailable = DeviceNotInUse, GETOBJ_AVAIL = DeviceNotInUse, Capabilities = DeviceNotInUse,
+    NoStateCheck = DeviceInUse | DeviceNotInUse, Enabled = AvailableOnly,
+    ComplementaryOnly = DeviceInUseByService, NonComplementaryOnly = DeviceNotInUseByService,
+    MultipleObjects = 0x40, Unconditional = 0x80, Alternative = 0x100, SelectWELTETIXChannelCapability = 0x200, Preview = 0x400, LinkedOnly = 0x800,
+    WasOpened = 0x1000, NoTunerCheck = 0x2000, GetOne = 0x4000, RejectNonTv = 0x8000, OrderByFreeDevice = 0x10000, AvoidConflict = 0x20000,
+    CreateObject = 0x40000, CompatibleRecording = 0x80000, PreInstalled = 0x100000, GETOBJ_BYNAME = 0x200000, GETOBJ_BYTYPE = 0x400000
   }
   [Flags()]
   public enum PvrMgrObjCaps
@@ -29,6 +37,10 @@ namespace WELTETIX.TV.PvrManager
     CanChangeMapping       = 0x00010000,
     CanChangeFrequency     = 0x00020000,
     CanChangeInput         = 0x00080000,
+    VTune = CanPlay, PvrMgrObjCap_Playback = CanPlay, PvrMgrObjCap_PlaybackLive = CanPlay, DShow = CanRecord, BDA = CanScan,
+    EpgDecoder = CanDecodeEpg, PvrMgrObjCap_EpgDecoding = CanDecodeEpg, VbiDecoder = CanDecodeVbi,
+    Master = CanChangeMapping, Filter = CanChangeFrequency, IpTv = CanChangeInput,
+    PreferAnalog = 0x00100000, InputSelector = 0x00200000, SupportsVideoWindow = 0x00400000
   }
 
   /// <summary>

@@ -12,7 +12,8 @@ namespace WELTETIX.TV.PvrManager
     divx,
     dvd,
     mp4,
-    mpa
+    mpa,
+    Mpeg = mpeg_ps, Mpeg1 = mpeg_ps_direct, Ts = mpeg_ts, Avi = divx, Mpg = dvd, Mp4 = mp4, Pcm = mpa
   }
 
   /// <summary>

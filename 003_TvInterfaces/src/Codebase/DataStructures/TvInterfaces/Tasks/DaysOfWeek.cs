@@ -14,5 +14,6 @@ namespace WELTETIX.TV.Tasks
     Friday    = 0x20,
     Saturday  = 0x40,
     Sunday    = 0x1,
+    Never = None
   }
 }

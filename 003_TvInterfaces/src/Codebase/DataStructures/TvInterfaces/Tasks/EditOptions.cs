@@ -7,12 +7,14 @@ namespace WELTETIX.TV.Tasks
   {
     None = 0,
     RemoveOverlappingOffsets = 0x1,
+    Default = None, AdjustOffsets = RemoveOverlappingOffsets, AcceptConflicts = RemoveOverlappingOffsets, CheckOnly = 0x2, CheckConflicts = CheckOnly
   }
 
   public enum EditResult
   {
     Ok,
     OverlappingOffsets,
-    OverlappingTasks
+    OverlappingTasks,
+    NoConflicts = Ok, Okay = Ok, Success = Ok, SuccessWithConflictsWithOffsets = OverlappingOffsets, SameSource = OverlappingOffsets, Conflicting = OverlappingTasks
   }
 }

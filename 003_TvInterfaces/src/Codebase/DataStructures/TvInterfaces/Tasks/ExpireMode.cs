@@ -4,6 +4,7 @@ namespace WELTETIX.TV.Tasks
   {
     NoExpire,
     ByDate,
-    ByOccurrence
+    ByOccurrence,
+    Always = NoExpire, ExpireDate = ByDate, Count = ByOccurrence, ExpireCount = ByOccurrence
   }
 }

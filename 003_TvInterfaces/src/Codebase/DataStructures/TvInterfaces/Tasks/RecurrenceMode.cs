@@ -4,6 +4,7 @@ namespace WELTETIX.TV.Tasks
   {
     Daily,
     Weekly,
-    Monthly
+    Monthly,
+    Weekdays = Weekly
   }
 }

@@ -5,6 +5,7 @@ namespace WELTETIX.TV.Tasks
     None,
     Shutdown,
     Standby,
-    Hibernate
+    Hibernate,
+    NoShutdown = None
   }
 }

@@ -9,5 +9,6 @@ namespace WELTETIX.TV.Tasks
     InstantRecording      = 1 << 0,
     RecurrenceItem        = 1 << 2,
     Disabled              = 1 << 3,
+    Clone = 1 << 4, ExecutionCountAsPostfix = 1 << 5, IgnoreSetStartTime = 1 << 6, Protected = 1 << 7
   }
 }

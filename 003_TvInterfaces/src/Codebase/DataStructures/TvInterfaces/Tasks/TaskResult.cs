@@ -5,6 +5,7 @@ namespace WELTETIX.TV.Tasks
     Succeeded,
     Failed,
     Aborted,
-    Missed
+    Missed,
+    Ok = Succeeded, Error = Failed, Failure = Failed, Skipped = Missed
   }
 }

@@ -6,6 +6,8 @@ namespace WELTETIX.TV.Tasks
     Idle,
     Prepared,
     Running,
-    Done
+    Done,
+    Undefined = Any, Scheduled = Idle, Waiting = Idle, Prepare = Prepared, Pending = Prepared, Active = Running,
+    Missed = Done, Finished = Done, DoneCanceled = Done, Failed
 	}
 }
