@@ -47,7 +47,7 @@ namespace WELTETIX.Misc.Media
 
         public double Inverse(double volume)
         {
-            return (Math.Exp(volume / m_A) - m_b0) / m_b1;
+            return 10000 * (Math.Exp(volume / (100 * m_A)) - m_b0) / m_b1 - 10000;
         }
 
         public int Convert(int volume)
