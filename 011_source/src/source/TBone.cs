@@ -1,8 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 
-using DShowNET;
-using DShowNET.Helper;
 
 namespace WELTETIX.Misc.DirectShow.TBone {
     #region ComImport, InterfaceType
@@ -28,9 +26,9 @@ namespace WELTETIX.Misc.DirectShow.TBone {
     {
         [System.Runtime.InteropServices.DispId(1)]
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
-        DShowNET.IAMStreamSelect GetStreamSelection();
+        IAMStreamSelect GetStreamSelection();
         [System.Runtime.InteropServices.DispId(2)]
-        void RenderFileInGraph([System.Runtime.InteropServices.In, System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)] DShowNET.IGraphBuilder pGraphBuilder, [System.Runtime.InteropServices.In, System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] string FileName);
+        void RenderFileInGraph([System.Runtime.InteropServices.In, System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)] IGraphBuilder pGraphBuilder, [System.Runtime.InteropServices.In, System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] string FileName);
     }
     #endregion
 
