@@ -5,10 +5,10 @@ namespace WELTETIX.Translation
 {
     public static class TranslatorHelper
     {
-        /// <summary>The text of an enum value, key "&lt;EnumType&gt;.&lt;Member&gt;".</summary>
+        /// <summary>The text of an enum value, key "&lt;EnumType&gt;.&lt;Member&gt;"; the member name when no table has it.</summary>
         public static string EnumGetValue(Type type, object value)
         {
-            return Translator.Global.Localize(type.Name + "." + (Enum.GetName(type, value) ?? Convert.ToString(value)));
+            return Translator.Global.Localize(type.Name + "." + (Enum.GetName(type, value) ?? Convert.ToString(value)), LocalizeFailedMode.ReturnNameOnly);
         }
 
         public static string Bitrate2String(long bitsPerSecond, string format, long divisor)
