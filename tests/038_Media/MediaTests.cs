@@ -125,3 +125,47 @@ namespace Tests.Media
         }
     }
 }
+
+namespace Tests.Media
+{
+    public class FFMpegTests
+    {
+        static string Which(string name)
+        {
+            foreach (string dir in (Environment.GetEnvironmentVariable("PATH") ?? "").Split(Path.PathSeparator))
+                if (File.Exists(Path.Combine(dir, name))) return Path.Combine(dir, name);
+            return null;
+        }
+
+        [Fact]
+        public void ConvertsAClipWithAPreset()
+        {
+            FFMpeg.ExecutablePath = Which("ffmpeg");
+            FFMpeg.PresetsPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "presets");
+            Assert.True(FFMpeg.IsAvailable, "Debian's ffmpeg (installed by .ci/run)");
+            Assert.Contains("iPhone.H264(320x240).stream.ffpreset", FFMpeg.Presets);
+
+            string dir = Path.Combine(Path.GetTempPath(), "ffm" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string clip = Path.Combine(dir, "clip.mpg"), dest = Path.Combine(dir, "out.ts");
+            var make = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(FFMpeg.ExecutablePath,
+                "-nostdin -v error -f lavfi -i testsrc=duration=1:size=160x120:rate=10 -f lavfi -i sine=duration=1 -c:v mpeg2video -c:a mp2 " + clip) { UseShellExecute = false });
+            make.WaitForExit();
+
+            var ff = new FFMpeg();
+            ff.OverloadParameters["b"] = "200k";
+            ff.Source = clip; ff.Preset = "iPhone.H264(320x240).stream.ffpreset"; ff.Destination = dest;
+            Assert.Equal("ts", ff.PresetDefaultFileExtension);
+            Assert.Equal("-i \"" + clip + "\" -vcodec libx264 -profile:v baseline -s 320x240 -b \"200k\" -r 25 -acodec aac -ab 64k -ar 44100 -ac 2 -f mpegts -y \"" + dest + "\"", ff.Commandline);
+
+            Assert.True(ff.Start());
+            for (int i = 0; i < 600 && ff.IsTranscoding; i++) Thread.Sleep(50);
+            Assert.False(ff.IsTranscoding);
+            Assert.Equal(0, ff.LastErrorCode);
+            byte[] ts = File.ReadAllBytes(dest);
+            Directory.Delete(dir, true);
+            Assert.True(ts.Length > 188 * 10 && ts.Length % 188 == 0);
+            Assert.Equal(0x47, ts[188]);
+        }
+    }
+}

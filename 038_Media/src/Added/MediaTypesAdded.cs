@@ -6,12 +6,4 @@ namespace WELTETIX.Misc.Media
         _DVBSCQPSK = 20,
     }
 
-    /// <summary>Content types the remote-TV web server sends.</summary>
-    public static class MimeTypes
-    {
-        public const string Text_HTML = "text/html";
-        public const string Playlist_M3U8 = "application/vnd.apple.mpegurl";
-        public const string Video_TS = "video/MP2T";
-        public const string Video_IPHONE = Video_TS;
-    }
 }

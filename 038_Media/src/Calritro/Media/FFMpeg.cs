@@ -38,10 +38,15 @@ namespace WELTETIX.Misc.Media
             }
         }
 
+        /// <summary>Settings: where ffmpeg and its *.ffpreset files are (default: the TranscodeServer install folder).</summary>
+        public static string ExecutablePath { get; set; }
+        public static string PresetsPath { get; set; }
+
         public static string PathExecutable
         {
             get
             {
+                if (!string.IsNullOrEmpty(ExecutablePath)) return ExecutablePath;
                 String pathParent = Path.Combine(RootPath, WELTETIX.Misc.IO.InstallPath.TranscodeServerSubfolder);
                 return Path.Combine(pathParent, "ffmpeg.exe");
             }
@@ -51,6 +56,7 @@ namespace WELTETIX.Misc.Media
         {
             get
             {
+                if (!string.IsNullOrEmpty(PresetsPath)) return PresetsPath;
                 String pathParent = Path.Combine(RootPath, WELTETIX.Misc.IO.InstallPath.TranscodeServerSubfolder);
                 return Path.Combine(pathParent, "presets");
             }
@@ -563,7 +569,7 @@ namespace WELTETIX.Misc.Media
                     rootPath = Environment.GetEnvironmentVariable("CommonProgramFiles");
                 }
 
-                return rootPath;
+                return rootPath ?? string.Empty;
             }
         }
 
