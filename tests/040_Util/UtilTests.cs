@@ -57,9 +57,11 @@ namespace Tests.Util
         public void CompletesWithResultOrRethrows()
         {
             IAsyncResult seen = null;
-            var ar = new AsyncResult<int>(r => seen = r, "state");
+            var called = new ManualResetEvent(false);
+            var ar = new AsyncResult<int>(r => { seen = r; called.Set(); }, "state");
             ThreadPool.QueueUserWorkItem(_ => ar.SetAsCompleted(42, false));
             Assert.Equal(42, ar.EndInvoke());
+            Assert.True(called.WaitOne(5000));
             Assert.Same(ar, seen);
             Assert.Equal("state", ar.AsyncState);
             Assert.Throws<InvalidOperationException>(() => ar.SetAsCompleted(1, false));
