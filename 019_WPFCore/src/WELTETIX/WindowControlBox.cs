@@ -56,7 +56,7 @@ namespace WELTETIX.WPFCore
 
         public void ToggleMaximize()
         {
-            Window window = Window.GetWindow(this);
+            System.Windows.Window window = Window.GetWindow(this);
             if (window != null) {
                 if (window.WindowState == WindowState.Maximized) {
                     window.WindowState = WindowState.Normal;
@@ -68,7 +68,7 @@ namespace WELTETIX.WPFCore
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
-            Window window = Window.GetWindow(this);
+            System.Windows.Window window = Window.GetWindow(this);
             if (window != null) {
                 IsMaximized = (window.WindowState == WindowState.Maximized);
                 window.StateChanged += OnStateChanged;
@@ -81,7 +81,7 @@ namespace WELTETIX.WPFCore
 
         private void OnStateChanged(object sender, EventArgs e)
         {
-            Window window = sender as Window;
+            System.Windows.Window window = sender as System.Windows.Window;
             if (window != null) {
                 IsMaximized = (window.WindowState == WindowState.Maximized);
             }
@@ -89,7 +89,7 @@ namespace WELTETIX.WPFCore
         public static void CloseWindow(object sender, ExecutedRoutedEventArgs e)
         {
             WindowControlBox windowControl = (WindowControlBox) sender;
-            Window window = Window.GetWindow(windowControl);
+            System.Windows.Window window = Window.GetWindow(windowControl);
             if (window != null) {
                 window.Close();
             }
@@ -98,7 +98,7 @@ namespace WELTETIX.WPFCore
         public static void MinimizeWindow(object sender, ExecutedRoutedEventArgs e)
         {
             WindowControlBox windowControl = (WindowControlBox)sender;
-            Window window = Window.GetWindow(windowControl);
+            System.Windows.Window window = Window.GetWindow(windowControl);
             if (window != null) {
                 window.WindowState = WindowState.Minimized;
             }

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
-using WELTETIX.Logging;
 
 namespace WELTETIX.WPFCore {
 	/// <summary>

@@ -80,7 +80,7 @@ namespace WELTETIX.WPFCore
             dispatcher.BeginInvoke(priority, method, args[0], args2);
         }
 
-        public static Window GetWindowForFocusedElement()
+        public static System.Windows.Window GetWindowForFocusedElement()
         {
             DependencyObject d = Keyboard.FocusedElement as DependencyObject;
             if (d != null)
@@ -93,12 +93,12 @@ namespace WELTETIX.WPFCore
         /// <summary>
         /// Gets any active window from the current application.
         /// </summary>
-        public static Window GetActiveApplicationWindow()
+        public static System.Windows.Window GetActiveApplicationWindow()
         {
-            Application application = Application.Current;
+            System.Windows.Application application = Application.Current;
             if (application != null)
             {
-                foreach (Window window in application.Windows)
+                foreach (System.Windows.Window window in application.Windows)
                 {
                     if (window.IsActive) return window;
                 }

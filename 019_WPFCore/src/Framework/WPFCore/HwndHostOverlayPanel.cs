@@ -6,7 +6,6 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Threading;
 using System.Collections.Generic;
-using Misc.Util;
 using System.Runtime.InteropServices;
 using WELTETIX.WPFCore;
 
@@ -486,7 +485,7 @@ namespace WELTETIX.WPFCore
         private HwndHostOverlayPanelMode m_CurrentOverlayMode = HwndHostOverlayPanelMode.Off;
         private Dictionary<UIElement, OverlayPopup> m_OverlayPopups = new Dictionary<UIElement, OverlayPopup>();
         private HwndHost m_HwndHost;
-        private Window m_Window;
+        private System.Windows.Window m_Window;
 
         private void UpdateCurrentOverlayMode()
         {

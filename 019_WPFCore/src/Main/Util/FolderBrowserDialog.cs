@@ -32,7 +32,7 @@ namespace WELTETIX.WPFCore
         {
             return ShowDialog((Window)null);
         }
-        public Nullable<Boolean> ShowDialog(Window owner)
+        public Nullable<Boolean> ShowDialog(System.Windows.Window owner)
         {
             IntPtr hWndOwner = IntPtr.Zero;
             if (owner != null)

@@ -16,9 +16,9 @@ namespace WELTETIX.WPFCore
 {
 	public class SettingsControlBase : ContentControl, ISettingsNavigation
 	{
-		public static readonly DependencyProperty SettingsResultProperty = DependencyProperty.RegisterAttached("SettingsResult", typeof(bool), typeof(SettingsControlBase), new FrameworkPropertyMetadata(null));
+		public static readonly DependencyProperty SettingsResultProperty = DependencyProperty.RegisterAttached("SettingsResult", typeof(bool?), typeof(SettingsControlBase), new FrameworkPropertyMetadata(null));
 
-		public static readonly DependencyProperty AllowNavigateProperty = DependencyProperty.Register("AllowNavigate", typeof(bool), typeof(SettingsView), new FrameworkPropertyMetadata(true, OnAllowChanged));
+		public static readonly DependencyProperty AllowNavigateProperty = DependencyProperty.Register("AllowNavigate", typeof(bool), typeof(SettingsControlBase), new FrameworkPropertyMetadata(true, OnAllowChanged));
 		public static readonly DependencyProperty AllowCancelProperty = DependencyProperty.Register("AllowCancel", typeof(bool), typeof(SettingsControlBase), new FrameworkPropertyMetadata(true, OnAllowChanged));
 		public static readonly DependencyProperty AllowFinishProperty = DependencyProperty.Register("AllowFinish", typeof(bool), typeof(SettingsControlBase), new FrameworkPropertyMetadata(true, OnAllowChanged));
 		

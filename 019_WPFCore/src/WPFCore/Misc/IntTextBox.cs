@@ -22,11 +22,11 @@ namespace WELTETIX.WPFCore
 
             #region Routed Command Initialization
 
-            CmdIncrease = new RoutedCommand("CmdIncrease", typeof(TimePicker));
-            CmdDecrease = new RoutedCommand("CmdDecrease", typeof(TimePicker));
+            CmdIncrease = new RoutedCommand("CmdIncrease", typeof(IntTextBox));
+            CmdDecrease = new RoutedCommand("CmdDecrease", typeof(IntTextBox));
 
-            CommandManager.RegisterClassCommandBinding(typeof(TimePicker), new CommandBinding(CmdIncrease, OnCmdIncrease));
-            CommandManager.RegisterClassCommandBinding(typeof(TimePicker), new CommandBinding(CmdDecrease, OnCmdDecrease));
+            CommandManager.RegisterClassCommandBinding(typeof(IntTextBox), new CommandBinding(CmdIncrease, OnCmdIncrease));
+            CommandManager.RegisterClassCommandBinding(typeof(IntTextBox), new CommandBinding(CmdDecrease, OnCmdDecrease));
 
             #endregion
         }

@@ -379,7 +379,7 @@ namespace WELTETIX.WPFCore
 
                 if(result != MessageBoxResult.None)
                 {
-                    return (defaultResult == MessageBoxResult.None) ? result : defaultResult;
+                    return result;
                 }
             }
 

@@ -64,11 +64,11 @@ namespace WELTETIX.WPFCore
 			IsWizardEndPropertyKey.DependencyProperty;
 		
 		public static readonly DependencyProperty AllowNavigateBackProperty =
-			DependencyProperty.Register("AllowNavigateBack", typeof(bool), typeof(SettingsView),
+			DependencyProperty.Register("AllowNavigateBack", typeof(bool), typeof(WizardView),
 			                            new FrameworkPropertyMetadata(true, OnAllowChanged));
 		
 		public static readonly DependencyProperty AllowNavigateForwardProperty =
-			DependencyProperty.Register("AllowNavigateForward", typeof(bool), typeof(SettingsView),
+			DependencyProperty.Register("AllowNavigateForward", typeof(bool), typeof(WizardView),
 			                            new FrameworkPropertyMetadata(true, OnAllowChanged));
 		
 		#endregion
