@@ -162,6 +162,10 @@ namespace Tests.Media
             for (int i = 0; i < 600 && ff.IsTranscoding; i++) Thread.Sleep(50);
             Assert.False(ff.IsTranscoding);
             Assert.Equal(0, ff.LastErrorCode);
+            for (int i = 0; i < 40 && ff.Progress < 0.5; i++) Thread.Sleep(50);  // stderr may still be read after the exit
+            Assert.True(ff.HasProgress && ff.Progress >= 0.5, "progress from ffmpeg's time=hh:mm:ss.xx");
+            Assert.True(ff.CodecInfos.HasCodec("ac3"));
+            Assert.True(ff.CodecInfos.GetFFMpegCodecInfo("h264").HasEncoder);
             byte[] ts = File.ReadAllBytes(dest);
             Directory.Delete(dir, true);
             Assert.True(ts.Length > 188 * 10 && ts.Length % 188 == 0);

@@ -797,7 +797,9 @@ namespace WELTETIX.Misc.Media
                     {
                         string value = line.Substring(index, end - index);
                         double seconds;
-                        if (double.TryParse(value, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out seconds))
+                        TimeSpan time; // newer ffmpeg prints hh:mm:ss.xx
+                        if (value.IndexOf(':') > 0 ? TimeSpan.TryParse(value, CultureInfo.InvariantCulture, out time) && (seconds = time.TotalSeconds) >= 0
+                                                   : double.TryParse(value, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out seconds))
                         {
                             double progress = seconds / m_Duration.TotalSeconds;
                             if (progress > 1)
@@ -821,7 +823,7 @@ namespace WELTETIX.Misc.Media
             // Format 
             if (m_RegexFormat == null)
             {
-                m_RegexFormat = new Regex(@"\s(?<Decoder>D|\s)(?<Encoder>E|\s)(?<Codec>A|V|S)(?<Band>S|\s) (?<Rendering>D|\s)(?<Truncation>T|\s)\s+(?<Name>[a-zA-Z0-9_]+)\s+(?<Description>.*)", RegexOptions.CultureInvariant | RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace);
+                m_RegexFormat = new Regex(@"\s(?<Decoder>D|\s|\.)(?<Encoder>E|\s|\.)(?<Codec>A|V|S|D|T)((?<Band>S|\s) (?<Rendering>D|\s)(?<Truncation>T|\s)|[I.][L.][S.])\s+(?<Name>[a-zA-Z0-9_]+)\s+(?<Description>.*)", RegexOptions.CultureInvariant | RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace);
             }
             match = m_RegexFormat.Match(line);
             if (match.Success)

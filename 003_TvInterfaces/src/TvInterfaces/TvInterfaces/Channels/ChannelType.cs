@@ -28,7 +28,7 @@ namespace WELTETIX.TV.Channels
     Video = 3,
     TV = Tv, Television = Tv, Analog = Tv, Audio = Radio, TYPE_RADIO = Radio, Input = Video, AvInput = Video,
     None = Unknown, NotSet = Unknown, Null = Unknown,
-    // channel-list kinds
+    // kinds by tuner, source or channel list
     TVTuner = 4, DVB_T = 5, DVB_S = 6, DVB_C = 7, Device = 8, Virtual = 9, Epg = 10, Favourite = 11, Terrestrial = DVB_T, Satellite = DVB_S
   }
 }
