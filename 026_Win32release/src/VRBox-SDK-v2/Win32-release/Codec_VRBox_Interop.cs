@@ -193,49 +193,4 @@ namespace CODEC.VRBox
         void GetAvailableMonitors([MarshalAs(UnmanagedType.Interface)] out IEnumUnkObjects ppMonitors);
     }
 
-    [ComImport, ComSourceInterfaces("CODEC.VRBox.INotificationSink\0\0"), Guid("A877E2DB-C003-455E-96EB-D70487A5300A"), TypeLibType(TypeLibTypeFlags.FCanCreate), ClassInterface(ClassInterfaceType.None)]
-    public class OsdClientClass : IOsdClient, OsdClient, INotificationSink_Event, IGetSetParam, ISnapshot
-    {
-        [MethodImpl(MethodImplOptions.InternalCall)]
-        public virtual extern void Attach([In] int id, [In] long hbitmap, [In] tagFRect Dest);
-        [MethodImpl(MethodImplOptions.InternalCall)]
-        public virtual extern void Detach();
-        [MethodImpl(MethodImplOptions.InternalCall)]
-        public virtual extern void Update([In] long hbitmap, [In] tagRECT Src, [In] tagPOINT At);
-        [MethodImpl(MethodImplOptions.InternalCall)]
-        public virtual extern void Commit();
-        [MethodImpl(MethodImplOptions.InternalCall)]
-        public virtual extern void set_lParam([In] int command, [In] int lvalue);
-        [MethodImpl(MethodImplOptions.InternalCall)]
-        public virtual extern void get_lParam([In] int command, out int lvalue);
-        [MethodImpl(MethodImplOptions.InternalCall)]
-        public virtual extern void set_dfParam([In] int command, [In] double dfvalue);
-        [MethodImpl(MethodImplOptions.InternalCall)]
-        public virtual extern void get_dfParam([In] int command, out double dfvalue);
-        [MethodImpl(MethodImplOptions.InternalCall)]
-        public virtual extern void set_strParam([In] int command, [In, MarshalAs(UnmanagedType.LPWStr)] string str);
-        [MethodImpl(MethodImplOptions.InternalCall)]
-        public virtual extern void get_strParam([In] int command, [Out, MarshalAs(UnmanagedType.LPStr)] string str, [In, Out] ref uint pSize);
-        [MethodImpl(MethodImplOptions.InternalCall)]
-        public virtual extern void Take([In] int id, [In] long hbitmap, [In] long At);
-    }
-
-    [ComImport, TypeLibType(TypeLibTypeFlags.FCanCreate), ClassInterface(ClassInterfaceType.None), Guid("23EC965D-23E7-4D9C-8345-29B551AD1F5E")]
-    public class SnapshotClientClass : ISnapshot, SnapshotClient, IGetSetParam
-    {
-        [MethodImpl(MethodImplOptions.InternalCall)]
-        public virtual extern void Take([In] int id, [In] long hbitmap, [In] long At);
-        [MethodImpl(MethodImplOptions.InternalCall)]
-        public virtual extern void set_lParam([In] int command, [In] int lvalue);
-        [MethodImpl(MethodImplOptions.InternalCall)]
-        public virtual extern void get_lParam([In] int command, out int lvalue);
-        [MethodImpl(MethodImplOptions.InternalCall)]
-        public virtual extern void set_dfParam([In] int command, [In] double dfvalue);
-        [MethodImpl(MethodImplOptions.InternalCall)]
-        public virtual extern void get_dfParam([In] int command, out double dfvalue);
-        [MethodImpl(MethodImplOptions.InternalCall)]
-        public virtual extern void set_strParam([In] int command, [In, MarshalAs(UnmanagedType.LPWStr)] string str);
-        [MethodImpl(MethodImplOptions.InternalCall)]
-        public virtual extern void get_strParam([In] int command, [MarshalAs(UnmanagedType.LPStr), Out] string str, [Out, In] ref uint pSize);
-    }
 }
