@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 using System.Runtime.Serialization.Formatters.Binary;
 using WELTETIX.QUASL;
 using WELTETIX.Misc.Windows;
+using WELTETIX.Misc.IO;
 
 namespace WELTETIX.TV.PvrManager
 {

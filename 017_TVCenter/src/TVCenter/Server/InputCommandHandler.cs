@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using WELTETIX.Misc.Util;
-using WELTETIX.Misc.Windows.Input;
 using WELTETIX.TV.Channels;
 using WELTETIX.TV.Helper;
 using WELTETIX.Translation;

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using WELTETIX.WPFCore;
 using WELTETIX.Translation;
-using WELTETIX.Misc.Windows.Input;
 using WELTETIX.TV.Assistant;
 using WELTETIX.QUASL;
 using WELTETIX.TV.MemoryStick;

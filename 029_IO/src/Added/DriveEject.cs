@@ -1,50 +1,10 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Reflection;
 using System.Runtime.InteropServices;
 
 namespace WELTETIX.Misc.IO
 {
-    public enum PluginTrustLevel { FullTrust }
-    public enum PluginCriteria { ImplementsInterface }
-
-    /// <summary>Finds plug-in types in the assemblies FilePattern names in the folder FullTrustPath.</summary>
-    public static class PluginManager
-    {
-        public static string FullTrustPath = AppDomain.CurrentDomain.BaseDirectory;
-        public static string FilePattern = "*.dll";
-
-        /// <summary>The concrete classes of the plug-in assemblies that implement type (for FullTrust and ImplementsInterface).</summary>
-        public static Type[] LoadPluginTypes(PluginTrustLevel trustLevel, PluginCriteria criteria, Type type)
-        {
-            var types = new List<Type>();
-            foreach (string file in Directory.GetFiles(FullTrustPath, FilePattern))
-            {
-                Type[] candidates;
-                try { candidates = Assembly.LoadFrom(file).GetTypes(); }
-                catch (Exception ex) { Trace.WriteLine("PluginManager: " + file + ": " + ex.Message); continue; }
-                foreach (Type t in candidates)
-                    if (t.IsClass && !t.IsAbstract && type.IsAssignableFrom(t)) types.Add(t);
-            }
-            return types.ToArray();
-        }
-
-        public static object CreateInstance(Type type, object[] args)
-        {
-            return Activator.CreateInstance(type, args);
-        }
-    }
-
-    /// <summary>Access to files, plain or packed.</summary>
-    public class ArchiveManager
-    {
-        public static readonly ArchiveManager GlobalInstance = new ArchiveManager();
-
-        public bool FileExists(string path) { return File.Exists(path); }
-    }
-
     public static class DriveEject
     {
         [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Auto)]
