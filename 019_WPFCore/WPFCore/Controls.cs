@@ -16,11 +16,6 @@ namespace WELTETIX.WPFCore
         public static readonly DependencyProperty AlternateTemplateProperty =
             DependencyProperty.Register("AlternateTemplate", typeof(ControlTemplate), typeof(TemplateButton), new FrameworkPropertyMetadata(null, OnTemplateChanged));
 
-        static TemplateButton()
-        {
-            DefaultStyleKeyProperty.OverrideMetadata(typeof(TemplateButton), new FrameworkPropertyMetadata(typeof(TemplateButton)));
-        }
-
         public bool IsAlternateState
         {
             get { return (bool)GetValue(IsAlternateStateProperty); }
@@ -113,5 +108,36 @@ namespace WELTETIX.WPFCore.Controls.Calendar
         }
 
         public override string ToString() { return Date.Day.ToString(); }
+    }
+}
+
+namespace WELTETIX.WPFCore
+{
+    /// <summary>Joins a TimeSpanPicker to the time of day of a DateTime? (DateTimePicker's template binds DateTime two-way; the date part is kept).</summary>
+    public static class DateTimePart
+    {
+        public static readonly DependencyProperty DateTimeProperty = DependencyProperty.RegisterAttached("DateTime", typeof(DateTime?), typeof(DateTimePart),
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnDateTimeChanged));
+
+        public static DateTime? GetDateTime(DependencyObject d) { return (DateTime?)d.GetValue(DateTimeProperty); }
+        public static void SetDateTime(DependencyObject d, DateTime? value) { d.SetValue(DateTimeProperty, value); }
+
+        private static void OnDateTimeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var picker = d as TimeSpanPicker;
+            if (picker == null) return;
+            picker.TimeSpanChanged -= OnTimeSpanChanged;
+            picker.TimeSpanChanged += OnTimeSpanChanged;
+            var value = (DateTime?)e.NewValue;
+            picker.TimeSpan = value.HasValue ? value.Value.TimeOfDay : (TimeSpan?)null;
+        }
+
+        private static void OnTimeSpanChanged(object sender, RoutedPropertyChangedEventArgs<TimeSpan?> e)
+        {
+            var picker = (TimeSpanPicker)sender;
+            DateTime? value = GetDateTime(picker);
+            if (value.HasValue && e.NewValue.HasValue && value.Value.TimeOfDay != e.NewValue.Value)
+                picker.SetCurrentValue(DateTimeProperty, value.Value.Date + e.NewValue.Value);
+        }
     }
 }

@@ -41,7 +41,7 @@ namespace WELTETIX.WPFCore
 
             try
             {
-                s_AppIcon = BitmapFrame.Create(new Uri("pack://application:,,/App.ico", UriKind.RelativeOrAbsolute));
+                s_AppIcon = BitmapFrame.Create(new Uri("pack://application:,,,/App.ico", UriKind.RelativeOrAbsolute));
             }
             catch { }
         }
