@@ -1,0 +1,48 @@
+using System.Drawing;
+using System.Linq;
+using Interop.PcleVbiDecoderLib;
+using WELTETIX.TV.Teletext;
+using Xunit;
+using static Tests.Teletext.TeletextPackets;
+
+namespace Tests.Teletext
+{
+    public class TeletextManagerTests
+    {
+        static int Lit(Bitmap b, int col, int row)   // white pixels in a character cell
+        {
+            int n = 0;
+            for (int y = 0; y < 18; y++)
+                for (int x = 0; x < 15; x++)
+                    n += b.GetPixel(col * 15 + x, row * 18 + y).R > 128 ? 1 : 0;
+            return n;
+        }
+
+        [Fact]
+        public void MovesToPageAndSubpageAndRendersIt()
+        {
+            var cache = new TeletextCache();
+            cache.AddPacket(Header(0x100, 1, 0, "TEXT 100"));
+            cache.AddPacket(Packet(1, 1, Text("one")));
+            cache.AddPacket(Header(0x100, 2, 0, "TEXT 100"));
+            cache.AddPacket(Packet(1, 1, Text("\x04\x1d\x07two \x18secret")));
+            using (var manager = new TeletextManager { VbiDecoder = new VbiDecoderFake(cache) })
+            {
+                manager.PageNumber = 100;
+                Assert.Equal(2, manager.SubPageCount);
+                Assert.Equal('o', manager.Page.Characters[40].WideChar);
+
+                manager.SubPageNumber = 2;
+                Assert.Equal(1, manager.Page.SubpageNumber);
+                Bitmap bitmap = manager.PageBitmap;
+                Assert.Equal(new Size(600, 468), bitmap.Size);
+                Assert.Equal(Color.FromArgb(255, 0, 0, 255).ToArgb(), bitmap.GetPixel(15 * 30 + 7, 18 + 9).ToArgb());
+                Assert.True(Lit(bitmap, 3, 1) > 10);   // 't' of "two", white on blue
+                Assert.True(Lit(bitmap, 9, 1) > 10);   // concealed 's', shown by default
+
+                manager.DisplayHiddenSymbols = false;
+                Assert.Equal(0, Lit(manager.PageBitmap, 9, 1));
+            }
+        }
+    }
+}
