@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace WELTETIX.Misc.IO
 {
@@ -86,6 +87,65 @@ namespace WELTETIX.Misc.IO
         {
             downloadResult.AsyncWaitHandle.WaitOne();
             return ((Result)downloadResult).Error;
+        }
+    }
+
+    public enum InternetAccessCheckResult
+    {
+        InternetAccessCheckSuccess, InternetAccessCheckFailed, InternetAccessCheckNotPossible, InternalError, NoAccessToInternet, NoAccessFromInternet,
+    }
+
+    public class InternetAccessCheckInfo
+    {
+        public InternetAccessCheckResult InternetAccessCheckResult { get; set; }
+        public IPAddress InternetIPAddress { get; set; }
+        public object StateObject { get; set; }
+    }
+
+    /// <summary>
+    /// Asks the access-check service (URL in the environment variable TVCENTER_ACCESSCHECK_URL) for this machine's
+    /// internet address and whether it reached the given port from outside. The service answers GET url?port=N
+    /// with the caller's address on the first line and "open" or "closed" on the second.
+    /// </summary>
+    public static class InternetAccessCheck
+    {
+        public static IAsyncResult BeginGetInternetIpAddressWithPortCheck(int port, object state, AsyncCallback callback)
+        {
+            Task<InternetAccessCheckInfo> task = Task.Factory.StartNew(s => Check(port, s), state);
+            if (callback != null) task.ContinueWith(t => callback(t));
+            return task;
+        }
+
+        public static InternetAccessCheckInfo EndGetInternetIpAddressWithPortCheck(IAsyncResult asyncResult)
+        {
+            return ((Task<InternetAccessCheckInfo>)asyncResult).Result;
+        }
+
+        static InternetAccessCheckInfo Check(int port, object state)
+        {
+            var info = new InternetAccessCheckInfo { StateObject = state, InternetAccessCheckResult = InternetAccessCheckResult.InternetAccessCheckNotPossible };
+            string url = Environment.GetEnvironmentVariable("TVCENTER_ACCESSCHECK_URL");
+            if (string.IsNullOrEmpty(url)) return info;
+            try
+            {
+                string[] lines;
+                using (var client = new WebClient()) lines = client.DownloadString(url + "?port=" + port).Split('\n');
+                IPAddress address;
+                if (!IPAddress.TryParse(lines[0].Trim(), out address)) info.InternetAccessCheckResult = InternetAccessCheckResult.InternetAccessCheckFailed;
+                else
+                {
+                    info.InternetIPAddress = address;
+                    info.InternetAccessCheckResult = lines.Length > 1 && lines[1].Trim() == "open"
+                        ? InternetAccessCheckResult.InternetAccessCheckSuccess : InternetAccessCheckResult.NoAccessFromInternet;
+                }
+            }
+            catch (WebException ex)
+            {
+                info.InternetAccessCheckResult = ex.Status == WebExceptionStatus.ProtocolError
+                    ? InternetAccessCheckResult.InternetAccessCheckFailed : InternetAccessCheckResult.NoAccessToInternet;
+            }
+            catch (Exception) { info.InternetAccessCheckResult = InternetAccessCheckResult.InternalError; }
+            return info;
         }
     }
 
