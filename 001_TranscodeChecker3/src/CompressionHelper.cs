@@ -18,6 +18,7 @@ namespace WELTETIX.Transcode
         public static string MP3 = "MP3";
         public static string JPEG = "JPEG";
         public static string MPEG4 = "MPEG4";
+        public static string SP = "SP";
         public static string DivXAvi = "DivX® AVI";
         public static string DivXAviHomeTheater = "DivX® AVI Home Theater";
         public static string DivXAviPortable = "DivX® AVI Portable";

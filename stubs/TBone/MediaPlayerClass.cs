@@ -1,8 +1,17 @@
-// Placeholder for the TBone media engine COM coclass MediaPlayerClass (Mono cannot activate COM); does nothing yet and
-// offers none of the TBone interfaces; the TBone replacement over ffmpeg takes its place.
+// Stands in for the TBone media engine COM coclass MediaPlayerClass (Mono cannot activate COM): renders a file into
+// the caller's graph and lists its streams through ffprobe.
 namespace WELTETIX.Misc.DirectShow.TBone
 {
-    public class MediaPlayerClass
+    public class MediaPlayerClass : MediaPlayer
     {
+        IAMStreamSelect m_Streams;
+
+        public IAMStreamSelect GetStreamSelection() { return m_Streams; }
+
+        public void RenderFileInGraph(IGraphBuilder pGraphBuilder, string FileName)
+        {
+            m_Streams = new StreamSelect(FFProbe.Probe(FileName));
+            pGraphBuilder.RenderFile(FileName, null);
+        }
     }
 }

@@ -3,7 +3,6 @@ using WELTETIX.BaseMedia;
 using WELTETIX.Transcode;
 using WELTETIX.Misc;
 using WELTETIX.Misc.DirectShow;
-using WELTETIX.ToolBox;
 
 namespace WELTETIX.Mobile {
   /// <summary>

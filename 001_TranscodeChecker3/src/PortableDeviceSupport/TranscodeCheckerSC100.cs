@@ -4,7 +4,6 @@ using WELTETIX.BaseMedia;
 using WELTETIX.Transcode;
 using WELTETIX.Misc;
 using WELTETIX.Misc.DirectShow;
-using WELTETIX.ToolBox;
 using System.Drawing;
 
 namespace WELTETIX.Mobile {

@@ -5,7 +5,6 @@ using WELTETIX.BaseMedia;
 using WELTETIX.Transcode;
 using WELTETIX.Misc;
 using WELTETIX.Misc.DirectShow;
-using WELTETIX.ToolBox;
 
 namespace WELTETIX.Mobile {
   /// <summary>

@@ -19,7 +19,7 @@ namespace WELTETIX.Transcode
     {
         internal static string SettingsDir = null;
 
-        private static EventWaitHandle m_evtRunning = new EventWaitHandle(false, EventResetMode.ManualReset, "WELTETIX.TransportServer.Event");
+        private static TranscodeServerEvent m_evtRunning = new TranscodeServerEvent(false, EventResetMode.ManualReset, "WELTETIX.TransportServer.Event");
         private static ManualResetEvent m_evtStop = new ManualResetEvent(false);
         private static MutexLock m_MutexLock = new MutexLock("WELTETIX.TransportServer.Mutex");
 
@@ -43,6 +43,7 @@ namespace WELTETIX.Transcode
                    // Read Commandline paramters
                 CommandLineParser Parser = new CommandLineParser(args);
                 SettingsDir = Parser.GetOptionValue("SettingsDir");
+                CompressionProfileManager.CreateGlobalInstance(SettingsDir);
 
                 //BinaryServerFormatterSinkProvider
                 BinaryServerFormatterSinkProvider ServerProvider = new BinaryServerFormatterSinkProvider();

@@ -238,7 +238,10 @@ namespace WELTETIX.Transcode
         new public void SetParameter(string Name, object Value)
         {
             if (Name == Param_AutoshutdownTimespan)
+            {
                 m_AutoshutdownTimespan = (System.TimeSpan)Value;
+                if (m_State == TranscodeServerState.AutoShutdown) { StopShutdownThread(); ScheduleShutdown(); }
+            }
             else
                 throw new System.ArgumentException("Unknown Parameter", Name);
         }

@@ -8,7 +8,9 @@ namespace WELTETIX.Mobile
 	public class DeviceCheckerVersion
 	{
 		public static readonly System.Version 	PinnacleSC1000 = new System.Version(1,0,0,1);
+		public static readonly System.Version 	ElrenoSC1000 = PinnacleSC1000;
 		public static readonly System.Version 	PinnacleSC200 = new System.Version(1,0,0,1);
+		public static readonly System.Version 	ElrenoSC200 = PinnacleSC200;
 		public static readonly System.Version 	CreativeZenVision = new System.Version(1,0,0,1);
 		public static readonly System.Version 	CreativeZenVisionM = new System.Version(1,0,0,1);
 		public static readonly System.Version 	ArchosAV700TV  = new System.Version(1,0,0,1);
@@ -22,7 +24,9 @@ namespace WELTETIX.Mobile
 	public class DeviceGroupIDs 
 	{
 		public static readonly System.Guid		PinnacleSC1000 = new System.Guid("{97E43425-7B9B-45d8-8784-22D51D8F95BD}");
+		public static readonly System.Guid		ElrenoSC1000 = PinnacleSC1000;
 		public static readonly System.Guid		PinnacleSC200 = new System.Guid("{4360472F-3DC9-4297-85C1-6A7A6272B34B}");
+		public static readonly System.Guid		ElrenoSC200 = PinnacleSC200;
 		public static readonly System.Guid		CreativeZenVision = new System.Guid("{22399184-58D5-41fa-A8ED-D5069C6AB6E3}");
 		public static readonly System.Guid		CreativeZenVisionM  = new System.Guid("{07025411-F357-425a-8CD2-7B59CA5F4333}");
 		public static readonly System.Guid		ArchosAV700TV = new Guid("{3E9B28BC-8CD0-4b11-BC27-D7EEF90B7F6D}");
@@ -42,7 +46,9 @@ namespace WELTETIX.Mobile
 	public class DeviceNames
 	{
 		public static readonly string			PinnacleSC1000 = "ShowCenter 1000b/g";
+		public static readonly string			ElrenoSC1000 = PinnacleSC1000;
 		public static readonly string			PinnacleSC200 = "ShowCenter 200";
+		public static readonly string			ElrenoSC200 = PinnacleSC200;
 		public static readonly string			CreativeZenVision =  "Creative® ZEN Vision";
 		public static readonly string			CreativeZenVisionM  = "Creative® ZEN Vision:M";
 		public static readonly string			ArchosAV700TV = "Archos™ AV 700 TV";
@@ -56,7 +62,9 @@ namespace WELTETIX.Mobile
 	public class DeviceUSBIDs
 	{
 		public static readonly string			PinnacleSC1000 = "invalid";
+		public static readonly string			ElrenoSC1000 = PinnacleSC1000;
 		public static readonly string			PinnacleSC200 = "invalid";
+		public static readonly string			ElrenoSC200 = PinnacleSC200;
 		public static readonly string			CreativeZenVision = @"USB\VID_041E&PID_411F";
 		public static readonly string			CreativeZenVisionM = @"USB\VID_041E&PID_413E";
 		public static readonly string			ArchosAV700TV = @"USB\VID_0E79&PID_1143";
@@ -70,7 +78,9 @@ namespace WELTETIX.Mobile
 	public class DeviceProfileFlags
 	{
 		public static readonly ProfileFlags		PinnacleSC1000 = (ProfileFlags)(0x01);
+		public static readonly ProfileFlags		ElrenoSC1000 = PinnacleSC1000;
 		public static readonly ProfileFlags		PinnacleSC200 = (ProfileFlags)(0x02);
+		public static readonly ProfileFlags		ElrenoSC200 = PinnacleSC200;
 		public static readonly ProfileFlags		CreativeZenVision = (ProfileFlags)(0x400);
 		public static readonly ProfileFlags		CreativeZenVisionM = (ProfileFlags)(0x800);
 		public static readonly ProfileFlags		ArchosAV700TV = (ProfileFlags)(0x1000);

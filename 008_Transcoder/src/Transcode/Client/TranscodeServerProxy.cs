@@ -14,7 +14,6 @@ namespace WELTETIX.Transcode
 	using WELTETIX.QUASL;
 	using WELTETIX.Misc.Util;
 	using WELTETIX.Misc.IO;
-	using WELTETIX.TranscodeChecker3;
 	using WELTETIX.BaseMedia;
 
 	[Serializable]
@@ -60,6 +59,7 @@ namespace WELTETIX.Transcode
 					/// set client-server connection properties for "IPC" type connection
 					IDictionary p = new Hashtable();
 					p["name"] = ClientChannelName;
+					p["portName"] = ClientChannelName;
 
 					/// create Ipc channel
 					/// 
@@ -364,7 +364,7 @@ namespace WELTETIX.Transcode
 			{
 				// create/wait for event for interprocess signalling
 				bool bNew;
-				EventWaitHandle ewh = new EventWaitHandle(false, EventResetMode.ManualReset, "WELTETIX.TransportServer.Event", out bNew);
+				TranscodeServerEvent ewh = new TranscodeServerEvent(false, EventResetMode.ManualReset, "WELTETIX.TransportServer.Event", out bNew);
 
 				if (bNew)
 				{

@@ -324,7 +324,7 @@ namespace WELTETIX.Transcode {
       } catch {
       }
 
-      Marshal.ReleaseComObject(importer);
+      if(Marshal.IsComObject(importer)) Marshal.ReleaseComObject(importer);
       return duration;
     }
 

@@ -39,7 +39,7 @@ namespace WELTETIX.BaseMedia
 			{
 				if (m_MediaImporter != null)
 				{
-					while(Marshal.ReleaseComObject(m_MediaImporter) > 0) {}
+					while(Marshal.IsComObject(m_MediaImporter) && Marshal.ReleaseComObject(m_MediaImporter) > 0) {}
 					m_MediaImporter = null;
 				}
 

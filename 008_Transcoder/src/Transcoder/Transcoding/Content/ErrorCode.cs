@@ -12,5 +12,6 @@ namespace WELTETIX.Transcode
     UnknownMediaType,
     UnsupportedDestinationFormat,
     Canceled,
+    GENERAL_ERROR = Failed,
   }
 }

@@ -9,6 +9,7 @@ namespace WELTETIX.Transcode
 		StartingUp,
 		Running,
 		ShuttingDown,
-		Down
+		Down,
+		AutoShutdown
 	}
 } //namespace WELTETIX.Transcode

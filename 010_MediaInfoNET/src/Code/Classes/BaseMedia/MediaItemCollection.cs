@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.ComponentModel;
+using System.Linq;
 using WELTETIX.Misc.Util;
 
 namespace WELTETIX.BaseMedia
@@ -258,6 +259,16 @@ namespace WELTETIX.BaseMedia
         #region ITypedList Implementation
 
         PropertyDescriptorCollection m_PropertyDescriptors;
+
+        // The descriptors (by name) every list holds.
+        protected static IList Intersect(IList[] lists)
+        {
+            if (lists.Length == 0) return null;
+            ArrayList res = new ArrayList(lists[0]);
+            foreach (IList l in lists)
+                res = new ArrayList(res.ToArray().Where(d => l.Cast<PropertyDescriptor>().Any(o => o.Name == ((PropertyDescriptor)d).Name)).ToArray());
+            return res;
+        }
 
         public virtual PropertyDescriptorCollection GetItemProperties(PropertyDescriptor[] listAccessors)
         {

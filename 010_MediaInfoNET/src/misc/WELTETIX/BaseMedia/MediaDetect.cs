@@ -34,7 +34,7 @@ namespace WELTETIX.BaseMedia
 		//*****************************************************************
 		//	CreateMediaItemFromFile
 		//*****************************************************************
-		public static IPMediaItem CreateMediaItemFromFile(string filename, IPMediaItemFactory factory)
+		public static IPMediaItem CreateMediaItemFromFile(string filename, IPMediaItemFactory factory = null)
 		{
 			IMediaImporter detector = new MediaImporter()as IMediaImporter;
 			try
@@ -43,7 +43,7 @@ namespace WELTETIX.BaseMedia
 			}
 			finally
 			{
-				while(Marshal.ReleaseComObject(detector) > 0){}
+				while(Marshal.IsComObject(detector) && Marshal.ReleaseComObject(detector) > 0){}
 			}
 		}
 
@@ -61,7 +61,7 @@ namespace WELTETIX.BaseMedia
 			}
 			finally
 			{
-				while(Marshal.ReleaseComObject(detector) > 0){}
+				while(Marshal.IsComObject(detector) && Marshal.ReleaseComObject(detector) > 0){}
 			}
 		}
 

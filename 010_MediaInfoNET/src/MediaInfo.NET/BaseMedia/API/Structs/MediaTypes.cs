@@ -11,5 +11,6 @@ namespace WELTETIX.BaseMedia
 		Video		= 2,
 		Image		= 4,
 		All			= Audio | Video | Image,
+		None = Unknown, AUDIO = Audio, VIDEO = Video, IMAGE = Image, Book = Image,
 	}
 }

@@ -9,6 +9,7 @@ namespace WELTETIX.BaseMedia
 		UPnP,
 		Database,
 		DVD,
-		iTunes
+		iTunes,
+		Deterministic = File, FILE = File, TS, WMP9
 	}
 }
