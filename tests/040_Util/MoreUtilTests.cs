@@ -62,7 +62,7 @@ namespace Tests.Util
             using (var server = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
             {
                 int port = ((IPEndPoint)server.Client.LocalEndPoint).Port;
-                ThreadPool.QueueUserWorkItem(_ =>
+                new Thread(() =>
                 {
                     IPEndPoint from = null;
                     server.Receive(ref from);
@@ -71,9 +71,9 @@ namespace Tests.Util
                     ulong secs = (ulong)(DateTime.UtcNow.AddMinutes(5) - new DateTime(1900, 1, 1)).TotalSeconds;
                     for (int i = 0; i < 4; i++) answer[32 + i] = answer[40 + i] = (byte)(secs >> (24 - 8 * i));
                     server.Send(answer, answer.Length, from);
-                });
+                }) { IsBackground = true }.Start();
                 var client = new NTPClient();
-                Assert.True(client.Connect("127.0.0.1:" + port, 2000));
+                Assert.True(client.Connect("127.0.0.1:" + port, 10000));
                 Assert.InRange(client.LocalClockOffset, 298000.0, 301000.0);
             }
         }
