@@ -96,8 +96,7 @@ namespace WELTETIX.Misc.DirectShow.TBone
         {
             switch (codec)
             {
-                case "mp2": case "mp1": return MediaSubType.MPEG1AudioPayload;
-                case "mp3": return MediaSubType.MP3;
+                case "mp1": case "mp2": case "mp3": return MediaSubType.MPEG1AudioPayload;
                 case "aac": return MediaSubType.MPEG4_Audio;
                 case "ac3": return MediaSubType.DOLBY_AC3;
                 case "flac": return MediaSubType.FLAC;
@@ -115,7 +114,13 @@ namespace WELTETIX.Misc.DirectShow.TBone
             return codec.StartsWith("pcm_") ? MediaSubType.PCM : Guid.Empty;
         }
 
-        static int FourCC(string s) { return s.Length == 4 ? BitConverter.ToInt32(Encoding.ASCII.GetBytes(s), 0) : 0; }
+        // The engine reports a FOURCC in reversed byte order (DIVX as XVID, MP43 as 34PM); MPEG-4 video in MP4 as MPG4.
+        static int FourCC(string s)
+        {
+            byte[] b = Encoding.ASCII.GetBytes(s == "MP4V" ? "MPG4" : s);
+            Array.Reverse(b);
+            return b.Length == 4 ? BitConverter.ToInt32(b, 0) : 0;
+        }
 
         // The media type of stream i (an image's single picture when major is MediaType.Image).
         internal static AMMediaType StreamType(Dictionary<string, string> d, int i, Guid major)
@@ -151,7 +156,7 @@ namespace WELTETIX.Misc.DirectShow.TBone
             else if (Get(d, p + "codec_type") == "audio")
             {
                 Mpeg1WaveFormat m = new Mpeg1WaveFormat();
-                m.wfx.wFormatTag = (ushort)(codec == "mp2" || codec == "mp1" ? 0x50 : codec == "mp3" ? 0x55 : codec.StartsWith("pcm_") ? 1 : codec == "aac" ? 0xFF : 0);
+                m.wfx.wFormatTag = (ushort)(codec == "mp1" || codec == "mp2" || codec == "mp3" ? 0x50 : codec.StartsWith("pcm_") ? 1 : codec == "aac" ? 0xFF : 0);
                 m.wfx.nChannels = (ushort)Num(d, p + "channels");
                 m.wfx.nSamplesPerSec = (uint)Num(d, p + "sample_rate");
                 m.wfx.wBitsPerSample = (ushort)(Num(d, p + "bits_per_sample") > 0 ? Num(d, p + "bits_per_sample") : Num(d, p + "bits_per_raw_sample") > 0 ? Num(d, p + "bits_per_raw_sample") : 16);

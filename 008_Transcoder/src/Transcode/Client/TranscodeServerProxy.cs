@@ -141,7 +141,7 @@ namespace WELTETIX.Transcode
 		#endregion
 
 		#region ITranscoder
-		public void AddJob(ITranscodeJob Job, TranscodeJobAddMode Mode)
+		public void AddJob(ITranscodeJob Job, TranscodeJobAddMode Mode = TranscodeJobAddMode.Append)
 		{
 			ConnectServer();
 			((ITranscoder)m_Server).AddJob(Job, Mode);

@@ -1,0 +1,133 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using WELTETIX.BaseMedia;
+using WELTETIX.Mobile;
+using WELTETIX.Transcode;
+using Tests.MediaInfoNET;
+using Tests.TranscodeChecker3;
+using Xunit;
+
+namespace Tests.Transcoder
+{
+    public static class Jobs
+    {
+        // A job converting a 16:9 H.264 clip for the PSP (its MPEG-4 4:3 profile).
+        public static ITranscodeJob PspJob(string dir, out CompressionProfile profile)
+        {
+            profile = ProfileStore.Manager.GetCompressionProfiles(DeviceGroupIDs.SonyPSP + ".VIDEO.MPEG4OLDFW")[0];
+            ITranscodeJob job = TranscodeJobFactory.CreateJob();
+            job.DisplayText = "Convert clip";
+            job.RememberJob = true;
+            job.Parameters.Add(TranscodeJobParams.SourcePath, Clips.Video(dir));
+            job.Parameters.Add(TranscodeJobParams.DestinationPath, Path.Combine(dir, "out", "clip.mp4"));
+            job.Parameters.Add(TranscodeJobParams.MediaType, MediaTypes.Video);
+            job.Parameters.Add(TranscodeJobParams.CompressionProfile, profile);
+            job.Parameters.Add(TranscodeJobParams.Title, "Clip");
+            return job;
+        }
+
+        public static ITranscodeJob WaitFinished(ITranscoder t)
+        {
+            for (int i = 0; i < 600; i++, Thread.Sleep(100))
+            {
+                ITranscodeJob[] done = t.GetFinishedJobs(Guid.Empty, true, true);
+                if (done.Length > 0) return done[0];
+            }
+            throw new TimeoutException("no finished job");
+        }
+
+        // The converted file is what the PSP plays natively.
+        public static void AssertPspFile(string path)
+        {
+            var item = (VideoItem)MediaDetect.CreateMediaItemFromFile(path);
+            Assert.Equal(320, item.vWidth);
+            Assert.Equal(240, item.vHeight);
+            Assert.True(TranscodeCheckerHelper.GetDeviceTranscodeChecker().Single(c => c.GroupID == DeviceGroupIDs.SonyPSP).IsSupported(item));
+        }
+    }
+
+    public class TranscoderTests
+    {
+        [Fact]
+        public void RunsAQueuedJobAndKeepsStatistics()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "tr" + Guid.NewGuid().ToString("N"));
+            CompressionProfile profile;
+            ITranscodeJob job = Jobs.PspJob(dir, out profile);
+            int changes = 0;
+            using (var transcoder = new WELTETIX.Transcode.Transcoder(dir))
+            {
+                transcoder.FinishedJobsChanged += delegate { changes++; };
+                transcoder.AddJob(job, TranscodeJobAddMode.Append);
+                ITranscodeJob done = Jobs.WaitFinished(transcoder);
+                Assert.Equal(job.ID, done.ID);
+                Assert.Equal(ErrorCode.OK, done.Result);
+                Assert.Equal(1, changes);
+                Jobs.AssertPspFile(Path.Combine(dir, "out", "clip.mp4"));
+
+                TimeSpan time;
+                long size;
+                Assert.True(transcoder.GetStatistics((string)job.Parameters[TranscodeJobParams.SourcePath], profile.ID, out time, out size));
+                Assert.True(size > 0 && time > TimeSpan.Zero, size + " " + time);
+            }
+            Assert.True(File.Exists(Path.Combine(dir, "TranscoderStatistics.data")));
+            Directory.Delete(dir, true);
+        }
+    }
+}
+
+namespace Tests.Transcoder
+{
+    public class TranscodeServerTests
+    {
+        // The running server's process, from the signal file TranscodeServer3 writes when it serves (not on Windows).
+        static System.Diagnostics.Process Server()
+        {
+            string signal = Path.Combine(Path.GetTempPath(), "WELTETIX.TransportServer.Event." + Environment.UserName);
+            return System.Diagnostics.Process.GetProcessById(int.Parse(File.ReadAllText(signal)));
+        }
+
+        [Fact]
+        public void ProxyRunsAJobOnTheServer()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "ts" + Guid.NewGuid().ToString("N"));
+            CompressionProfile profile;
+            ITranscodeJob job = Jobs.PspJob(dir, out profile);
+            int finished = 0;
+            using (var proxy = new TranscodeServerProxy(dir))
+            {
+                proxy.FinishedJobsChanged += delegate { finished++; };
+                proxy.AddJob(job);
+                ITranscodeJob done = Jobs.WaitFinished(proxy);
+                Assert.Equal(ErrorCode.OK, done.Result);
+                Jobs.AssertPspFile(Path.Combine(dir, "out", "clip.mp4"));
+                Assert.Equal(1, finished);
+                // the server keeps its profiles and statistics in the settings directory the proxy gave it
+                Assert.True(File.Exists(Path.Combine(dir, "CompressionProfileManager3.data")));
+                Assert.True(File.Exists(Path.Combine(dir, "TranscoderStatistics.data")));
+
+                var server = Server();
+                proxy.Shutdown();
+                Assert.True(server.WaitForExit(20000));
+            }
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void ServerShutsDownWhenIdle()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "ts" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            using (var proxy = new TranscodeServerProxy(dir))
+            {
+                Assert.Equal(TimeSpan.FromMinutes(1), proxy.GetParameter("AutoshutdownTimespan"));
+                var server = Server();
+                proxy.SetParameter("AutoshutdownTimespan", TimeSpan.FromSeconds(1));
+                Assert.True(server.WaitForExit(20000));
+            }
+            Directory.Delete(dir, true);
+        }
+    }
+}
