@@ -414,7 +414,9 @@ namespace WELTETIX
 			ErrorNotInitialized = 46,
 			ErrorNoDataKey = 47,
 			ErrorNoDataString = 48,
-			ErrorNotRegistered = 50
+			ErrorNotRegistered = 50,
+			Remind = FullExpires, Expired = FullExpired, RemindExpired = DemoPermanent, Demo = DemoExpires,
+			UndefinedError = ErrorUnknown, AddFeatureFailure = ErrorFeatureNotFound, RegistrationFailed = ErrorNotRegistered
 		}
 
 		public enum UnlockTypes : int

@@ -17,9 +17,11 @@ namespace WELTETIX.TV.Licensing
 {
     public class LicensingManager : ILicensing, INotifyPropertyChanged
     {
-        private const string updateServerHost = "www.update-server.example";
-        private const string patchFilesBaseUrl = "http://www.update-server.example/Portals/updates/WebUpdaterFiles/";
-        private const string registerProfileUrl = "http://registration.update-server.example/updateprofile.aspx";
+        // app setting "UpdateServer" (host or host:port) stands for both servers, e.g. a stand-in on this machine
+        private static readonly string updateServer = System.Configuration.ConfigurationManager.AppSettings["UpdateServer"];
+        private static readonly string updateServerHost = updateServer ?? "www.update-server.example";
+        private static readonly string patchFilesBaseUrl = "http://" + updateServerHost + "/Portals/updates/WebUpdaterFiles/";
+        private static readonly string registerProfileUrl = "http://" + (updateServer ?? "registration.update-server.example") + "/updateprofile.aspx";
 
         private const int LastStatusResultCode = 10;
         private const int NoPatchFileResultCode = 16;
@@ -162,8 +164,9 @@ namespace WELTETIX.TV.Licensing
 
         public bool CheckForConnectionToUpdateServer()
         {
-            string host = updateServerHost;
-            int port = 80;
+            Uri server = new Uri("http://" + updateServerHost);
+            string host = server.Host;
+            int port = server.Port;
             int timeout = 2000;
 
             bool connected = false;
@@ -398,6 +401,8 @@ namespace WELTETIX.TV.Licensing
 
         private int DoUpdateProfile()
         {
+            if (m_ProductIds.Count == 0)
+                return (int)Pixie.ResultCodes.ErrorNoProductID;
             string paramExt = string.Format("{0}={1},{2}={3}",
                 Pixie.PRM_PRODUCTID, m_ProductIds[0],
                 Pixie.PRM_URL, registerProfileUrl);
@@ -408,6 +413,8 @@ namespace WELTETIX.TV.Licensing
 
         private int DoEnterActivationKeys()
         {
+            if (m_ProductIds.Count == 0)
+                return (int)Pixie.ResultCodes.ErrorNoProductID;
             string language = m_Pixie.GetLanguageId(Translator.Global.CurrentCulture);
             string paramExt = string.Format("{0}={1},{2}={3}",
                 Pixie.PRM_PRODUCTID, m_ProductIds[0],
@@ -440,7 +447,7 @@ namespace WELTETIX.TV.Licensing
         private ActivationType GetActivationType(Features feature, out int bestProductId)
         {
             bestProductId = -1;
-            if (!m_FeatureInfos.ContainsKey(feature))
+            if (!m_FeatureInfos.ContainsKey(feature) || m_ProductIds.Count == 0)
             {
                 return ActivationType.NOT_ACTIVATED;
             }
