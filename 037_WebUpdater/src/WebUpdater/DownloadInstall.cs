@@ -140,6 +140,7 @@ namespace WebUpdater
 
         public static ulong GetDiskFreeSpace(string path)
         {
+            if (System.IO.Path.DirectorySeparatorChar == '/') return (ulong)new System.IO.DriveInfo(path).AvailableFreeSpace;
             int SectorsPerCluster, BytesPerSector, NumberOfFreeClusters, TotalNumberOfClusters;
             if (WELTETIX.Misc.IO.FileSystemHelper.GetDiskFreeSpace(path, out SectorsPerCluster, out BytesPerSector, out NumberOfFreeClusters, out TotalNumberOfClusters))
                 return (ulong)NumberOfFreeClusters * (ulong)BytesPerSector * (ulong)SectorsPerCluster;
@@ -164,7 +165,7 @@ namespace WebUpdater
                 else
                     safeFilename = System.IO.Path.Combine(System.IO.Path.GetTempPath(), safeFilename);
 
-                _freeSpace = (int)((decimal)GetDiskFreeSpace(safeFilename.Substring(0, 3))/(decimal)1024/(decimal)1024);
+                _freeSpace = (int)((decimal)GetDiskFreeSpace(System.IO.Path.GetPathRoot(safeFilename))/(decimal)1024/(decimal)1024);
             }
             return safeFilename;
         }
@@ -394,7 +395,6 @@ namespace WebUpdater
                 { 
                     WebUpdaterController.SetFeatureUpdateState(key, UpdateStates.STATUS_INSTALLED);
                 }
-                System.Windows.Forms.Application.Exit();
 
                 labelDownLoadAction.Text = string.Format(((ITranslate)Translator.Global).Localize("WAIT_UPDATE"), _patchInstallName);
                 Refresh();
@@ -411,6 +411,7 @@ namespace WebUpdater
         {
             try
             {
+                if (proc.HasExited) return false;
                 System.Diagnostics.Process[] pa = System.Diagnostics.Process.GetProcessesByName(proc.ProcessName);
                 if (pa.Length == 0)
                 {
@@ -637,6 +638,7 @@ namespace WebUpdater
         private void WebUpdateWizardPage_Load(object sender, System.EventArgs e)
         {
             Cursor.Current = Cursors.Default;
+            OnActivated(e); // without a window manager (Xvfb) the form is never activated
         }
 
         private void btnDownLoad_Click(object sender, System.EventArgs e)
@@ -667,6 +669,7 @@ namespace WebUpdater
                     CancelButtonEnabled = NextButtonEnabled = BackButtonEnabled = true;
                     page.FooterTextForPage(((ITranslate)Translator.Global).Localize("INSTALL_COMPLETE_NEXT"));
                     bPatchComplete = false;
+                    bComplete = true;
                     btnDownLoad.Text = ((ITranslate)Translator.Global).Localize("btnDownload.Text");
                     _waitTimer.Stop();
                 }

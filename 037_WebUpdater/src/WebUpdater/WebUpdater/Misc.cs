@@ -43,6 +43,7 @@ namespace WebUpdater
 	public enum ErrorCodes
 	{
 		ERR_NOERROR = 0,
+		NoError = ERR_NOERROR,
 		ERR_NOT_CONNECTED = 1,
 		ERR_FILE_NOT_FOUND = 2,
 		ERR_DISC_FULL = 3
@@ -204,7 +205,7 @@ namespace WebUpdater
 			get
 			{
 				int Desc;
-				bool Status = InternetGetConnectedState(out Desc, 0);
+				bool Status = System.IO.Path.DirectorySeparatorChar == '\\' ? InternetGetConnectedState(out Desc, 0) : System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable();
 				if (Status == true)
 				{
 					return WebUpdaterState.ST_INTRO;

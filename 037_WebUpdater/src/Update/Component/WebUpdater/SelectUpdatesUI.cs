@@ -205,6 +205,7 @@ namespace WebUpdater
         private void WebUpdateWizardPage_Load(object sender, EventArgs e)
         {
             Cursor.Current = Cursors.Default;
+            OnActivated(e); // without a window manager (Xvfb) the form is never activated
         }
 
 

@@ -118,6 +118,7 @@ namespace WebUpdater
             if (!GetUpdateFile())
             {
                 Console.WriteLine("could not retrieve the file from the WEB site");
+                _lastError = ErrorCodes.ERR_FILE_NOT_FOUND;
                 return false;
             }
             ParseUpdateFile parser = new ParseUpdateFile();
@@ -388,7 +389,7 @@ namespace WebUpdater
                 //look for this element
                 foreach (UpdateTask task in UpdateList)
                 {
-                    if (task.TaskFile == lvi.FileName && task.TaskName == lvi.Text)
+                    if (task.TaskFile == lvi.FileName && TranslateTitle(task.TaskName) == lvi.Text)
                     {
                         task.Enabled = lvi.Checked;
                         noCheck |= lvi.Checked;
@@ -414,6 +415,7 @@ namespace WebUpdater
                     MessageBox.Show(localized, caption);
                     return WebUpdaterState.ST_ERROR;
                 }
+                return WebUpdaterState.NO_UPDATES;
             }
             WebUpdaterInfoPage wup = new WebUpdaterInfoPage();
             wup.TextForButton = Translator.Global.Localize("btnNext.Text");
@@ -452,7 +454,7 @@ namespace WebUpdater
             wup.EnbableCheckbox(false);
             if (completed)
             {
-                wup.ExplanationTextForPage = stateMessage_;
+                wup.ExplanationTextForPage = Translator.Global.Localize("WIZARD_DONE"); // stateMessage_ was localized before the table was loaded
                 wup.TextForHeader = Translator.Global.Localize("WIZARD_COMPLETED_TITLE");
                 wup.Text = Translator.Global.Localize("WIZARD_COMPLETED_TITLE");
             }
