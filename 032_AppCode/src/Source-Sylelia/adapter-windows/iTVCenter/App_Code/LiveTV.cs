@@ -152,7 +152,7 @@ namespace iTVCenter
                     int channelcount = Math.Min(channels.Count, c_MaxChannels);
                     string urilogologo = string.Format("{0}?{1}={2}&{3}=", 
                         TvUriPath.Resource,
-                        TvUriPath.ParamType, (int)TvResourceType.ChannelLogoFile,
+                        TvUriPath.ParamType, (int)TvResource.ChannelLogo,
                         TvUriPath.ParamName );
 
                     DateTime now = DateTime.UtcNow;
