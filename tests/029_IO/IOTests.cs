@@ -75,6 +75,25 @@ namespace Tests.IO
         }
 
         [Fact]
+        public void RemoteAccessTellsLanFromInternetAddresses()
+        {
+            Assert.True(IPHelper.IsLocalhost("127.0.0.1"));
+            Assert.False(IPHelper.IsLocalhost("192.168.1.20"));
+            foreach (string lan in new[] { "10.1.2.3", "172.16.0.1", "172.31.255.1", "192.168.1.20", "::1", "fd00::2" })
+                Assert.True(IPHelper.IsPrivateIp(lan), lan);
+            foreach (string wan in new[] { "172.32.0.1", "8.8.8.8", "2001:db8::1", "", null })
+                Assert.False(IPHelper.IsPrivateIp(wan), wan);
+        }
+
+        [Fact]
+        public void UpdateStateKeysAreCrcCcitt()
+        {
+            var calc = new CRCCalc();
+            calc.Init(CRCCalc.CRCCode.CRC_CCITT);
+            Assert.Equal(0x29B1UL, calc.crctablefast(Encoding.ASCII.GetBytes("123456789")));
+        }
+
+        [Fact]
         public void ValidateFilenameReplacesForbiddenCharacters()
         {
             Assert.Equal("News_ 20_15 _Sport_", FileHelper.ValidateFilename("News: 20/15 <Sport>", "_"));
