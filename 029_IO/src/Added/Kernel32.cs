@@ -196,10 +196,7 @@ namespace WELTETIX.Misc.IO
             public Semaphore(string name)
             {
                 lock (s_Locks)
-                {
-                    if (name == null) { Lock = new object(); return; }
-                    if (!s_Locks.TryGetValue(name, out Lock)) s_Locks[name] = Lock = new object();
-                }
+                    if (!s_Locks.TryGetValue(name ?? "", out Lock)) s_Locks[name ?? ""] = Lock = new object();
             }
         }
 
