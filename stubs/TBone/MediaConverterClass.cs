@@ -90,6 +90,7 @@ namespace WELTETIX.Misc.DirectShow.TBone
             return m_Params.TryGetValue((int)id, out v) ? string.Format(Inv, " {0} {1}", option, Convert.ToDouble(v, Inv) * scale) : "";
         }
 
+        // The engine keeps the source's display aspect: a picture of another aspect is letterboxed (or pillarboxed).
         string Arguments()
         {
             StringBuilder a = new StringBuilder("-v error -y -nostdin -progress pipe:1 -nostats");
@@ -98,7 +99,7 @@ namespace WELTETIX.Misc.DirectShow.TBone
             a.Append(m_Codec);
             object w, h, title;
             if (m_Params.TryGetValue((int)AVParameters.TBONE_PARAM_WIDTH, out w) && m_Params.TryGetValue((int)AVParameters.TBONE_PARAM_HEIGHT, out h))
-                a.AppendFormat(Inv, " -s {0}x{1}", Convert.ToInt32(w, Inv), Convert.ToInt32(h, Inv));
+                a.AppendFormat(Inv, " -vf scale={0}:{1}:force_original_aspect_ratio=decrease,pad={0}:{1}:(ow-iw)/2:(oh-ih)/2", Convert.ToInt32(w, Inv), Convert.ToInt32(h, Inv));
             a.Append(Param(AVParameters.TBONE_PARAM_ASPECT_RATIO, "-aspect")).Append(Param(AVParameters.TBONE_PARAM_ENCODE_FPS, "-r", 0.001));
             a.Append(Param(AVParameters.TBONE_PARAM_VIDEO_BIT_RATE, "-b:v")).Append(Param(AVParameters.TBONE_PARAM_VIDEO_MAX_BIT_RATE, "-maxrate"));
             a.Append(Param(AVParameters.TBONE_PARAM_VIDEO_MAX_BIT_RATE, "-bufsize")).Append(Param(AVParameters.TBONE_PARAM_AUDIO_BIT_RATE, "-b:a"));

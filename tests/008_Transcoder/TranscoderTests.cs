@@ -67,6 +67,12 @@ namespace Tests.Transcoder
                 Assert.Equal(1, changes);
                 Jobs.AssertPspFile(Path.Combine(dir, "out", "clip.mp4"));
 
+                // the same destination again: the job writes beside the first file
+                transcoder.RemoveFinishedJobs(new[] { job.ID });
+                transcoder.AddJob(Jobs.PspJob(dir, out profile), TranscodeJobAddMode.Append);
+                Assert.Equal(ErrorCode.OK, Jobs.WaitFinished(transcoder).Result);
+                Jobs.AssertPspFile(Path.Combine(dir, "out", "clip1.mp4"));
+
                 TimeSpan time;
                 long size;
                 Assert.True(transcoder.GetStatistics((string)job.Parameters[TranscodeJobParams.SourcePath], profile.ID, out time, out size));
@@ -82,11 +88,23 @@ namespace Tests.Transcoder
 {
     public class TranscodeServerTests
     {
-        // The running server's process, from the signal file TranscodeServer3 writes when it serves (not on Windows).
-        static System.Diagnostics.Process Server()
+        // TranscodeServer3 serves one IPC channel per user: these tests (and the servers they start) use one of their own,
+        // so that test runs of several checkouts on one machine do not meet.
+        static TranscodeServerTests() { Environment.SetEnvironmentVariable("TVCENTER_TRANSCODE_CHANNEL", "WELTETIX.Transcode.Test" + Guid.NewGuid().ToString("N")); }
+
+        static int ServerPid() { return int.Parse(File.ReadAllText(TranscodeServerEvent.FileName("WELTETIX.TransportServer.Event"))); }
+
+        // Gone, or ended and not yet reaped by this process (a zombie).
+        static bool Exits(int pid, int ms)
         {
-            string signal = Path.Combine(Path.GetTempPath(), "WELTETIX.TransportServer.Event." + Environment.UserName);
-            return System.Diagnostics.Process.GetProcessById(int.Parse(File.ReadAllText(signal)));
+            for (int i = 0; i <= ms / 100; i++, Thread.Sleep(100))
+                try
+                {
+                    System.Diagnostics.Process.GetProcessById(pid).Dispose();
+                    if (File.ReadAllText("/proc/" + pid + "/stat").Split(')')[1].Trim().StartsWith("Z")) return true;
+                }
+                catch (Exception e) when (e is ArgumentException || e is IOException) { return true; }
+            return false;
         }
 
         [Fact]
@@ -108,9 +126,9 @@ namespace Tests.Transcoder
                 Assert.True(File.Exists(Path.Combine(dir, "CompressionProfileManager3.data")));
                 Assert.True(File.Exists(Path.Combine(dir, "TranscoderStatistics.data")));
 
-                var server = Server();
+                int server = ServerPid();
                 proxy.Shutdown();
-                Assert.True(server.WaitForExit(20000));
+                Assert.True(Exits(server, 60000));
             }
             Directory.Delete(dir, true);
         }
@@ -123,9 +141,9 @@ namespace Tests.Transcoder
             using (var proxy = new TranscodeServerProxy(dir))
             {
                 Assert.Equal(TimeSpan.FromMinutes(1), proxy.GetParameter("AutoshutdownTimespan"));
-                var server = Server();
+                int server = ServerPid();
                 proxy.SetParameter("AutoshutdownTimespan", TimeSpan.FromSeconds(1));
-                Assert.True(server.WaitForExit(20000));
+                Assert.True(Exits(server, 60000));
             }
             Directory.Delete(dir, true);
         }

@@ -102,6 +102,7 @@ namespace WELTETIX.Transcode
             }
         }
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         private void ScheduleShutdown()
         {
             PTrace.D1("ScheduleShutdown");
@@ -149,6 +150,7 @@ namespace WELTETIX.Transcode
             PTrace.D1("ShutdownThread done");
         }
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         private void StopShutdownThread()
         {
             if (m_ShutdownThread != null)

@@ -221,7 +221,7 @@ namespace WELTETIX.Transcode {
         do {
           nFileExistsIndex++;
           sNewDestinationPath =
-            Path.GetDirectoryName(destinationPath) + "\\" +
+            Path.GetDirectoryName(destinationPath) + Path.DirectorySeparatorChar +
             Path.GetFileNameWithoutExtension(destinationPath) + nFileExistsIndex.ToString() + Path.GetExtension(destinationPath);
         } while(System.IO.File.Exists(sNewDestinationPath));
         destinationPath = sNewDestinationPath;

@@ -7,8 +7,9 @@ namespace WELTETIX.Transcode
 {
     /// <summary>
     /// The "server is running" signal between TranscodeServerProxy and TranscodeServer3: a named manual-reset event
-    /// on Windows; elsewhere (Mono shares no named handles across processes) a file in the temp directory holding the
-    /// server's process id, set by the server, polled by the proxy and removed when the server closes it.
+    /// on Windows; elsewhere (Mono shares no named handles across processes) a file in the temp directory (named after
+    /// the event and the IPC channel) holding the server's process id, set by the server, polled by the proxy and
+    /// removed when the server closes it.
     /// </summary>
     public class TranscodeServerEvent
     {
@@ -22,7 +23,7 @@ namespace WELTETIX.Transcode
             if (Environment.OSVersion.Platform == PlatformID.Win32NT)
                 m_Handle = new EventWaitHandle(initialState, mode, name, out created);
             else
-                m_File = Path.Combine(Path.GetTempPath(), name + "." + Environment.UserName);
+                m_File = FileName(name);
         }
 
         public TranscodeServerEvent(bool initialState, EventResetMode mode, string name, out bool createdNew)
@@ -31,10 +32,13 @@ namespace WELTETIX.Transcode
                 m_Handle = new EventWaitHandle(initialState, mode, name, out createdNew);
             else
             {
-                m_File = Path.Combine(Path.GetTempPath(), name + "." + Environment.UserName);
+                m_File = FileName(name);
                 createdNew = !IsSet;
             }
         }
+
+        // One signal per user and IPC channel.
+        public static string FileName(string name) { return Path.Combine(Path.GetTempPath(), name + "." + TranscodeServerHelper.ChannelName + "." + Environment.UserName); }
 
         // Set by a server process that is still alive.
         bool IsSet

@@ -13,7 +13,7 @@ namespace WELTETIX.Transcode
 	{
 		#region Variables
 		// channel configuration info for TranscodeServer, must be equal on client (gui) and server (service)
-		public static readonly string ChannelName = "WELTETIX.Transcode";
+		public static readonly string ChannelName = System.Environment.GetEnvironmentVariable("TVCENTER_TRANSCODE_CHANNEL") ?? "WELTETIX.Transcode";
 		public static readonly string ServiceName = "TranscodeServer.rem";
 		public static readonly string ServiceUrl  = string.Format("ipc://{0}/{1}", ChannelName, ServiceName);
 		#endregion
