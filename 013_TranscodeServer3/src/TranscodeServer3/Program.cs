@@ -60,6 +60,8 @@ namespace WELTETIX.Transcode
 
                 // Register WellKnownServiceType
                 RemotingConfiguration.RegisterWellKnownServiceType(typeof(TranscodeServer), TranscodeServerHelper.ServiceName, WellKnownObjectMode.Singleton);
+                // create the singleton now, so that a server no client calls still shuts down when idle
+                ((ITranscodeServer)Activator.GetObject(typeof(ITranscodeServer), TranscodeServerHelper.ServiceUrl)).GetParameterInfos();
 
                 // For an unknown reason the servise does not end on reboot...
                 SystemEvents.SessionEnding += new SessionEndingEventHandler(OnSystemEvents_SessionEnding);
