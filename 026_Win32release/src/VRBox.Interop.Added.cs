@@ -36,8 +36,9 @@ namespace CODEC.VRBox
         void get_strParam([In] int command, [Out, MarshalAs(UnmanagedType.LPStr)] string str, [In, Out] ref uint pSize);
     }
 
+    // Internal: the same interface is Interop.TaldeVel's, which callers that import both namespaces mean.
     [ComImport, Guid("43A3F45C-1930-43FA-8499-41620B75D8FF"), TypeLibType((short)0x10c0)]
-    public interface IGetSetParamDisp
+    internal interface IGetSetParamDisp
     {
         [DispId(1)] void SetLongParam([In] int id, [In] int val);
         [DispId(2)] void GetLongParam([In] int id, [In, Out] ref int val);

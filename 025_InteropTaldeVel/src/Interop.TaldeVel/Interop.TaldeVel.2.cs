@@ -210,6 +210,18 @@ namespace Interop.TaldeVel {
         propMediaStreamSubtitlePage = 12324,
         
         propMediaStreamAncillaryPage = 12325,
+        propMediaStreamControlCommand = 12336,
+        propMediaStreamStreamMode = 12337,
+        propMediaStreamBlockCollect = 12338,
+        propMediaStreamNotMuxed = 12339,
+        propMediaStreamComponentTag = 12340,
+        propMediaStreamEventPid = 12341,
+        propMediaStreamTeletextValid = 12342,
+        propMediaStreamObject = 12343,
+        // Names callers use.
+        MEDIA_SUPER_TYPE = propMediaStreamType, MEDIA_FORMAT_TYPE = propMediaStreamStreamType, PID = propMediaStreamPid, LANGUAGE_TYPE = propMediaStreamLanguageCode,
+        CONTROL_COMMAND = propMediaStreamControlCommand, STREAM_MODE = propMediaStreamStreamMode, BLOCK_COLLECT = propMediaStreamBlockCollect, NOT_MUXED = propMediaStreamNotMuxed,
+        COMPONENT_TAG = propMediaStreamComponentTag, EVENT_PID = propMediaStreamEventPid, IS_TELETEXT_VALID = propMediaStreamTeletextValid, MEDIA_STREAM_OBJECT = propMediaStreamObject,
     }
     
     public enum _MediaStreamType {
@@ -237,6 +249,19 @@ namespace Interop.TaldeVel {
         mediaDvbClosedCaption = 17,
         
         mediaEAc3Audio = 18,
+        mediaLpcmAudio = 19,
+        mediaDtsHdAudio = 20,
+        mediaMpeg1Video = 21,
+        mediaBbcTeletext = 22,
+        mediaBitmapSubtitle = 23,
+        mediaMpeg1Audio = 24,
+        // Names callers use.
+        StreamTypeVideoMpeg1 = mediaMpeg1Video, StreamTypeVideoMpeg2 = mediaMpeg2Video, StreamTypeVideoMpeg4 = mediaMpeg4Video, StreamTypeVideoH264 = mediaMpeg4AvcVideo,
+        StreamTypeAudioMpeg = mediaMpeg2Audio, eMediaStreamTypeAudioMpegL2 = mediaMpeg2Audio, eMediaStreamTypeAudioMpegL1 = mediaMpeg1Audio,
+        StreamTypeAudioAc3 = mediaAc3Audio, eMediaStreamTypeAudioAc31Dd = mediaAc3Audio, eMediaStreamTypeAudioAc31DdPlus = mediaEAc3Audio,
+        StreamTypeAudioLpcm = mediaLpcmAudio, StreamTypeAudioDtsHd = mediaDtsHdAudio,
+        StreamTypeTeletextEbu = mediaDvbTeletext, StreamTypeTeletextBbc = mediaBbcTeletext,
+        StreamTypeSubtitleDvb = mediaDvbSubtitle, StreamTypeSubtitleBitmap = mediaBitmapSubtitle,
     }
     
     public enum _ParametersProperty {
@@ -327,6 +352,28 @@ namespace Interop.TaldeVel {
         tunerDvbS2 = 7,
         
         tunerAtsc = 8,
+        tunerUnknown = -1,
+        tunerQam = 9,
+        tunerDvbT2 = 10,
+        tunerDvbC2 = 11,
+        tunerDigital = 12,
+        tunerVmr = 13,
+        tunerDv = 14,
+        tunerProfileS = 15,
+        // Names callers use.
+        TunerType_FMRadio = tunerAnalogRadio, TunerType_FM_Radio = tunerAnalogRadio, FMRadioTuner = tunerAnalogRadio, FmRadio = tunerAnalogRadio, TUNER_RADIO_ANALOG = tunerAnalogRadio,
+        TunerType_Analog = tunerAnalogTv, AnalogTvTuner = tunerAnalogTv, AnalogTv = tunerAnalogTv, TUNER_ANALOG = tunerAnalogTv, SVT_TR_ANALOG = tunerAnalogTv, tagAnalogTVCDDA = tunerAnalogTv, eAnalog = tunerAnalogTv,
+        TunerType_DvbC = tunerDvbC, TunerType_DVBC = tunerDvbC, DvbCTuner = tunerDvbC, DigitalCable = tunerDvbC, C = tunerDvbC, TUNER_DVB_C = tunerDvbC, TUNER_TYPE_DVBC = tunerDvbC, TUNER_TYPE_DVBC_PCLE = tunerDvbC, eCable = tunerDvbC,
+        TunerType_DVBH = tunerDvbH,
+        TunerType_DvbS = tunerDvbS, TunerType_DVBS = tunerDvbS, DvbsTuner = tunerDvbS, DigitalSatS = tunerDvbS, S = tunerDvbS, TUNER_DVB_S = tunerDvbS, eSatellite = tunerDvbS, tunerCable = tunerDvbS,
+        TunerType_DvbT = tunerDvbT, TunerType_DVBT = tunerDvbT, DvbtTuner = tunerDvbT, DigitalTvUnknown = tunerDvbT, T = tunerDvbT, TUNER_DVB_T = tunerDvbT, TUNER_TYPE_DVBT_NXT = tunerDvbT, TUNER_TYPE_DVBT_NXT_PCLE = tunerDvbT, TUNER_TYPE_DVBT_PCLE = tunerDvbT, eTerrestrial = tunerDvbT,
+        ePidOnly = tunerLnb,
+        DigitalSatS2 = tunerDvbS2, S2 = tunerDvbS2, TUNER_DVB_S2 = tunerDvbS2, TUNER_TYPE_DVBS2 = tunerDvbS2, eOpenCable = tunerDvbS2, tunerCableSymbol = tunerDvbS2,
+        TunerType_ATSC = tunerAtsc, AtscDvbTuner = tunerAtsc, DigitalTvAtsc = tunerAtsc, DigitalAustralia = tunerAtsc, TUNER_ATSC_TERR = tunerAtsc, TUNER_TYPE_ATSC_PCLE = tunerAtsc, eDigitalCable = tunerAtsc,
+        Unknown = tunerUnknown, _TUNERTYPE_UNKNOWN = tunerUnknown, TunerType_Auto = tunerUnknown,
+        DigitalTvQam = tunerQam, T2 = tunerDvbT2, C2 = tunerDvbC2,
+        TunerType_Digital = tunerDigital, UnifiedTuner = tunerDigital,
+        TunerType_VMR = tunerVmr, TunerType_DV = tunerDv, TunerType_ProfileS = tunerProfileS,
     }
     
     [StructLayout(LayoutKind.Explicit, Pack=4)]
@@ -355,6 +402,7 @@ namespace Interop.TaldeVel {
         itCable = 1,
         
         itAntenna = 2,
+        AnalogTvInput_Cable = itCable, AnalogTvInput_Aerial = itAntenna,
     }
     
     public enum tagAnalogVideoStandard {
@@ -406,6 +454,13 @@ namespace Interop.TaldeVel {
         AnalogVideoMask_MCE_PAL = 496,
         
         AnalogVideoMask_MCE_SECAM = 1044480,
+        // Names callers use.
+        NtscM = AnalogVideo_NTSC_M, NtscM_Japan = AnalogVideo_NTSC_M_J, Ntsc433 = AnalogVideo_NTSC_433, PalM = AnalogVideo_PAL_M, Pal60 = AnalogVideo_PAL_60,
+        KSAnalogVideoStandard_NTSC_M = AnalogVideo_NTSC_M, KSAnalogVideoStandard_NTSC_M_J = AnalogVideo_NTSC_M_J, KSAnalogVideoStandard_NTSC_433 = AnalogVideo_NTSC_433,
+        KSAnalogVideoStandard_525Lines = AnalogVideoMask_MCE_NTSC, KSAnalogVideoStandard_SECAM_Mask = AnalogVideoMask_MCE_SECAM,
+        KSAnalogVideoStandard_SECAM_B = AnalogVideo_SECAM_B, KSAnalogVideoStandard_SECAM_D = AnalogVideo_SECAM_D, KSAnalogVideoStandard_SECAM_G = AnalogVideo_SECAM_G,
+        KSAnalogVideoStandard_SECAM_H = AnalogVideo_SECAM_H, KSAnalogVideoStandard_SECAM_K = AnalogVideo_SECAM_K, KSAnalogVideoStandard_SECAM_K1 = AnalogVideo_SECAM_K1,
+        KSAnalogVideoStandard_SECAM_L = AnalogVideo_SECAM_L, KSAnalogVideoStandard_SECAM_L1 = AnalogVideo_SECAM_L1,
     }
     
     [StructLayout(LayoutKind.Sequential, Pack=4)]
@@ -425,6 +480,7 @@ namespace Interop.TaldeVel {
         capturerStopped = 2,
         
         capturerRunning = 3,
+        Run = capturerRunning,
     }
     
     public enum tagDescriptorTag {
@@ -532,5 +588,16 @@ namespace Interop.TaldeVel {
         tsCalibrationCoarse = 65537,
         
         tsCalibrationFine = 65538,
+        tsVideoOnly = 256,
+        tsVideoAudio = 257,
+        tsVideoAudioTeletext = 258,
+        tsMinorSdSubchannelFirst = 512,
+        tsMinorHdSubchannelFirst = 513,
+        tsMajorSubchannelFirst = 514,
+        // Names callers use.
+        CHANNEL_TUNE = tsExact,
+        TUNING_STRATEGY_VIDEO_ONLY = tsVideoOnly, TUNING_STRATEGY_VIDEO_AUDIO = tsVideoAudio, TUNING_STRATEGY_VIDEO_AUDIO_TELETEXT = tsVideoAudioTeletext,
+        TuningStrategy_Minor_SD_Subchannel_First = tsMinorSdSubchannelFirst, TuningStrategy_Minor_HD_Subchannel_First = tsMinorHdSubchannelFirst,
+        TuningStrategy_Major_Subchannel_First = tsMajorSubchannelFirst,
     }
 }

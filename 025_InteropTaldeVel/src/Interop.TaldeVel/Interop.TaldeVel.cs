@@ -22,7 +22,9 @@ namespace Interop.TaldeVel
         amptypeExternalAmplifier = 1,
         amptypeInternalAmplifier = 2,
         amptypeBothAmplifiers = 3,
-        amptypeInternalAuto = 4
+        amptypeInternalAuto = 4,
+        // Names callers use (as flags).
+        Amplifier = amptypeInternalAmplifier, AmplifierIsAutoMatic = amptypeInternalAuto, AntPower = amptypeExternalAmplifier
     }
 
     public enum _AntennaType
@@ -34,7 +36,23 @@ namespace Interop.TaldeVel
         anttypeCable = 4,
         anttypeFMRadio = 5,
         anttypeSatellite = 6,
-        anttypeAerialSystem = 7
+        anttypeAerialSystem = 7,
+        anttypeInvalid = -1,
+        anttypeCableVolks = 8,
+        anttypeDiseqcCable = 9,
+        anttypeSwitchDiseqc12DiseqcCable = 10,
+        anttypeSatelliteCascade = 11,
+        anttypeAll = 255,
+        // Names callers use.
+        AntennaType_None = anttypeUnknown, eAntennaTypeNone = anttypeUnknown, _AntennaDefaultType = anttypeUnknown,
+        Terrestrial = anttypeRoof, Air = anttypeRoof, _RoofAntenna = anttypeRoof,
+        UHFVHF = anttypeRoomActive, _RoomAntenna = anttypeRoomActive, _RoomSmallAntenna = anttypeRoomPassive,
+        Cable = anttypeCable, AntennaType_Cable = anttypeCable, _CableConnection = anttypeCable,
+        Satellite = anttypeSatellite, Satelite = anttypeSatellite, _SatelliteAntenna = anttypeSatellite, eAntennaTypeSatellite = anttypeSatellite,
+        ANTENNA_TYPE_SAT = anttypeSatellite, ANT_TYPE_SATELLITE = anttypeSatellite, ANT_DISEQC_LNB = anttypeSatellite, BDA_DVBS = anttypeSatellite,
+        _OtherAntenna = anttypeAerialSystem, invalid = anttypeInvalid, CableVolks = anttypeCableVolks,
+        AntennaType_DiseqcCable = anttypeDiseqcCable, AntennaType_Switch_Diseqc_1_2_DiseqcCable = anttypeSwitchDiseqc12DiseqcCable,
+        AntennaType_Satellite_Cascade = anttypeSatelliteCascade, AntennaType_AntennaAll = anttypeAll
     }
 
     public enum _ChannelListProperty
@@ -108,7 +126,18 @@ namespace Interop.TaldeVel
         propChannelMajorChannelNo = 9472,
         propChannelMinorChannelNo = 9473,
         propChannelSourceId = 9474,
-        propChannelTuneFrequencyOnly = 9728
+        propChannelTuneFrequencyOnly = 9728,
+        propChannelDbKey = 8200,
+        // Names callers use.
+        CHN_ID = propChannelId, CHN_DBKEY = propChannelDbKey, CHN_NAME = propChannelName, CHN_TUNER_TYPE = propChannelTunerType,
+        TUNING_FREQ = propChannelFrequency, TUNING_INFO_TELETEXT_CACHE = propChannelTeletextCache, STREAM_COLLECTION = propChannelMediaStreams,
+        SERVICE_ID = propChannelServiceId, ORIG_ID = propChannelOriginalNetworkId, TS_ID = propChannelTransportStreamId, SERVICE_TYPE = propChannelServiceType,
+        PMT_ID = propChannelPmtPid, PCR_ID = propChannelPcrPid, SCRAMBLED = propChannelScrambled, FEC_METHOD = propChannelOuterFecMethod, FEC_RATE = propChannelOuterFecRate,
+        MODULATION = propChannelModulation, SYMBOL_RATE = propChannelSymbolRate, BANDWIDTH = propChannelBandwidth, DVB_POLARISATION = propChannelPolarisation,
+        DVB_LNB = propChannelLnb, DVB_SAT_ID = propChannelSatellite, DVB_DISEQC_ID = propChannelLnbDiSEqCPosOpt, LNB_HI_FREQ = propChannelLnbHighFrequency,
+        LNB_LO_FREQ = propChannelLnbLowFrequency, LNB_SWITCH = propChannelLnbSwitchFrequency, VIDEO_STANDARD = propChannelVideoStandard, COUNTRYCODE = propChannelCountryCode,
+        SIGNAL_QUALITY = propChannelSignalQuality, SIGNAL_STRENGTH = propChannelSignalStrength, ATSC_CHANNEL_NUMBER = propChannelMajorChannelNo,
+        ATSC_PROGRAM_NUMBER = propChannelMinorChannelNo, SOURCE_ID = propChannelSourceId
     }
 
     public enum _ConnectorProperty
