@@ -81,6 +81,34 @@ namespace Tests.Transcoder
             Assert.True(File.Exists(Path.Combine(dir, "TranscoderStatistics.data")));
             Directory.Delete(dir, true);
         }
+
+        [Fact]
+        public void CancelledAndUnreadableJobsLeaveNoFile()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "tc" + Guid.NewGuid().ToString("N"));
+            CompressionProfile profile;
+            ITranscodeJob job = Jobs.PspJob(dir, out profile);
+            job.Parameters[TranscodeJobParams.SourcePath] = Clips.Make(dir, "long.mpg", "-f lavfi -i testsrc=duration=300:size=64x48:rate=25 -f lavfi -i sine=duration=300 -c:v mpeg2video -c:a mp2");
+            using (var transcoder = new WELTETIX.Transcode.Transcoder(dir))
+            {
+                transcoder.AddJob(job, TranscodeJobAddMode.Append);
+                double progress = 0;
+                TimeSpan elapsed, remaining;
+                for (int i = 0; i < 300 && progress == 0; i++, Thread.Sleep(100))
+                    transcoder.GetActiveJobStatistics(out progress, out elapsed, out remaining);
+                Assert.InRange(progress, 1e-9, 0.9);
+                transcoder.CancelActiveJob();
+                Assert.Equal(ErrorCode.Canceled, Jobs.WaitFinished(transcoder).Result);
+                Assert.False(File.Exists((string)job.Parameters[TranscodeJobParams.DestinationPath]));
+
+                transcoder.RemoveFinishedJobs(new[] { job.ID });
+                ITranscodeJob noise = Jobs.PspJob(dir, out profile);
+                File.WriteAllText((string)noise.Parameters[TranscodeJobParams.SourcePath], "not a clip");
+                transcoder.AddJob(noise, TranscodeJobAddMode.Append);
+                Assert.Equal(ErrorCode.Failed, Jobs.WaitFinished(transcoder).Result);
+            }
+            Directory.Delete(dir, true);
+        }
     }
 }
 
