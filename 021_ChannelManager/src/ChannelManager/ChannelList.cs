@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 
-using WELTETIX.Misc.Data;
 using WELTETIX.TV.Helper;
 using WELTETIX.TV.Events;
 using WELTETIX.QUASL;

@@ -6,19 +6,15 @@ using System.Globalization;
 using System.IO;
 
 using WELTETIX.Misc.Windows;
-using WELTETIX.Misc.SystemDev;
 using WELTETIX.Misc.Util;
 using WELTETIX.Misc.Media;
 using WELTETIX.Misc.IO;
-using WELTETIX.Misc.Text;
 using WELTETIX.QUASL;
 
 using Interop.TaldeVel;
 
 using WELTETIX.Translation;
-using WELTETIX.TV.Hardware;
 using WELTETIX.TV.Configuration;
-using WELTETIX.TV.Tuning;
 
 namespace WELTETIX.TV.Helper {
 	/// <summary>
@@ -391,7 +387,7 @@ namespace WELTETIX.TV.Helper {
 		private static void InitSatelliteInfos() {
 			var infoList = new List<SatelliteInfo>();
 			try {
-				string path = Path.Combine(InstallPath.PvrDir, @"TuningTables\DVBSTuner\Index.xml");
+				string path = Path.Combine(InstallPath.PvrDir, "TuningTables", "DVBSTuner", "Index.xml");
 				using (XmlReader doc = XmlReader.Create(path)) {
 					doc.MoveToContent();
 					if (doc.IsStartElement("DvbsSatellites")) {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using WELTETIX.TV.Hardware;
 
 namespace WELTETIX.TV.Helper {
     /// <summary>

@@ -2,7 +2,6 @@ using System;
 
 using WELTETIX.TV.Helper;
 using WELTETIX.QUASL;
-using WELTETIX.Misc.Data;
 
 namespace WELTETIX.TV.Channels
 {

@@ -269,10 +269,11 @@ namespace WELTETIX.TV.Helper
             }
 
             // Handle the TunerInfo attributes
-            foreach (_TunerType tunerType in Enum.GetValues(typeof(_TunerType)))
+            foreach (string name in Enum.GetNames(typeof(_TunerType)))
             {
-                a = Enum.GetName(typeof(_TunerType), tunerType).Substring(5);
-                a = reader.GetAttribute(a);
+                if (!name.StartsWith("tuner")) continue;   // the interop names; the others are aliases
+                _TunerType tunerType = (_TunerType)Enum.Parse(typeof(_TunerType), name);
+                a = reader.GetAttribute(name.Substring(5));
                 if (a != null)
                 {
                     countryInfo.TunerInfos[tunerType] = tunerInfos[a];
