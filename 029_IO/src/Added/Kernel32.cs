@@ -15,7 +15,7 @@ namespace WELTETIX.Misc.IO
     }
 
     /// <summary>kernel32 wrappers. The INI-file calls are done in managed code, so they work on every platform.</summary>
-    public static class Kernel32
+    public static partial class Kernel32
     {
         public const int GEOCLASS_NATION = 16;
         public const GeoType GEO_ISO2 = GeoType.GeoIso2;
@@ -30,9 +30,9 @@ namespace WELTETIX.Misc.IO
 
         [DllImport("kernel32.dll")] public static extern bool GetSystemPowerStatus(ref SYSTEM_POWER_STATUS status);
         [DllImport("kernel32.dll")] public static extern bool CloseHandle(uint handle);
-        [DllImport("kernel32.dll")] public static extern int GetUserGeoID(int geoClass);
-        [DllImport("kernel32.dll")] public static extern int GetGeoInfo(int geoId, GeoType geoType, IntPtr data, int size, int langId);
-        [DllImport("kernel32.dll")] public static extern int GetLocaleInfo(int locale, uint lcType, IntPtr data, int size);
+        [DllImport("kernel32.dll", EntryPoint = "GetUserGeoID")] static extern int GetUserGeoIDWin(int geoClass);
+        [DllImport("kernel32.dll", EntryPoint = "GetGeoInfo")] static extern int GetGeoInfoWin(int geoId, GeoType geoType, IntPtr data, int size, int langId);
+        [DllImport("kernel32.dll", EntryPoint = "GetLocaleInfo")] static extern int GetLocaleInfoWin(int locale, uint lcType, IntPtr data, int size);
         [DllImport("kernel32.dll", EntryPoint = "SetEndOfFile")] static extern bool SetEndOfFileWin(IntPtr handle);
         [DllImport("libc", EntryPoint = "lseek")] static extern long lseek(int fd, long offset, int whence);
         [DllImport("libc", EntryPoint = "ftruncate")] static extern int ftruncate(int fd, long length);
