@@ -45,12 +45,16 @@ namespace Tests.TvHelper
             Assert.Equal("de-DE", CountryHelper.Global.GetStreamLanguageName("ger"));
             Assert.Equal("English", CountryHelper.Global.GetStreamLanguageNameNative("eng"));
             Assert.Equal("fr", CountryHelper.Global.GetStreamLanguage("fra").TwoLetterISOLanguageName);
+            Assert.Equal(49, CountryHelper.GetCountryCode(0x0407));
+            Assert.Equal("Germany", CountryHelper.GetCountryName(0x0407));
         }
 
         [Fact]
-        public void SatelliteForARegionIsItsDefault()
+        public void SatelliteForARegionIsItsDefaultElseTheNearest()
         {
             Assert.Equal(282, AntennaHelper.GetDefaultSatelliteInfoForRegion(new RegionInfo("GB")).Value.Id);
+            Assert.Equal(130, AntennaHelper.GetNearestSatelliteInfoForRegion(new RegionInfo("IT")).Value.Id);
+            Assert.Equal(30, AntennaHelper.GetDefaultSatelliteInfoForRegion(new RegionInfo("PT")).Value.Id);
             Assert.Equal("Hot Bird", AntennaHelper.GetSatelliteInfoFromId(130).Value.DisplayName);
             Assert.Null(AntennaHelper.GetSatelliteInfoFromId(1));
         }
