@@ -78,6 +78,16 @@ namespace Tests.ChannelManagerTests
             cm.ChannelListChannelsAdd(list.Id, new[] { a, c }, 0);
             cm.ChannelListChannelsAdd(list.Id, new[] { b }, 1);
             Assert.Equal(new[] { "A", "B", "C" }, Names(cm.ChannelListGet(list.Id, typeof(ChannelList))));
+            var xml = new System.Text.StringBuilder();
+            using (var w = System.Xml.XmlWriter.Create(xml)) { ChannelListHelper.SerializeChannelList(w, cm.ChannelListGet(list.Id, typeof(ChannelList))); }
+            using (var r = System.Xml.XmlReader.Create(new StringReader(xml.ToString())))
+            {
+                r.MoveToContent();
+                IChannelList copy = ChannelListHelper.DeserializeChannelList(r);
+                Assert.Equal("Favourites", copy.DisplayName);
+                Assert.Equal(3, copy.Count);
+                Assert.Equal(((Channel)cm.ChannelGet(b, typeof(Channel))).Name, ((Channel)copy[1]).Name);
+            }
 
             cm.ChannelListChannelsMove(list.Id, new[] { 0 }, 2);
             Assert.Equal(new[] { "B", "C", "A" }, Names(cm.ChannelListGet(list.Id, typeof(ChannelList))));

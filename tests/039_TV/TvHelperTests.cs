@@ -29,6 +29,14 @@ namespace Tests.TvHelper
             Assert.Equal(12, major);
             Assert.Equal(3, minor);
             Assert.False(ChannelHelper.String2ChannelNo("x", out major, out minor));
+
+            var xml = new System.Text.StringBuilder();
+            using (var w = System.Xml.XmlWriter.Create(xml)) { ChannelHelper.SerializeDeviceChannel(w, t); }
+            using (var r = System.Xml.XmlReader.Create(new System.IO.StringReader(xml.ToString())))
+            {
+                Assert.True(ChannelHelper.IsSerializedDeviceChannel(r));
+                Assert.Equal(ChannelHelper.GetUniqueKey(t), ChannelHelper.GetUniqueKey(ChannelHelper.DeserializeDeviceChannel(r)));
+            }
         }
 
         [Fact]
