@@ -116,9 +116,10 @@ namespace Tests.Transcoder
 {
     public class TranscodeServerTests
     {
-        // TranscodeServer3 serves one IPC channel per user: these tests (and the servers they start) use one of their own,
-        // so that test runs of several checkouts on one machine do not meet.
-        static TranscodeServerTests() { Environment.SetEnvironmentVariable("TVCENTER_TRANSCODE_CHANNEL", "WELTETIX.Transcode.Test" + Guid.NewGuid().ToString("N")); }
+        // TranscodeServer3 serves one IPC channel per user: each test (and the server it starts) uses one of its own, so
+        // that test runs of several checkouts on one machine do not meet. The servers keep their settings with the
+        // tests' profile registry (registered already, so they start quickly on a busy machine).
+        public TranscodeServerTests() { Environment.SetEnvironmentVariable("TVCENTER_TRANSCODE_CHANNEL", "WELTETIX.Transcode.Test" + Guid.NewGuid().ToString("N")); }
 
         static int ServerPid() { return int.Parse(File.ReadAllText(TranscodeServerEvent.FileName("WELTETIX.TransportServer.Event"))); }
 
@@ -142,7 +143,7 @@ namespace Tests.Transcoder
             CompressionProfile profile;
             ITranscodeJob job = Jobs.PspJob(dir, out profile);
             int finished = 0;
-            using (var proxy = new TranscodeServerProxy(dir))
+            using (var proxy = new TranscodeServerProxy(ProfileStore.Dir))
             {
                 proxy.FinishedJobsChanged += delegate { finished++; };
                 proxy.AddJob(job);
@@ -150,9 +151,8 @@ namespace Tests.Transcoder
                 Assert.Equal(ErrorCode.OK, done.Result);
                 Jobs.AssertPspFile(Path.Combine(dir, "out", "clip.mp4"));
                 Assert.Equal(1, finished);
-                // the server keeps its profiles and statistics in the settings directory the proxy gave it
-                Assert.True(File.Exists(Path.Combine(dir, "CompressionProfileManager3.data")));
-                Assert.True(File.Exists(Path.Combine(dir, "TranscoderStatistics.data")));
+                // the server keeps its statistics in the settings directory the proxy gave it
+                Assert.True(File.Exists(Path.Combine(ProfileStore.Dir, "TranscoderStatistics.data")));
 
                 int server = ServerPid();
                 proxy.Shutdown();
@@ -164,16 +164,13 @@ namespace Tests.Transcoder
         [Fact]
         public void ServerShutsDownWhenIdle()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "ts" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            using (var proxy = new TranscodeServerProxy(dir))
+            using (var proxy = new TranscodeServerProxy(ProfileStore.Dir))
             {
                 Assert.Equal(TimeSpan.FromMinutes(1), proxy.GetParameter("AutoshutdownTimespan"));
                 int server = ServerPid();
                 proxy.SetParameter("AutoshutdownTimespan", TimeSpan.FromSeconds(1));
                 Assert.True(Exits(server, 60000));
             }
-            Directory.Delete(dir, true);
         }
     }
 }

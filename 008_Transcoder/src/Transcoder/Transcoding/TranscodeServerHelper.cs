@@ -13,9 +13,9 @@ namespace WELTETIX.Transcode
 	{
 		#region Variables
 		// channel configuration info for TranscodeServer, must be equal on client (gui) and server (service)
-		public static readonly string ChannelName = System.Environment.GetEnvironmentVariable("TVCENTER_TRANSCODE_CHANNEL") ?? "WELTETIX.Transcode";
+		public static string ChannelName { get { return System.Environment.GetEnvironmentVariable("TVCENTER_TRANSCODE_CHANNEL") ?? "WELTETIX.Transcode"; } }
 		public static readonly string ServiceName = "TranscodeServer.rem";
-		public static readonly string ServiceUrl  = string.Format("ipc://{0}/{1}", ChannelName, ServiceName);
+		public static string ServiceUrl { get { return string.Format("ipc://{0}/{1}", ChannelName, ServiceName); } }
 		#endregion
 	}
 }
