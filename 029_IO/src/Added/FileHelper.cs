@@ -100,10 +100,14 @@ namespace WELTETIX.Misc.IO
         /// <summary>Folder of ffmpeg below the common program files.</summary>
         public static string TranscodeServerSubfolder { get { return Path.Combine("WELTETIX Systems", "TranscodeServer"); } }
         public static string StreamingServerExe { get { return Path.Combine(Folder("StreamingServer"), "StrmServer.exe"); } }
-        /// <summary>The streaming server's settings, where StreamingSettings edits them.</summary>
+        /// <summary>The streaming server's settings, where StreamingSettings edits them: beside the server when there, else in the common application data.</summary>
         public static string StreamingServerIni
         {
-            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "WELTETIX Systems", "StreamingServer", "StrmServer.ini"); }
+            get
+            {
+                string ini = Path.Combine(Folder("StreamingServer"), "StrmServer.ini");
+                return File.Exists(ini) ? ini : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "WELTETIX Systems", "StreamingServer", "StrmServer.ini");
+            }
         }
         public static string StreamingServerDocRoot { get { return Folder(Path.Combine("StreamingServer", "DocRoot")); } }
         public static string RemoTermExe { get { return Path.Combine(Root, "RemoTerm.exe"); } }

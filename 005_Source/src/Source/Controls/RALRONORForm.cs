@@ -11,7 +11,9 @@ namespace WELTETIX.RALRONOR
   public enum TreeMode
   {
     Collapsed,
-    Expanded
+    Expanded,
+    None,
+    Collapse = Collapsed
   }
 
   /// <summary>

@@ -35,9 +35,9 @@ namespace WELTETIX
       {
          base.OnHandleCreated(e);
          string appDataFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData);
-         appDataFolder = Path.Combine(appDataFolder, @"WELTETIX Systems\StreamingServer");
+         appDataFolder = Path.GetDirectoryName(InstallPath.StreamingServerIni);
 
-         m_ServerIniFilename = Path.Combine(appDataFolder, "StrmServer.ini");
+         m_ServerIniFilename = InstallPath.StreamingServerIni;
          string name = Kernel32.GetPrivateProfileString("LiveProfiles", "Profiles", "Profiles.ini", m_ServerIniFilename);
          m_ProfileIniFilename = Path.Combine(appDataFolder, name);
 
