@@ -155,10 +155,34 @@ namespace WELTETIX.Misc.Windows
             if (handler != null) handler(channel, messageName, messageData);
         }
 
-        /// <summary>Hooks a window procedure for the given messages (Windows messages do not occur on other platforms).</summary>
+        /// <summary>
+        /// Hooks a window procedure for the given messages. Off Windows, WM_DEVICECHANGE (DBT_DEVNODES_CHANGED)
+        /// is raised when a device node comes or goes in /dev; other window messages do not occur there.
+        /// </summary>
         public void AddWndProc(WindowProcHandler handler, int[] messages)
         {
-            lock (m_WndProcs) m_WndProcs[handler] = messages;
+            lock (m_WndProcs)
+            {
+                m_WndProcs[handler] = messages;
+                if (m_DevWatcher != null || Array.IndexOf(messages, WM_DEVICECHANGE) < 0 || Path.DirectorySeparatorChar == '\\' || !Directory.Exists("/dev")) return;
+                m_DevWatcher = new FileSystemWatcher("/dev");
+                FileSystemEventHandler changed = (s, e) => DispatchWndProc(WM_DEVICECHANGE, 0x07 /* DBT_DEVNODES_CHANGED */, 0);
+                m_DevWatcher.Created += changed;
+                m_DevWatcher.Deleted += changed;
+                m_DevWatcher.EnableRaisingEvents = true;
+            }
+        }
+
+        const int WM_DEVICECHANGE = 0x0219;
+        FileSystemWatcher m_DevWatcher;
+
+        void DispatchWndProc(int msg, int wParam, int lParam)
+        {
+            var handlers = new List<WindowProcHandler>();
+            lock (m_WndProcs)
+                foreach (KeyValuePair<WindowProcHandler, int[]> entry in m_WndProcs)
+                    if (Array.IndexOf(entry.Value, msg) >= 0) handlers.Add(entry.Key);
+            foreach (WindowProcHandler handler in handlers) handler(IntPtr.Zero, msg, wParam, lParam);
         }
 
         public void RemoveWndProc(WindowProcHandler handler)
