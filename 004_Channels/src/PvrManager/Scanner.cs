@@ -206,7 +206,7 @@ namespace WELTETIX.TV.PvrManager
          if (mode == null)
             return Result.NotSupported;
          m_ChannelManager = new ChannelManager() as IChannelManager4;
-         m_ChannelManager.Create(TunerType, ref m_ChannelListCookie, ref m_ChannelList);
+         m_ChannelManager.Create(TunerType, out m_ChannelListCookie, ref m_ChannelList);
          Pvr.Mode = mode;
          __RunPvr();
          return Result.Success;

@@ -16,7 +16,7 @@ namespace WELTETIX.TV.PvrManager
          uint nLength;
          IntPtr lpSecurityDescriptor;
 
-         [MarshalAs(UnmanagedType.I4)]
+         [MarshalAs(UnmanagedType.Bool)]
          bool bInheritHandle;
       }
 

@@ -333,6 +333,7 @@ namespace WELTETIX.TV.PvrManager
 		private static	bool	__AreFlagsOk( GetObjFlags a_Flags, DeviceInfo a_Info, IIGetObjectsInfo a_GOI, DeviceInfo.Service a_Service )
 									{
 					DeviceInfo.Service l_Service = a_Info.GetPredominantService(null);
+					if ( ( a_Flags & GetObjFlags.NoStateCheck ) == 0 ) a_Flags |= GetObjFlags.NoStateCheck; // no state flag: devices in use and free
 					if ( ( a_Flags & GetObjFlags.ComplementaryOnly ) != 0 )
 						{
 						if ( a_Info.GetServiceCount( a_Service ) == 0 ) return false;

@@ -24,7 +24,7 @@ namespace WELTETIX.TV.PvrManager
             switch (m_Type)
             {
                 case _MediaStreamType.StreamTypeAudioMpeg:
-                    m_Pid = pvrstream.GetLong(12320);
+                    m_Pid = pvrstream.GetLong(12304);
                     break;
 
                 case _MediaStreamType.StreamTypeVideoMpeg1:

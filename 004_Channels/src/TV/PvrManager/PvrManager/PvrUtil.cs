@@ -1,4 +1,3 @@
-using WELTETIX.TV.Services;
 using WELTETIX.Misc.Media;
 
 namespace WELTETIX.TV.PvrManager
@@ -363,8 +362,8 @@ namespace WELTETIX.TV.PvrManager
       {        
         Interop.TaldeVel.IConnectionPointContainer cpc = Source.CurrentInput as Interop.TaldeVel.IConnectionPointContainer;
 
-        cpc.FindConnectionPoint(ref m_GuidITunerEvents3,ref m_TunerConnectionPoint);
-        m_TunerConnectionPoint.Advise(this,ref m_CookieTunerConnectionPoint);
+        cpc.FindConnectionPoint(ref m_GuidITunerEvents3,out m_TunerConnectionPoint);
+        m_TunerConnectionPoint.Advise(this,out m_CookieTunerConnectionPoint);
       }      
     }
 
@@ -469,7 +468,7 @@ namespace WELTETIX.TV.PvrManager
 
           int flags = 0;
 
-          WELTETIX.TV.Configuration.tagAntennaFlags dflags = antennaConfig.PvrConnectorFlags;
+          WELTETIX.TV.Configuration.DeviceFlags dflags = antennaConfig.PvrConnectorFlags;
 
           if (((int)dflags & 1) != 0)
           {

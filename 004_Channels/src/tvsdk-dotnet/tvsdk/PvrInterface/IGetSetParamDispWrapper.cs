@@ -15,7 +15,7 @@ namespace WELTETIX.TV.PvrManager
 			double val = 0;
 			try
 			{
-				m.GetDoubleParam(id, out val);
+				m.GetDoubleParam(id, ref val);
 			}
 			catch { }
 			return val;
@@ -31,7 +31,7 @@ namespace WELTETIX.TV.PvrManager
 			Guid val = Guid.Empty;
 			try
 			{
-				m.GetGuidParam(id, out val);
+				m.GetGuidParam(id, ref val);
 			}
 			catch
 			{}
@@ -48,7 +48,7 @@ namespace WELTETIX.TV.PvrManager
 			int val = 0;
 			try
 			{
-				m.GetLongParam(id, out val);
+				m.GetLongParam(id, ref val);
 			}
 			catch
 			{}
@@ -65,7 +65,7 @@ namespace WELTETIX.TV.PvrManager
 			object val = null;
 			try
 			{
-				m.GetObjectParam(id, out val);
+				m.GetObjectParam(id, ref val);
 			}
 			catch
 			{}
@@ -82,7 +82,7 @@ namespace WELTETIX.TV.PvrManager
 			string val = null;
 			try
 			{
-				m.GetStringParam(id, out val);
+				m.GetStringParam(id, ref val);
 			}
 			catch
 			{}

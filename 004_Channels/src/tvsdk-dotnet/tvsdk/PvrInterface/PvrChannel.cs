@@ -191,7 +191,7 @@ namespace WELTETIX.TV.PvrManager
 				{
 					int mediaParam = -1;
 					Interop.TaldeVel.IGetSetParamDisp streamDisp = streams[1] as Interop.TaldeVel.IGetSetParamDisp;
-					streamDisp.GetLongParam((int)Interop.TaldeVel._MediaStreamProperty.MEDIA_SUPER_TYPE, out mediaParam);
+					streamDisp.GetLongParam((int)Interop.TaldeVel._MediaStreamProperty.MEDIA_SUPER_TYPE, ref mediaParam);
 					switch (mediaParam)
 					{
 						case 0:
@@ -313,7 +313,7 @@ namespace WELTETIX.TV.PvrManager
 		public override string ToString()
 		{
 			string s = base.ToString();
-			GetStringParam((int)Interop.TaldeVel._ChannelProperty.CHN_NAME, out s);
+			GetStringParam((int)Interop.TaldeVel._ChannelProperty.CHN_NAME, ref s);
 			return s;
 		}
 	}

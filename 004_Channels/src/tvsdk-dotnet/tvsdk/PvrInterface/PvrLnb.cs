@@ -43,9 +43,9 @@ namespace WELTETIX.TV.PvrManager
 		public static string Serialize(IGetSetParamDisp lnb)
 		{
 			int satelliteIndex = -1;
-			lnb.GetLongParam((int)_ChannelProperty.DVB_SAT_ID, out satelliteIndex);
+			lnb.GetLongParam((int)_ChannelProperty.DVB_SAT_ID, ref satelliteIndex);
 			int diseqcIndex = -1;
-			lnb.GetLongParam((int)_ChannelProperty.DVB_DISEQC_ID, out diseqcIndex);
+			lnb.GetLongParam((int)_ChannelProperty.DVB_DISEQC_ID, ref diseqcIndex);
 
 			return AntennaHelper.SerializeAntennaConfig(
 				_AntennaType.ANT_DISEQC_LNB,

@@ -80,7 +80,7 @@ namespace WELTETIX.TV.PvrManager
 			object item = null;
 			Interop.TaldeVel._MediaStreamType type =
 				(Interop.TaldeVel._MediaStreamType)m_Params[(int)Interop.TaldeVel._MediaStreamProperty.MEDIA_SUPER_TYPE];
-			mediaStreams.Create(type, out item);
+			mediaStreams.Create(type, ref item);
 			Interop.TaldeVel.IGetSetParamDisp stream =
 				item as Interop.TaldeVel.IGetSetParamDisp;
 			if (null != stream)
@@ -103,14 +103,14 @@ namespace WELTETIX.TV.PvrManager
 			mediaStreams.Add(item);
 		}
 
-		public override void GetObjectParam(int Id, out object val)
+		public override void GetObjectParam(int Id, ref object val)
 		{
 			if (Id == (int)Interop.TaldeVel._MediaStreamProperty.MEDIA_STREAM_OBJECT)
 			{
 				val = this.MemberwiseClone();
 				return;
 			}
-			base.GetObjectParam(Id, out val);
+			base.GetObjectParam(Id, ref val);
 		}
 	}
 }

@@ -69,18 +69,18 @@ namespace WELTETIX.TV.PvrManager
 			}
 		}
 
-		public void Create(Interop.TaldeVel._MediaStreamType type, out object Item)
+		public void Create(Interop.TaldeVel._MediaStreamType type, ref object Item)
 		{
 			Item = new PvrMediaStream(type);
 		}
 
-		public void FindItem(int Id, out object Item)
+		public void FindItem(int Id, ref object Item)
 		{
 			Item = null;
 			foreach (PvrMediaStream stream in m_Streams)
 			{
 				int val = -1;
-				stream.GetLongParam((int)Interop.TaldeVel._MediaStreamProperty.MEDIA_FORMAT_TYPE, out val);
+				stream.GetLongParam((int)Interop.TaldeVel._MediaStreamProperty.MEDIA_FORMAT_TYPE, ref val);
 				if (val == Id)
 				{
 					Item = stream;
@@ -92,7 +92,7 @@ namespace WELTETIX.TV.PvrManager
 		public void Remove(int Id)
 		{
 			object item = null;
-			FindItem(Id, out item);
+			FindItem(Id, ref item);
 			if (null != item)
 			{
 				m_Streams.Remove(item as PvrMediaStream);
