@@ -522,7 +522,7 @@ namespace Interop.TaldeVel
         public virtual ISource Source { get; set; }
         public virtual ICapturer3 Capturer { get { return TunerDevice.Global.CapturerOf(Source); } }
         public virtual ITimeshiftControl3 TimeshiftControl { get { return Mode != null && Mode.Id.StartsWith("preview") ? new Timeshift(this) : null; } }
-        internal int TimeshiftPos, TimeshiftStart = Environment.TickCount;
+        internal int TimeshiftPos = -1, TimeshiftStart = Environment.TickCount;   // -1: at the live position
         internal bool TimeshiftEnabled;
 
         public virtual void Run()
@@ -572,7 +572,7 @@ namespace Interop.TaldeVel
             public Timeshift(Pvr3Class pvr) { p = pvr; }
             public int LivePos { get { return p.TimeshiftEnabled ? (Environment.TickCount - p.TimeshiftStart) / 1000 : 0; } }
             public int MinPos { get { return 0; } }
-            public int CurrentPos { get { return Math.Min(p.TimeshiftPos, LivePos); } set { p.TimeshiftPos = Math.Max(0, value); } }
+            public int CurrentPos { get { return p.TimeshiftPos < 0 ? LivePos : Math.Min(p.TimeshiftPos, LivePos); } set { p.TimeshiftPos = Math.Max(0, value); } }
             public bool Enabled { get { return p.TimeshiftEnabled; } set { if (value && !p.TimeshiftEnabled) p.TimeshiftStart = Environment.TickCount; p.TimeshiftEnabled = value; } }
         }
     }
