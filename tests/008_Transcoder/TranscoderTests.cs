@@ -114,12 +114,15 @@ namespace Tests.Transcoder
 
 namespace Tests.Transcoder
 {
-    public class TranscodeServerTests
+    public class TranscodeServerTests : IDisposable
     {
         // TranscodeServer3 serves one IPC channel per user: each test (and the server it starts) uses one of its own, so
         // that test runs of several checkouts on one machine do not meet. The servers keep their settings with the
         // tests' profile registry (registered already, so they start quickly on a busy machine).
         public TranscodeServerTests() { Environment.SetEnvironmentVariable("TVCENTER_TRANSCODE_CHANNEL", "WELTETIX.Transcode.Test" + Guid.NewGuid().ToString("N")); }
+
+        // Mono leaves the server's socket in the temp directory.
+        public void Dispose() { File.Delete(Path.Combine(Path.GetTempPath(), TranscodeServerHelper.ChannelName)); }
 
         static int ServerPid() { return int.Parse(File.ReadAllText(TranscodeServerEvent.FileName("WELTETIX.TransportServer.Event"))); }
 
@@ -150,6 +153,7 @@ namespace Tests.Transcoder
                 ITranscodeJob done = Jobs.WaitFinished(proxy);
                 Assert.Equal(ErrorCode.OK, done.Result);
                 Jobs.AssertPspFile(Path.Combine(dir, "out", "clip.mp4"));
+                for (int i = 0; i < 100 && finished == 0; i++) Thread.Sleep(100); // the event follows the list
                 Assert.Equal(1, finished);
                 // the server keeps its statistics in the settings directory the proxy gave it
                 Assert.True(File.Exists(Path.Combine(ProfileStore.Dir, "TranscoderStatistics.data")));
