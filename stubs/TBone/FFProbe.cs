@@ -21,11 +21,8 @@ namespace WELTETIX.Misc.DirectShow.TBone
 
         internal static Process Start(string exe, string args, bool redirect)
         {
-            ProcessStartInfo psi = new ProcessStartInfo(exe, args) { UseShellExecute = false, CreateNoWindow = true, RedirectStandardOutput = redirect, RedirectStandardError = true, RedirectStandardInput = true };
-            Process p = Process.Start(psi);
-            p.ErrorDataReceived += delegate { };
-            p.BeginErrorReadLine();
-            return p;
+            // ffmpeg's errors (-v error) go to this process's stderr; only stdout is read (probe text, -progress).
+            return Process.Start(new ProcessStartInfo(exe, args) { UseShellExecute = false, CreateNoWindow = true, RedirectStandardOutput = redirect, RedirectStandardInput = true });
         }
 
         internal static int Run(string exe, string args, out string output)

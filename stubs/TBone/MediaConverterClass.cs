@@ -152,7 +152,7 @@ namespace WELTETIX.Misc.DirectShow.TBone
             {
                 m_Stopping = true;
                 try { p.Kill(); } catch (InvalidOperationException) { }
-                p.WaitForExit();
+                p.WaitForExit(10000);
                 m_Running = false;
             }
             return 0;
