@@ -40,6 +40,18 @@ namespace WELTETIX.Misc.DirectShow
             return v;
         }
 
+        // A VIDEOINFOHEADER is turned into a VIDEOINFOHEADER2 without picture aspect ratio (0:0).
+        public static VideoInfoHeader2 GetVideoInfoHeader2(AMMediaType mt)
+        {
+            if (mt.formattype == MediaFormatType.VideoInfo2)
+                return (VideoInfoHeader2)Marshal.PtrToStructure(mt.pbFormat, typeof(VideoInfoHeader2));
+            VideoInfoHeader v = (VideoInfoHeader)Marshal.PtrToStructure(mt.pbFormat, typeof(VideoInfoHeader));
+            VideoInfoHeader2 v2 = new VideoInfoHeader2();
+            v2.rcSource = v.rcSource; v2.rcTarget = v.rcTarget; v2.dwBitRate = v.dwBitRate; v2.dwBitErrorRate = v.dwBitErrorRate;
+            v2.AvgTimePerFrame = v.AvgTimePerFrame; v2.bmiHeader = v.bmiHeader;
+            return v2;
+        }
+
         public static WaveFormatEx GetWaveFormatEx(AMMediaType mt)
         {
             return (WaveFormatEx)Marshal.PtrToStructure(mt.pbFormat, typeof(WaveFormatEx));

@@ -532,7 +532,7 @@ namespace WELTETIX.WPFCoreMedia
             IAudioInformation nextAudioInformation = null;
             for (int i = 0; i < audioInformations.Count; i++)
             {
-                if (currentAudioInformation.Equals(audioInformations[i]))
+                if (audioInformations[i].Equals(currentAudioInformation))
                 {
                     i++;
                     if (i >= audioInformations.Count)

@@ -6,7 +6,6 @@ using WELTETIX.Misc.Media;
 using System.Runtime.InteropServices;
 using System.Drawing;
 using WELTETIX.Misc.Util;
-using WELTETIX.QUASL.Misc.Types;
 using System.Windows.Threading;
 using System.Globalization;
 using WELTETIX.Misc.DirectShow.TBone;
@@ -38,6 +37,7 @@ namespace WELTETIX.WPFCoreMedia
 		{
             GeneralCapabilities =
                 PlayerCapabilities.CanPause |
+                PlayerCapabilities.CanGetPosition |
                 PlayerCapabilities.CanPreview |
                 PlayerCapabilities.CanSeek |
                 PlayerCapabilities.CanSetVideoInformation |
@@ -466,7 +466,7 @@ namespace WELTETIX.WPFCoreMedia
                     case Misc.Media.SeekType.End:
                         {
                             long duration = 0;
-                            if (pos.GetDuration(out duration) > 0)
+                            if (pos.GetDuration(out duration) != 0)
                                 return;
                             pCurrent = duration;
                         } break;
@@ -701,6 +701,7 @@ namespace WELTETIX.WPFCoreMedia
             {
                 CurrentCapabilities =
                         PlayerCapabilities.CanPause |
+                        PlayerCapabilities.CanGetPosition |
                         PlayerCapabilities.CanPreview |
                         PlayerCapabilities.CanSeek |
                         PlayerCapabilities.CanSetVideoInformation |

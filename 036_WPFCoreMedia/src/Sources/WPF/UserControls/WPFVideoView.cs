@@ -9,7 +9,6 @@ using System.Windows.Threading;
 
 using Microsoft.Win32;
 
-using WELTETIX.WPFMedia;
 using WELTETIX.WPFCore;
 using WELTETIX.WPFCore.MultiTouch;
 using WELTETIX.QUASL;

@@ -11,7 +11,7 @@ namespace WELTETIX.WPFCoreMedia
     {
 	    IMediaPlayer MediaPlayer { get; set; }
 	    object PlayerVideoWindow { get; set; }
-	    Fraction ViewAspectRatio { get; set; }
+	    Fraction ViewAspectRatio { get; }
 	    DisplayMode DisplayMode { get; set; }
 	    VideoRendererMode VideoRendererMode { get; set; }
 	    Boolean EnableUpdateTimer { get; set; }
