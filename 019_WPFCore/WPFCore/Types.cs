@@ -11,7 +11,6 @@ namespace WELTETIX.WPFCore
     public delegate void CanDropEventHandler(object sender, DropEventArgs e);
     public delegate void DroppedEventHandler(object sender, DropEventArgs e);
     public delegate object CloneListBoxDataItemEventHandler(object dataItem);
-    public delegate object CloneTreeViewDataItemEventHandler(object dataItem);
 
     [Flags]
     public enum DragFlags
