@@ -698,7 +698,7 @@ namespace WELTETIX.WPFCore
                 ISettings settings = PublicInterface.Get<ISettings>();
                 if (settings != null)
                 {
-                    object o = settings.Get(SettingsKey, null);
+                    object o = settings.Get(SettingsKey, (object)null);
                     if (o != null)
                     {
                         Rect bounds = new Rect(Left, Top, Width, Height);

@@ -287,7 +287,7 @@ namespace WELTETIX.WPFCore.MultiTouch
                         configs = gestureArgs.GestureConfigs.ToArray();
                     else
                         configs  = new[] { new GestureConfig(GestureId.All, GestureConfigFlag.AllGestures) };
-                    SetGestureConfig(winmap.WindowHandle, 1, configs.Length, configs, Marshal.SizeOf(typeof (GestureConfig)));
+                    SetGestureConfig(winmap.WindowHandle, 0, configs.Length, configs, Marshal.SizeOf(typeof (GestureConfig)));
                 }
 
             }
