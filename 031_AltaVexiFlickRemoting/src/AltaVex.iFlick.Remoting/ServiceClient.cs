@@ -27,7 +27,7 @@ namespace WELTETIX.TV.Remoting
 			if (Process.GetProcessesByName("TVCenter").Length == 0)
 			{
 				string filePath = ServiceHelper.TvCenterExePath;
-				Process.Start(filePath, "-remote");
+				if (filePath != null) Process.Start(filePath, "-remote");
 				Thread.Sleep(1000);
 			}
 

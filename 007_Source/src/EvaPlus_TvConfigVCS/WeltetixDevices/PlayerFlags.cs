@@ -10,6 +10,7 @@ namespace WELTETIX.TV.Assistant
         RecorderPreview = 2,
         OtherPlayer = 4,
         NoAcquire = 8,
+        NetworkInGraph = AvailableOnly | 16, // a free player that streams to the network
 
         // handy combinations
         DefaultDistanTv = AvailableOnly,

@@ -78,7 +78,7 @@ namespace WELTETIX.TV.Assistant
             IList<IPlayer> players = pvrMgr.GetPlayers(channels, uint.MaxValue, flags | GetObjFlags.SelectWELTETIXChannelCapability);
             foreach (IPlayer player in players)
             {
-                if ((player.Capabilities & EPvrCaps.SelectWELTETIXChannel) != 0)
+                if ((player.Capabilities & PvrMgrObjCaps.SelectWELTETIXChannel) != 0)
                     return player;
             }
             return null;

@@ -21,6 +21,7 @@ using WELTETIX.TV.Configuration;
 using WELTETIX.TV.PvrManager;
 
 using Interop.TaldeVel;
+using IChannel = WELTETIX.TV.Channels.IChannel;
 
 using WELTETIX.Misc.Media;
 using WELTETIX.Misc.Util;

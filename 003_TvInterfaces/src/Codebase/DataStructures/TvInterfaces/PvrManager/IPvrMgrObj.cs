@@ -40,7 +40,7 @@ namespace WELTETIX.TV.PvrManager
     VTune = CanPlay, PvrMgrObjCap_Playback = CanPlay, PvrMgrObjCap_PlaybackLive = CanPlay, DShow = CanRecord, BDA = CanScan,
     EpgDecoder = CanDecodeEpg, PvrMgrObjCap_EpgDecoding = CanDecodeEpg, VbiDecoder = CanDecodeVbi,
     Master = CanChangeMapping, Filter = CanChangeFrequency, IpTv = CanChangeInput,
-    PreferAnalog = 0x00100000, InputSelector = 0x00200000, SupportsVideoWindow = 0x00400000
+    PreferAnalog = 0x00100000, InputSelector = 0x00200000, SupportsVideoWindow = 0x00400000, SelectWELTETIXChannel = 0x00800000
   }
 
   /// <summary>

@@ -39,7 +39,7 @@ namespace WELTETIX.TV.RemoteTv
                     return;
                 }
 
-                Assembly entry = Assembly.GetEntryAssembly();
+                Assembly entry = Assembly.GetExecutingAssembly();
                 if (entry == null)
                 {
                     return;
@@ -486,7 +486,7 @@ namespace WELTETIX.TV.RemoteTv
                     IsInternetAccessEnabled = settings.Get(c_IsInternetEnabled, false);
                     IsPinRequiredOnce = settings.Get(c_IsPinRequiredOnce, false);
 
-                    byte[] bytes = settings.Get(c_Config, (byte[])null);
+                    byte[] bytes = settings.Get(c_Config, (byte[])null) as byte[];
                     if (bytes != null)
                     {
                         int pin;
