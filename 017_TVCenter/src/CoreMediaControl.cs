@@ -15,6 +15,7 @@ using System.Collections.Specialized;
 
 using WELTETIX.TV.Channels;
 using WELTETIX.TV.Licensing;
+using Window = System.Windows.Window;
 
 namespace TvApp {
   // ------------------------------------------------------------------

@@ -2,12 +2,9 @@
 using System.Windows;
 using System.Windows.Controls;
 using WELTETIX.TV;
-using WELTETIX.TV.Done;
 using WELTETIX.TV.MemoryStick;
-using WELTETIX.TV.Recording;
 using WELTETIX.WPFCore;
 using WELTETIX.Translation;
-using WELTETIX.TV.Paths;
 using WELTETIX.Misc.Util;
 #endregion
 

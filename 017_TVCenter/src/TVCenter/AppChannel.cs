@@ -3,8 +3,6 @@ using WELTETIX.TV.Channels;
 using WELTETIX.TV.Configuration;
 using WELTETIX.TV.Epg;
 using WELTETIX.TV.Helper;
-using WELTETIX.TV.Hosting;
-using WELTETIX.TV.PowerManagement;
 using WELTETIX.Translation;
 using WELTETIX.WPFCore;
 

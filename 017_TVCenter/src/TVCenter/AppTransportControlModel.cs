@@ -12,7 +12,6 @@ using WELTETIX.WPFCore;
 using WELTETIX.WPFCoreMedia;
 using WELTETIX.Misc.IO;
 using WELTETIX.Misc.Windows;
-using WELTETIX.TV.ChannelManager;
 using WELTETIX.TV.Channels;
 using WELTETIX.TV.Record;
 using WELTETIX.TV.Tasks;

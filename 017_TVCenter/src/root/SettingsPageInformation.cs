@@ -9,7 +9,6 @@ using WELTETIX.TV.DistanTv;
 using WELTETIX.TV.Configuration;
 using WELTETIX.TV.Helper;
 using WELTETIX.TV.Licensing;
-using WELTETIX.TV.TvCenter;
 using WELTETIX.Translation;
 using WELTETIX.WPFCore;
 using WELTETIX.Misc.Util;

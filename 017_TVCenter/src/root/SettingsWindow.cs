@@ -6,10 +6,7 @@ using System.Windows.Input;
 using WELTETIX.Misc.Util;
 using WELTETIX.WPFCore;
 using WELTETIX.TV.MemoryStick;
-using WELTETIX.TV.Remote;
 using WELTETIX.TV.DistanTv;
-using WELTETIX.TV.Recording;
-using WELTETIX.TV.TvCenter;
 using Translation = WELTETIX.Translation;
 
 namespace TvApp

@@ -9,7 +9,6 @@ using WELTETIX.Misc.Media;
 using WELTETIX.Misc.Util;
 using WELTETIX.QUASL;
 using WELTETIX.WPFCore;
-using WELTETIX.TV.Tuning;
 using WELTETIX.TV.Configuration;
 using WELTETIX.TV.Channels;
 using WELTETIX.TV.PvrManager;

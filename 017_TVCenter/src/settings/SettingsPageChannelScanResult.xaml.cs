@@ -7,7 +7,6 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using WELTETIX.WPFCore;
 using WELTETIX.TV.Channels;
-using WELTETIX.TV.Tuning;
 using WELTETIX.Translation;
 
 namespace TvApp

@@ -21,7 +21,6 @@ using WELTETIX.TV.Channels;
 using WELTETIX.TV.Assistant;
 using WELTETIX.TV.Configuration;
 using WELTETIX.TV.MemoryStick;
-using WELTETIX.TV.Player;
 
 namespace TvApp
 {

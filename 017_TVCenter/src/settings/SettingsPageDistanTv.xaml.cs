@@ -6,7 +6,6 @@ using System.Windows.Data;
 using System.Windows.Media.Animation;
 using WELTETIX.WPFCore;
 using WELTETIX.Misc.Util;
-using WELTETIX.TV.Done;
 using WELTETIX.TV.DistanTv;
 using WELTETIX.TV.RemoteTv;
 using WELTETIX.TV.Licensing;

@@ -2,8 +2,6 @@ using WELTETIX.Misc.Media;
 using WELTETIX.Misc.Util;
 using WELTETIX.WPFCore;
 using WELTETIX.WPFCoreMedia;
-using WELTETIX.WPFCoreMedia.MCEPlayer.Mediaplayer.MediaPlayerView;
-using WELTETIX.WPFTv;
 using System.Windows;
 using System.Windows.Input;
 

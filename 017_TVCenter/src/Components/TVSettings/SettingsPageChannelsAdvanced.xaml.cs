@@ -12,14 +12,11 @@ using System.Windows.Media;
 using System.Windows.Threading;
 
 using WELTETIX.Misc.Util;
-using WELTETIX.Misc.Util.Controls;
 using WELTETIX.Translation;
 using WELTETIX.TV;
 using WELTETIX.TV.Channels;
 using WELTETIX.TV.Configuration;
-using WELTETIX.TV.Device;
 using WELTETIX.TV.Events;
-using WELTETIX.TV.Mapping;
 using WELTETIX.TV.PvrManager;
 
 using WELTETIX.WPFCore;

@@ -18,7 +18,6 @@ namespace TvApp
   using WELTETIX.TV.DistanTv;
   using WELTETIX.TV.RemoteTv;
   using WELTETIX.Translation;
-  using WELTETIX.WPFCore.Converters;
 
   #endregion Using directives
 

@@ -5,8 +5,6 @@ using System.Globalization;
 using Microsoft.Win32;
 using WELTETIX.WPFCore;
 using WELTETIX.Misc.IO;
-using WELTETIX.TV.InputDevice;
-using WELTETIX.TV.Channel;
 using WELTETIX.Translation;
 using TvApp.SetupWizard;
 

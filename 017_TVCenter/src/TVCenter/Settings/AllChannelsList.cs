@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using WELTETIX.Translation;
 using WELTETIX.TV.Channels;
-using WELTETIX.TV.Channels.Filter;
 
 namespace TvApp
 {

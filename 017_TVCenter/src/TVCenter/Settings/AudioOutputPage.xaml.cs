@@ -1,9 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using WELTETIX.TV.Device;
-using WELTETIX.TV.Device.OEM;
 using WELTETIX.Misc.IO;
-using WELTETIX.WPFCore.Devices;
 using WELTETIX.WPFCore;
 using WELTETIX.QUASL;
 using WELTETIX.Misc.Windows;

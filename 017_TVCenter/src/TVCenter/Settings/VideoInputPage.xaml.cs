@@ -5,7 +5,6 @@ using WELTETIX.Translation;
 using WELTETIX.Misc.Util;
 using WELTETIX.TV.Assistant;
 using WELTETIX.TV.Helper;
-using WELTETIX.TV.RemoteAssistant;
 using Interop.TaldeVel;
 
 namespace TvApp

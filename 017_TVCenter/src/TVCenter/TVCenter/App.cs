@@ -32,7 +32,7 @@ using WELTETIX.TV.RemoteTv;
 using WELTETIX.TV.Remoting;
 using WELTETIX.TV.Tasks;
 using WELTETIX.WPFCore;
-using WELTETIX.Misc.Windows.User32;
+using static WELTETIX.Misc.Windows.User32;
 
 using TvApp.SetupWizard;
 

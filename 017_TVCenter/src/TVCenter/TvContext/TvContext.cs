@@ -15,7 +15,6 @@ using WELTETIX.TV.Channels;
 using WELTETIX.TV.Configuration;
 using WELTETIX.TV.Events;
 using WELTETIX.TV.Helper;
-using WELTETIX.TV.Mapping;
 
 namespace TvApp
 {

@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using WELTETIX.Misc.Util;
 using WELTETIX.WPFCore;
 using WELTETIX.WPFCoreMedia;
+using Window = System.Windows.Window;
 
 namespace TvApp.Gallery
 {

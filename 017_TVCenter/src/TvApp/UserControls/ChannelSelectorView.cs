@@ -15,22 +15,18 @@ namespace TvApp
   using System.Windows.Threading;
 
   using WELTETIX.Misc.Util;
-  using WELTETIX.QUASL.LayoutEngine;
-  using WELTETIX.QUASL.LayoutEngine.Converters;
-  using WELTETIX.QUASL.LayoutEngine.Primitives;
-  using WELTETIX.QUASL.Serialization;
   using WELTETIX.Translation;
   using WELTETIX.TV;
   using WELTETIX.TV.Channels;
   using WELTETIX.TV.Configuration;
   using WELTETIX.TV.Epg;
-  using WELTETIX.TV.Epg.Helper;
   using WELTETIX.TV.Helper;
   using WELTETIX.TV.PvrManager;
   using WELTETIX.WPFCore;
   using WELTETIX.WPFCoreMedia;
 
   using Interop.TaldeVel;
+  using IChannelList = WELTETIX.TV.Channels.IChannelList;
 
   [TemplatePart(Name = "PART_ChannelSelector", Type = typeof(Selector))]
   [TemplatePart(Name = "PART_ComboBoxChannelLists", Type = typeof(ComboBox))]

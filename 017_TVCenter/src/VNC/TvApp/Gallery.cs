@@ -7,8 +7,6 @@ using Microsoft.Win32;
 using WELTETIX;
 using WELTETIX.BaseMedia;
 using WELTETIX.QUASL;
-using WELTETIX.TvLicensing;
-using WELTETIX.TvRemoteTv;
 using WELTETIX.Transcode;
 using WELTETIX.Translation;
 using WELTETIX.WPFCore;

@@ -8,6 +8,7 @@ using WELTETIX.Translation;
 using WELTETIX.TV.Licensing;
 using WELTETIX.QUASL;
 using WELTETIX.WPFCore;
+using Window = System.Windows.Window;
 
 namespace TvApp
 {

@@ -1,8 +1,6 @@
 namespace TvApp
 {
 	using Interop.TaldeVel;
-	using WELTETIX.ActiveX;
-	using WELTETIX.BaseMedia.VideoRenderers;
 	using WELTETIX.Misc.DirectShow;
 	using WELTETIX.Misc.IO;
 	using WELTETIX.Misc.Windows;
@@ -11,7 +9,6 @@ namespace TvApp
 	using WELTETIX.TV.Configuration;
 	using WELTETIX.TV.Helper;
 	using WELTETIX.TV.Licensing;
-	using WELTETIX.TV.Recorder.Device;
 	using System;
 	using System.Collections.Generic;
 	using System.Globalization;

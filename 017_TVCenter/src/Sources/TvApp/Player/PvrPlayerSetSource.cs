@@ -8,7 +8,6 @@ using WELTETIX.TV.Channels;
 using WELTETIX.TV.Assistant;
 using WELTETIX.TV;
 using WELTETIX.TV.Helper;
-using WELTETIX.TV.Remote;
 using WELTETIX.Misc.Util;
 using WELTETIX.Misc.Media;
 using WELTETIX.Misc.ActiveX;

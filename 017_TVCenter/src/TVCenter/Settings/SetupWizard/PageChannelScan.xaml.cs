@@ -8,8 +8,6 @@ using WELTETIX.Translation;
 using WELTETIX.TV.Assistant;
 using WELTETIX.QUASL;
 using WELTETIX.TV.MemoryStick;
-using WELTETIX.TV.Device;
-using WELTETIX.TV.Device.OEM;
 using WELTETIX.Misc.Util;
 using System.ComponentModel;
 

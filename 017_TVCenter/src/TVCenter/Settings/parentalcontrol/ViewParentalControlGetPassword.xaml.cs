@@ -5,6 +5,7 @@ using WELTETIX.Misc.Util;
 using WELTETIX.TV.ParentalControl;
 using WELTETIX.Translation;
 using WELTETIX.WPFCore;
+using Window = System.Windows.Window;
 
 namespace TvApp
 {

@@ -8,11 +8,8 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using WELTETIX.Misc.IO;
 using WELTETIX.Translation;
-using WELTETIX.TV.Device;
 using WELTETIX.TV.Epg;
 using WELTETIX.TV.Channels;
-using WELTETIX.TV.Recording.Scheduler;
-using WELTETIX.TV.Recording;
 using WELTETIX.Misc.Util;
 using System.Diagnostics;
 

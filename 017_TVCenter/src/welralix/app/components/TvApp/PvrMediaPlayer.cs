@@ -11,7 +11,6 @@ using WELTETIX.TV.PvrManager;
 using WELTETIX.TV.Helper;
 using WELTETIX.Misc.Media;
 using WELTETIX.Misc.Util;
-using WELTETIX.Misc.DirectShow.DsCore;
 
 namespace TvApp
 {

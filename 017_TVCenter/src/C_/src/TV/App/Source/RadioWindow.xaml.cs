@@ -4,8 +4,6 @@ using WELTETIX.WPFCore;
 using WELTETIX.WPFCoreMedia;
 using WELTETIX.Translation;
 using WELTETIX.TV.Tasks;
-using WELTETIX.TV.Logging;
-using WELTETIX.TV.PvrManager.Timeshifting;
 
 namespace TvApp.Radio
 {

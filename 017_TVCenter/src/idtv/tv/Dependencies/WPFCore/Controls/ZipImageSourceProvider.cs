@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using Microsoft.Win32;
 using WELTETIX.Misc.IO;
-using WELTETIX.Junzip;
 using WELTETIX.Misc.Media;
 using WELTETIX.WPFCore;
 

@@ -1,12 +1,9 @@
 using System.Windows;
 using System.ComponentModel;
 using WELTETIX.QUASL;
-using WELTETIX.TV.Parser;
 using WELTETIX.Misc.IO;
 using WELTETIX.Misc.Util;
 using WELTETIX.Misc.Media;
-using WELTETIX.TV.TeletextManager;
-using WELTETIX.TV.PresentationManager;
 using WELTETIX.TV.Channels;
 using WELTETIX.TV.Helper;
 using WELTETIX.TV.Assistant;
@@ -14,15 +11,8 @@ using WELTETIX.TV.PvrManager;
 using WELTETIX.WPFCoreMedia;
 using WELTETIX.WPFCore;
 using WELTETIX.Misc.ActiveX;
-using WELTETIX.TV.ParentalControlSystem;
-using WELTETIX.TV.EpgManager;
-using WELTETIX.TV.CoreLogic.Hierarchy;
-using WELTETIX.TV.TaskManager;
 using WELTETIX.TV.DistanTv;
 using WELTETIX.TV.Configuration;
-using WELTETIX.TV.MemoryStickManager;
-using WELTETIX.TV.UserSettings;
-using WELTETIX.TV.TvParentalControlManager;
 using WELTETIX.Translation;
 
 using WELTETIX.Misc.Windows;
