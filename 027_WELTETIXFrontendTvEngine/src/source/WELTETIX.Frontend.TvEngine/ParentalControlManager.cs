@@ -40,6 +40,7 @@ namespace WELTETIX.TV.ParentalControl
                 return ParentControlResult.UnknownPassword;
 
             IsParentalControlEnabled = false;
+            if (m_Settings != null) m_Settings.Remove("kpc");
 
             return ParentControlResult.Success;
         }

@@ -16,6 +16,7 @@ using WELTETIX.TV.PvrManager;
 using WELTETIX.TV.Record;
 using WELTETIX.TV.Events;
 using Timer = System.Timers.Timer;
+using IRecorder = WELTETIX.TV.PvrManager.IRecorder;
 
 namespace WELTETIX.TV.Tasks
 {
