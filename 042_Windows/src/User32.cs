@@ -43,7 +43,7 @@ namespace WELTETIX.Misc.Windows
         [DllImport("user32.dll")] public static extern bool EndPaint(IntPtr hWnd, ref PAINTSTRUCT paint);
         [DllImport("powrprof.dll")] static extern bool SetSuspendState(bool hibernate, bool force, bool disableWakeEvent);
 
-        static bool IsWindows { get { return Path.DirectorySeparatorChar == '\\'; } }
+        internal static bool IsWindows { get { return Path.DirectorySeparatorChar == '\\'; } }
 
         /// <summary>Runs a power command of the system; false if it could not be started or failed.</summary>
         static bool Run(string file, string args)
@@ -69,7 +69,10 @@ namespace WELTETIX.Misc.Windows
         [DllImport("gdi32.dll")] public static extern IntPtr CreateRectRgn(int left, int top, int right, int bottom);
         [DllImport("gdi32.dll")] public static extern IntPtr CreateRoundRectRgn(int left, int top, int right, int bottom, int widthEllipse, int heightEllipse);
         [DllImport("gdi32.dll")] public static extern int CombineRgn(IntPtr dest, IntPtr src1, IntPtr src2, int mode);
-        [DllImport("gdi32.dll")] public static extern bool DeleteObject(IntPtr handle);
+        [DllImport("gdi32.dll", EntryPoint = "DeleteObject")] static extern bool NativeDeleteObject(IntPtr handle);
+        [DllImport("gdiplus")] static extern int GdipDisposeImage(IntPtr image);
+        // Off Windows, Mono's Bitmap.GetHbitmap hands out a GDI+ image, which libgdiplus frees.
+        public static bool DeleteObject(IntPtr handle) { return User32.IsWindows ? NativeDeleteObject(handle) : GdipDisposeImage(handle) == 0; }
     }
 
     public static class Messages
