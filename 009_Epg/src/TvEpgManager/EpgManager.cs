@@ -135,7 +135,7 @@ namespace WELTETIX.TV.Epg {
       get {
         List<IEpgChannel> list = new List<IEpgChannel>();
         foreach (IEpgProvider provider in m_Providers) {
-          list.AddRange(provider.EpgChannels);
+          list.AddRange(provider.EpgChannels ?? new List<IEpgChannel>());
         }
         return list;
       }
