@@ -18,7 +18,6 @@ using WELTETIX.TV.Helper;
 using Interop.TaldeVel;
 
 using WELTETIX.TV;
-using WELTETIX.TV.Guide;
 
 
 namespace WELTETIX.TV.Assistant

@@ -375,7 +375,21 @@ namespace WELTETIX.TV.Configuration
       IConfiguration configuration
     )
     {
-      throw new System.NotImplementedException();
+      if (configuration == null)
+        throw new System.ArgumentNullException();
+
+      List<IConfiguration> configs = new List<IConfiguration>();
+      ConfigsGet(configs, typeof(Configuration));
+      int n = 2;
+      while (configs.Exists(c => c.Name == configuration.Name + "_" + n))
+        n++;
+      Configuration clone = new Configuration(configuration.Name + "_" + n);
+      clone.DisplayName = configuration.DisplayName + " " + n;
+      ConfigAdd(clone);
+      ConfigCopyMaps(configuration.Name, clone.Name);
+      configs.Clear();
+      ConfigsGet(configs, typeof(Configuration));
+      return configs.Find(c => c.Name == clone.Name);
     }
 
     public override void ConfigUpdate(

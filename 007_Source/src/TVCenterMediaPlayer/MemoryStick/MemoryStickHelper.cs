@@ -8,7 +8,7 @@ using WELTETIX.Misc.Util;
 using System.Threading;
 using WELTETIX.QUASL;
 using System.IO;
-using WELTETIX.Pixie;
+using static WELTETIX.Pixie;
 using System.Xml;
 using System.Runtime.InteropServices;
 using System.Diagnostics;

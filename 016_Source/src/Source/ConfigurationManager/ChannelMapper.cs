@@ -9,6 +9,7 @@ using WELTETIX.TV.Events;
 using WELTETIX.TV.Channels;
 using WELTETIX.Misc.Media;
 using WELTETIX.TV.Helper;
+using IChannel = WELTETIX.TV.Channels.IChannel;
 
 namespace WELTETIX.TV.Configuration
 {

@@ -41,7 +41,7 @@ namespace WELTETIX.TV.Assistant
 		{
 			string input,source;
 			input = ((ITranslate)Translator.Global).Localize("TV." + iuput);
-			source = WELTETIX.TV.ProductManager.ProductManager.Global.Localize(device);
+			source = WELTETIX.TV.ProductManager.Global.Localize(device);
 			return string.Format("{0}\n{1}", input, source);
 		}
 	}

@@ -452,6 +452,15 @@ namespace WELTETIX.TV.Configuration
 
         public virtual void ConfigUpdate(IConfiguration Configuration)
         {
+            new SqlCeCommand(String.Format("UPDATE Profiles SET DisplayName='{0}' WHERE Id={1};",
+                SqlEscape(Configuration.DisplayName), Configuration.Id), Connection).ExecuteNonQuery();
+        }
+
+        // copies the antenna and input maps of one profile into another's
+        protected void ConfigCopyMaps(string fromName, string toName)
+        {
+            foreach (var t in new[] { new[] { "AntennasDevicesMap_", fieldsAntennaConfig }, new[] { "InputsDevicesMap_", fieldsInputConfig } })
+                new SqlCeCommand(String.Format("INSERT INTO {0}{1} ({3}) SELECT {3} FROM {0}{2};", t[0], toName, fromName, t[1]), Connection).ExecuteNonQuery();
         }
 
         protected void ConfigDelete(int configId, string configName)
