@@ -246,7 +246,7 @@ namespace Interop.TaldeVel
         public Input(string name, _TunerType type, IEnumerable<Band> bands)
         {
             Name = name; this[16384] = (int)type; Bands = bands == null ? null : new Bands(bands);
-            var connector = new ParamObject(); connector[3] = "RF"; m_Connector = connector;
+            var connector = new ParamObject(); connector[3] = "UHF/VHF"; m_Connector = connector;
         }
         public string Name { get; private set; }
         public int Type { get { return Long(16384); } }
@@ -330,8 +330,8 @@ namespace Interop.TaldeVel
         // IAntennaConfig4: one RF connector.
         readonly ParamObject m_Connector;
         public IStrObjMap AntennaConnectors { get { return this; } }
-        public string DefaultConnector { get { return "RF"; } }
-        public string CurrentConnector { get { return "RF"; } }
+        public string DefaultConnector { get { return "UHF/VHF"; } }
+        public string CurrentConnector { get { return "UHF/VHF"; } }
         public void SetCurrentConnector(string connector) { }
         object IStrObjMap.this[object i] { get { return m_Connector; } }
         int IStrObjMap.Count { get { return 1; } }

@@ -27,7 +27,7 @@ namespace WELTETIX.TV.Configuration
       m_DisplayName = displayName;
 
       // only for satellite cascades
-      if (m_Type == _AntennaType.AntennaType_Satellite_Cascade)
+      if (m_Type == _AntennaType.AntennaType_Satellite_Cascade || m_Type == _AntennaType.Satellite)
         m_Lnbs = new List<ILnb>();
     }
 

@@ -1,0 +1,51 @@
+using System.Collections.Generic;
+using System.Linq;
+using Interop.TaldeVel;
+using Tests.Configuration;
+using WELTETIX.TV;
+using WELTETIX.TV.Assistant;
+using WELTETIX.TV.Configuration;
+using Xunit;
+
+namespace Tests.Assistant
+{
+    [Collection("Config")]
+    public class DeviceManagerTests
+    {
+        const string Source = "TaldeVel Hybrid Stand-in";
+
+        // As the program starts it: DeviceInstall.exe (stand-in) runs, then the tuner stand-in's device gets its configurations.
+        internal static DeviceManager Synced()
+        {
+            var dm = new DeviceManager(Config.Manager);
+            dm.Initialize(Config.Init);
+            Assert.True(dm.EndDeviceInstall(dm.BeginDeviceInstall(null, 10000)));
+            dm.Terminate(Config.Init);
+            return dm;
+        }
+
+        [Fact]
+        public void DeviceSyncCreatesTheConfigurationsOfTheStandInTuner()
+        {
+            var dm = Synced();
+            var profile = Config.Default();
+            var devices = new DeviceCollection();
+            dm.GetDevicesWithConfigurations(devices, Config.Manager, profile);
+            var device = (IDevice)Assert.Single(devices);
+            Assert.Equal("TaldeVel Stand-in (Hybrid)", device.DisplayName);
+            Assert.NotNull(Config.Manager.DeviceGet(device.PvrId, typeof(DeviceConfig)));
+            var inputs = new List<IInputConfig>();
+            profile.InputConfigManager.Get(inputs, typeof(InputConfig), null);
+            Assert.Contains(inputs, i => i.PvrInputName == "SVideo Input" && i.PvrSourceName == Source);
+            var antennas = new List<IAntennaConfig>();
+            profile.AntennaConfigManager.Get(antennas, typeof(AntennaConfig), null);
+            var dvbt = antennas.Single(a => a.TunerType == _TunerType.tunerDvbT);
+            Assert.NotEqual(0, dvbt.AntennaId);
+            Assert.Equal(_AntennaType.Terrestrial, Config.Manager.AntennaGet(dvbt.AntennaId, typeof(Antenna)).Type);
+            Synced();
+            Assert.Equal(antennas.Count, Count(profile)); // a second sync adds nothing
+        }
+
+        static int Count(IConfiguration profile) { var l = new List<IAntennaConfig>(); profile.AntennaConfigManager.Get(l, typeof(AntennaConfig), null); return l.Count; }
+    }
+}
