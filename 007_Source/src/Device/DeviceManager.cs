@@ -234,7 +234,7 @@ namespace WELTETIX.TV.Assistant
                         deviceConfig = new DeviceConfig();
                         deviceConfig.DisplayName = device.Name;
                         deviceConfig.PvrId = device.PvrId;
-                        deviceConfig.State = (device.IsAvailable) ? DeviceState.Enabled : DeviceState.Disabled;
+                        deviceConfig.State = (device.IsAvailable) ? DeviceState.Enabled | DeviceState.Connected : DeviceState.Disabled;
                         configurationManager.DeviceAdd(deviceConfig);
 
                         foreach (IConfiguration configuration in configurations)

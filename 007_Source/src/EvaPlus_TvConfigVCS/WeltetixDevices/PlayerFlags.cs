@@ -24,6 +24,8 @@ namespace WELTETIX.TV.Assistant
         NoAcquire = 1,
         AvailableOnly = 2,
         UsedByPlayer = 4,
+        // what the recorder asks for: a free recorder, else one a player uses; only checking takes none
+        ForInitialization = AvailableOnly, SuspendCards = UsedByPlayer, CheckTuning = NoAcquire,
 
         // handy combinations
         DefaultApp = UsedByPlayer | AvailableOnly,

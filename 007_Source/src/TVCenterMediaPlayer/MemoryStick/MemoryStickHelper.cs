@@ -470,9 +470,9 @@ namespace WELTETIX.TV.Assistant
             string source = PixieDataPath;
             string destn = ar.BasePath;
             List<string> files = new List<string>();
-            string[] pxrFiles = Directory.GetFiles(source, "*.pu2");
-            string[] productFiles = Directory.GetFiles(source, "*.pp2");
-            string[] featureFiles = Directory.GetFiles(source, "*.pf2");
+            string[] pxrFiles = Directory.Exists(source) ? Directory.GetFiles(source, "*.pu2") : new string[0];
+            string[] productFiles = Directory.Exists(source) ? Directory.GetFiles(source, "*.pp2") : new string[0];
+            string[] featureFiles = Directory.Exists(source) ? Directory.GetFiles(source, "*.pf2") : new string[0];
             foreach (string pxrFile in pxrFiles)
             {
                 files.Add(pxrFile);
@@ -575,6 +575,7 @@ namespace WELTETIX.TV.Assistant
                     ar.ProgressCallback(ar, progress, null);
                 }
             }
+            zip.Close();
             return ok;
         }
 

@@ -79,7 +79,7 @@ namespace WELTETIX.TV.Helper
 
         public static string SqlEscape(string text)
         {
-            return text.Replace("'", "''");
+            return text == null ? string.Empty : text.Replace("'", "''");
         }
 
         public static string SqlValidateTableName(string tableName)
