@@ -15,6 +15,7 @@ using Xunit;
 namespace Tests.Channels
 {
     // The PVR manager as the program makes it, on the tuner stand-in (stubs/TaldeVel, services in TunerServices.txt).
+    [Collection("Tuner")]
     public class PvrManagerTests
     {
         class Antenna : IAntennaConfig

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Tests.Assistant
 {
-    [Collection("Config")]
+    [Collection("Tuner")]
     public class AssistantTests : IDisposable
     {
         readonly string m_Dir = Path.Combine(Path.GetTempPath(), "tvc-assist-" + Guid.NewGuid().ToString("N"));

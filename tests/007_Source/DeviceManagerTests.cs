@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests.Assistant
 {
-    [Collection("Config")]
+    [Collection("Tuner")]
     public class DeviceManagerTests
     {
         const string Source = "TaldeVel Hybrid Stand-in";

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.Configuration
 {
-    [Collection("Config")]
+    [Collection("Tuner")]
     public class ChannelMapperTests
     {
         internal const string Source = "TaldeVel Hybrid Stand-in";
@@ -38,7 +38,7 @@ namespace Tests.Configuration
             var checker = Config.Default().ChannelChecker;
             Assert.True(checker.IsAvailable(Scanned("ZDF", 2, Source), null));
             Assert.False(checker.IsAvailable(Scanned("ZDF", 2, "Other Tuner"), null));
-            Assert.True(checker.IsPlayerAvailable(ChannelType.TV));
+            Assert.Equal(1, checker.GetAvailableDevices(ChannelType.TV));
         }
     }
 }

@@ -7,8 +7,9 @@ using Xunit;
 
 namespace Tests.Configuration
 {
-    // ConfigurationManager.Global is one per process: the tests that use it run one after another, over one database.
-    [CollectionDefinition("Config", DisableParallelization = true)]
+    // ConfigurationManager.Global is one per process and the tuner stand-in one device: the tests that use them run
+    // one after another (the configuration tests over one database).
+    [CollectionDefinition("Tuner", DisableParallelization = true)]
     public class ConfigCollection { }
 
     class InitData : IInitializationData

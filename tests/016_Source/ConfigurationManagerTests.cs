@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests.Configuration
 {
-    [Collection("Config")]
+    [Collection("Tuner")]
     public class ConfigurationManagerTests
     {
         [Fact]
