@@ -22,6 +22,7 @@ using WELTETIX.TV.PvrManager;
 
 using Interop.TaldeVel;
 using IChannel = WELTETIX.TV.Channels.IChannel;
+using ConfigurationManager = System.Configuration.ConfigurationManager;
 
 using WELTETIX.Misc.Media;
 using WELTETIX.Misc.Util;
