@@ -19,16 +19,12 @@ namespace WELTETIX.Misc.Util
 
     public delegate void SettingsChangedEventHandler(object sender, SettingsChangedEventArgs e);
 
-    public class SettingsChangedEventArgs : EventArgs
+    public class SettingsChangedEventArgs : NotifyDictionaryChangedEventArgs<string, object>
     {
         public SettingsChangedEventArgs(NotifyDictionaryChangedAction action, string key, object oldValue, object newValue)
+            : base(action, key, oldValue, newValue)
         {
-            Action = action; Key = key; OldValue = oldValue; NewValue = newValue;
         }
-        public NotifyDictionaryChangedAction Action { get; private set; }
-        public string Key { get; private set; }
-        public object OldValue { get; private set; }
-        public object NewValue { get; private set; }
     }
 
     /// <summary>A key/value settings store (019's WPFSettings in TVCenter).</summary>
