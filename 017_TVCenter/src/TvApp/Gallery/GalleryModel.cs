@@ -8,7 +8,7 @@ using System.IO;
 using System.Windows;
 using System.Windows.Data;
 using System.Windows.Threading;
-using TvConfigManager;
+using WELTETIX.TV.Configuration;
 
 namespace TvApp.Gallery
 {

@@ -5,6 +5,7 @@ using System.Windows;
 using System.Threading;
 using System.ComponentModel;
 using WELTETIX.QUASL;
+using WELTETIX.TV;
 using WELTETIX.Misc.IO;
 using WELTETIX.Misc.Util;
 using WELTETIX.Misc.Media;
