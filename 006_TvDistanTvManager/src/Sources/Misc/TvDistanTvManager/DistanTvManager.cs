@@ -569,7 +569,7 @@ namespace WELTETIX.TV.DistanTv
                 pvrChannelManager.QueryLists(tunerType, ref pvrListIds);
                 if (pvrListIds.Count == 0)
                 {
-                    pvrChannelManager.Create(tunerType, ref cookie, ref pvrList);
+                    pvrChannelManager.Create(tunerType, out cookie, ref pvrList);
                     pvrChannelManager.Import(cookie, pvrList);
 
                     pvrChannelManager.QueryLists(tunerType, ref pvrListIds);
