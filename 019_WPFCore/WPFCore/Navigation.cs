@@ -31,6 +31,14 @@ namespace WELTETIX.WPFCore
                 if (this[i].Instance == instance) return i;
             return -1;
         }
+
+        /// <returns>The index of the page named <paramref name="name"/> (its SettingsPageInfo name), or -1.</returns>
+        public int FindSettingsPageItemIndexForName(string name)
+        {
+            for (int i = 0; i < Count; i++)
+                if (this[i].Name == name) return i;
+            return -1;
+        }
     }
 
     /// <summary>What a settings or wizard page sees of the host that shows it (passed to the page constructor).</summary>

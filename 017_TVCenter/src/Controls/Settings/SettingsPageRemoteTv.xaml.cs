@@ -18,6 +18,7 @@ namespace TvApp
   using WELTETIX.TV.DistanTv;
   using WELTETIX.TV.RemoteTv;
   using WELTETIX.Translation;
+  using Window = System.Windows.Window;
 
   #endregion Using directives
 

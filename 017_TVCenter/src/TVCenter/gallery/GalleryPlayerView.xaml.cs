@@ -12,6 +12,7 @@ using WELTETIX.TV.Licensing;
 using System.Windows.Interop;
 using WELTETIX.WPFCoreMedia;
 using KeyGesture = WELTETIX.WPFCore.KeyGesture;
+using Window = System.Windows.Window;
 
 namespace TvApp.Gallery
 {

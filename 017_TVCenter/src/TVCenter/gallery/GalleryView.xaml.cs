@@ -7,6 +7,7 @@ using WELTETIX.Misc.Util;
 using WELTETIX.WPFCore;
 using WELTETIX.WPFCoreMedia;
 using Window = System.Windows.Window;
+using ListBox = System.Windows.Controls.ListBox;
 
 namespace TvApp.Gallery
 {

@@ -2,6 +2,6 @@ namespace TvApp
 {
 	public enum ScanState
 	{
-		Waiting, Scanning, Aborted, Done
+		Waiting, Scanning, Aborted, Done, Idle = Waiting
 	}
 }

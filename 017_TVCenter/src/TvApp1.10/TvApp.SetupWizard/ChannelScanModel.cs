@@ -24,7 +24,7 @@ namespace TvApp.SetupWizard
     {
       m_Scanners = new ScannerCollection();
 
-      RegisterCommand(CommandToggleScanStartStop,
+      RegisterCommand(CommandResetScanState,
         param => { ResetScanState(); });
       RegisterCommand(CommandToggleScanStartStop,
         param => CanToggleScanStartStop,

@@ -7,6 +7,7 @@ namespace WELTETIX.Transcode {
     Reset = 0,        // total rewrite: TCStack contains TCJobs[] again
     Add,              //                TCJobs[] have been added
     Remove,           //                TCJobs[] have been canceled
-    RemoveForTranscode // if the job is currently being processed, TranscodeAborted will be called, else TCJobs[] have been canceled
+    RemoveForTranscode, // if the job is currently being processed, TranscodeAborted will be called, else TCJobs[] have been canceled
+    Deleted = Remove
   } //enum JobsChangedType
 } //namespace WELTETIX.Transcode

@@ -18,6 +18,7 @@ using WELTETIX.TV.Helper;
 using Window = WELTETIX.WPFCore.Window;
 using ScrollViewer = WELTETIX.WPFCore.ScrollViewer;
 using MessageBox = WELTETIX.WPFCore.MessageBox;
+using Slider = System.Windows.Controls.Slider;
 
 namespace TvApp
 {
