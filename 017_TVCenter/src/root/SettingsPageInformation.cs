@@ -94,7 +94,7 @@ namespace TvApp
 
         private void OnButtonInfo_Click(object sender, RoutedEventArgs e)
         {
-            SystemInformation.Save();
+            SystemInformation.Save(null);
         }
 
         private void OnButtonMailInfo_Click(object sender, RoutedEventArgs e)

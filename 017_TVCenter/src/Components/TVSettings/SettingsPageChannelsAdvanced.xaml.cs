@@ -20,6 +20,7 @@ using WELTETIX.TV.Events;
 using WELTETIX.TV.PvrManager;
 
 using WELTETIX.WPFCore;
+using Window = System.Windows.Window;
 
 namespace TvApp
 {
@@ -136,7 +137,7 @@ namespace TvApp
                         {
                             PvrMediaPlayer player = mpc.MediaPlayer as PvrMediaPlayer;
                             if (player != null && player.Player != null &&
-                                ((player.Player.Capabilities & WELTETIX.TV.PvrManager.Capabilities.CanPlaybackLiveTv) != WELTETIX.TV.PvrManager.Capabilities.CanPlaybackLiveTv))
+                                ((player.Player.Capabilities & WELTETIX.TV.PvrManager.PvrMgrObjCaps.PvrMgrObjCap_PlaybackLive) != WELTETIX.TV.PvrManager.PvrMgrObjCaps.PvrMgrObjCap_PlaybackLive))
                             {
                                 mpc = null;
                             }

@@ -18,6 +18,7 @@ using WELTETIX.Translation;
 using WELTETIX.WPFCore;
 
 using MessageBox = WELTETIX.WPFCore.MessageBox;
+using Util = WELTETIX.Misc.Util;
 
 
 namespace TvApp

@@ -19,6 +19,7 @@ using WELTETIX.TV.Record;
 using WELTETIX.TV.Helper;
 using WELTETIX.Translation;
 using WELTETIX.WPFCore;
+using IChannelList = WELTETIX.TV.Channels.IChannelList;
 
 namespace TvApp
 {
