@@ -46,6 +46,26 @@ namespace Tests.Assistant
             Assert.Equal(antennas.Count, Count(profile)); // a second sync adds nothing
         }
 
+        // Uninstalling a device's driver (the settings page offers it for devices no longer there) or plugging a device changes the
+        // device nodes; the window procedure SystemHelper calls then re-syncs the devices and raises DeviceChanged.
+        [Fact]
+        public void ADeviceChangeSyncsTheDevicesAndRaisesDeviceChanged()
+        {
+            var dm = Synced();
+            var devices = new DeviceCollection();
+            dm.GetDevices(devices);
+            string pvrId = ((IDevice)Assert.Single(devices)).PvrId;
+            IDeviceConfig config = Config.Manager.DeviceGet(pvrId, typeof(DeviceConfig));
+            config.State &= ~DeviceState.Connected;   // as a sync leaves it while the tuner is unplugged
+            Config.Manager.DeviceUpdate(config);
+            var changed = new System.Threading.ManualResetEvent(false);
+            dm.DeviceChanged += (s, e) => { if (e.DeviceChangedType == DeviceChangedType.Changed) changed.Set(); };
+            dm.DeviceUninstall(config);
+            dm.DeviceChangedWndProc(System.IntPtr.Zero, WELTETIX.Misc.Windows.User32.WM_DEVICECHANGE, 7 /* DBT_DEVNODES_CHANGED */, 0);
+            Assert.True(changed.WaitOne(15000));
+            Assert.Equal(DeviceState.Connected, Config.Manager.DeviceGet(pvrId, typeof(DeviceConfig)).State & DeviceState.Connected);
+        }
+
         static int Count(IConfiguration profile) { var l = new List<IAntennaConfig>(); profile.AntennaConfigManager.Get(l, typeof(AntennaConfig), null); return l.Count; }
     }
 }

@@ -30,7 +30,7 @@ namespace WELTETIX.TV.Assistant
             uint dwCallbackReason,
             IntPtr hSourceFile,
             IntPtr hDestinationFile,
-            ref object userData
+            IntPtr userData
             );
 
 
@@ -187,12 +187,12 @@ namespace WELTETIX.TV.Assistant
         #region Interops
 
         // this is sort of hack, but it doesn't make any sense to define the whole DLL interface just to call one method
-        [DllImport("KERNEL32.DLL")]
+        [DllImport("KERNEL32.DLL", SetLastError = true)]
         public static extern int CopyFileEx( 
             string lpExistingFileName,
             string lpNewFileName,
             [MarshalAs(UnmanagedType.FunctionPtr)] CopyProgressRoutine lpProgressRoutine,
-            ref object lpData,
+            IntPtr lpData,
             ref int pbCancel,
             uint dwCopyFlags
             );
@@ -409,7 +409,7 @@ namespace WELTETIX.TV.Assistant
         {
             if (CanBackupInstall(basePath))
             {
-                string setupExe = Path.Combine(basePath, "TVCenter\\32 bit\\Setup.exe");
+                string setupExe = Path.Combine(basePath, "TVCenter", "32 bit", "Setup.exe");
                 if (File.Exists(setupExe))
                 {
                     FileVersionInfo info = FileVersionInfo.GetVersionInfo(setupExe);
@@ -738,9 +738,9 @@ namespace WELTETIX.TV.Assistant
         private static bool CopyFile(string srcFile, string destFile, CopyAysncResult<bool> ar)
         {
             int pbCnacelCopy = 0;
-            object userData = ar;
+            CopyProgressRoutine progress = (a, b, c, d, e, f, g, h, u) => CopyFileProgressCallback(a, b, c, d, e, f, g, h, ar);
 
-            if (CopyFileEx(srcFile, destFile, new CopyProgressRoutine(CopyFileProgressCallback), ref userData, ref pbCnacelCopy, 0x8) == 0)
+            if (CopyFileEx(srcFile, destFile, progress, IntPtr.Zero, ref pbCnacelCopy, 0x8) == 0)
             {
                 int lastError = (int)Kernel32.GetLastError();
                 if (lastError == 1235) // error message indication that operation was canceled
@@ -761,10 +761,9 @@ namespace WELTETIX.TV.Assistant
             uint callbackReason,
             IntPtr hSourceFile,
             IntPtr hDestinationFile,
-            ref object userData
+            CopyAysncResult<bool> ar
             )
         {
-            CopyAysncResult<bool> ar = userData as CopyAysncResult<bool>;
             if (ar.IsStopRequired)
             {
                 Console.WriteLine("CALLBACK STOP !!!");
