@@ -209,6 +209,10 @@ namespace TvApp
             {
                 m_AsyncResultRestoreInstall.Stop();
             }
+            else if (m_AsyncResultBackupInstall != null)
+            {
+                m_AsyncResultBackupInstall.Stop();
+            }
         }
 
         #region WriteSyncData

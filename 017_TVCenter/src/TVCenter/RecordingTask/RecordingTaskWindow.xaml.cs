@@ -41,14 +41,14 @@ namespace TvApp
 
     public static readonly DependencyProperty MinEndDateTimeProperty =
         DependencyProperty.Register("MinEndDateTime", typeof(DateTime), typeof(RecordingTaskWindow),
-        new UIPropertyMetadata(null));
+        new UIPropertyMetadata(DateTime.MinValue));
 
     public static readonly DependencyProperty MaxEndDateTimeProperty =
         DependencyProperty.Register("MaxEndDateTime", typeof(DateTime), typeof(RecordingTaskWindow),
         new UIPropertyMetadata(DateTime.MaxValue));
 
     public static readonly DependencyProperty ExpireDateProperty = DependencyProperty.Register("ExpireDate",
-      typeof (DateTime), typeof (RecordingTasksWindow), new UIPropertyMetadata(DateTime.MaxValue));
+      typeof (DateTime), typeof (RecordingTaskWindow), new UIPropertyMetadata(DateTime.MaxValue));
 
     public static readonly DependencyProperty MinExpireDateProperty = DependencyProperty.Register("MinExpireDate",
       typeof (DateTime), typeof (RecordingTaskWindow), new UIPropertyMetadata(DateTime.Now));

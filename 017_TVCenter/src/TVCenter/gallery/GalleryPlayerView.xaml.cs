@@ -435,7 +435,7 @@ namespace TvApp.Gallery
 
             switch (e.PropertyName)
             {
-                case "TVWindowResizeBehavior":
+                case "TvWindowResizeBehavior":
                     WPFPlayerWindow playerWindow = Window.GetWindow(this) as WPFPlayerWindow;
 
                     if (playerWindow != null)

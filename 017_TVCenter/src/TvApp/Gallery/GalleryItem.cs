@@ -53,7 +53,7 @@ namespace TvApp.Gallery
         public static bool IsValidGalleryItem(string path)
         {
             // Ignore temporary recordings 
-            if (path.StartsWith("ts_", StringComparison.InvariantCultureIgnoreCase))
+            if (Path.GetFileName(path).StartsWith("ts_", StringComparison.InvariantCultureIgnoreCase))
             {
                 return false;
             }

@@ -240,7 +240,7 @@ namespace TvApp.Gallery
         {
             if (string.IsNullOrEmpty(path) || !Directory.Exists(path))
             {
-                m_GalleryItems.Clear();
+                if (!string.IsNullOrEmpty(path)) DeleteGalleryItemsForDirectory(path);
                 return;
             }
 
@@ -344,7 +344,7 @@ namespace TvApp.Gallery
             long freeDiskSpace = FreeDiskSpace;
             if (totalDiskSpace > 0)
             {
-                FractionDiskSpaceUsed = (double)freeDiskSpace / (double)totalDiskSpace;
+                FractionDiskSpaceUsed = (double)(totalDiskSpace - freeDiskSpace) / (double)totalDiskSpace;
             }
             else
             {
@@ -605,7 +605,7 @@ namespace TvApp.Gallery
 
     class RefCountedFileSystemWatcher : FileSystemWatcher
     {
-        private int m_RefCount;
+        private int m_RefCount = 1;
 
         public RefCountedFileSystemWatcher(string path) : base(path)
         {

@@ -689,7 +689,7 @@ namespace WELTETIX.Transcode
 						m_TBoneHelper.TBoneDone += new TBoneDoneEventHandler(OnTBoneDone);
 					}
 					try{
-						OnWaitingJobsChanged(JobsChangedType.Remove, new ITranscodeJob[]{job});
+						OnWaitingJobsChanged(JobsChangedType.RemoveForTranscode, new ITranscodeJob[]{job});
 						m_StartTime = DateTime.Now;
 						lock(m_Jobs){
 							m_ActiveJob = job;
