@@ -61,8 +61,16 @@ namespace System.Management
     public class ManagementObjectSearcher
     {
         readonly SelectQuery m_Query;
+        readonly string m_Key, m_Value;
         public ManagementObjectSearcher(SelectQuery query) { m_Query = query; }
-        public ManagementObjectCollection Get() { return new ManagementObjectCollection(Wmi.Root().Where(e => Wmi.Is(e, m_Query.ClassName))); }
+        // "Select * from Class [where Key = 'Value']"
+        public ManagementObjectSearcher(string wql)
+        {
+            var m = System.Text.RegularExpressions.Regex.Match(wql, @"from\s+(\w+)(?:\s+where\s+(\w+)\s*=\s*'([^']*)')?", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            m_Query = new SelectQuery(m.Groups[1].Value);
+            if (m.Groups[2].Success) { m_Key = m.Groups[2].Value; m_Value = m.Groups[3].Value; }
+        }
+        public ManagementObjectCollection Get() { return new ManagementObjectCollection(Wmi.Root().Where(e => Wmi.Is(e, m_Query.ClassName) && (m_Key == null || Wmi.Is2((string)e.Attribute(m_Key), m_Value)))); }
     }
 
     public class ManagementOperationObserver { }

@@ -13,6 +13,7 @@ using WELTETIX.Translation;
 using WELTETIX.WPFCore;
 using WELTETIX.WPFCoreMedia;
 using KeyGesture = WELTETIX.WPFCore.KeyGesture;
+using Window = System.Windows.Window;
 
 namespace TvApp.Radio
 {

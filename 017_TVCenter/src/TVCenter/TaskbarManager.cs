@@ -15,6 +15,7 @@ using WELTETIX.TV.Tasks;
 using WELTETIX.TV.Record;
 using WELTETIX.Translation;
 using WELTETIX.WPFCore;
+using Application = System.Windows.Application;
 
 namespace TvApp
 {

@@ -75,7 +75,7 @@ namespace TvApp
          //animation from canvas height (starting below visible area) to - hight of textblock (ending above visible area)
          DoubleAnimation rolling = new DoubleAnimation(m_Credits.ActualHeight, -m_CreditsText.ActualHeight, duration);
          rolling.RepeatBehavior = RepeatBehavior.Forever;
-         Storyboard.SetTargetName(rolling, rtTTransform.Name);
+         Storyboard.SetTargetName(rolling, "rtTTransform");
          Storyboard.SetTargetProperty(rolling, new PropertyPath(TranslateTransform.YProperty));
          m_Storyboard.Children.Add(rolling);
 

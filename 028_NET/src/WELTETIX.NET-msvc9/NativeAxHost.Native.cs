@@ -21,6 +21,12 @@ namespace WELTETIX.Misc.ActiveX
             Dispose(false);
         }
 
+        // The hosted control object.
+        public unsafe object Control
+        {
+            get { return m_pAxWindow == null || m_pAxWindow->Control == IntPtr.Zero ? null : Marshal.GetObjectForIUnknown(m_pAxWindow->Control); }
+        }
+
         // The window the control is attached to (zero when detached).
         public unsafe IntPtr Handle
         {

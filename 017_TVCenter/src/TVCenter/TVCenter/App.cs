@@ -175,7 +175,7 @@ namespace TvApp {
 			
 			var retval = WELTETIX.WPFCore.Window.SendMessage(hWnd, msg, (IntPtr)wParam, (IntPtr)lParam);
 			Keyboard.Focus(LastActiveUIEmement);
-			return retval;			
+			return (IntPtr)retval;			
 		}
 
 		public IntPtr MyWndProc(IntPtr hWnd, int msg, int wParam, int lParam) {

@@ -697,7 +697,7 @@ namespace TvApp
             SettingsBag sb = (SettingsBag)sender;
             switch (e.PropertyName)
             {
-                case "TVWindowResizeBehavior":
+                case "TvWindowResizeBehavior":
                     OnTVWindowResizeBehaviorChanged();
                     break;
                 case "TvWindowControllerMode":

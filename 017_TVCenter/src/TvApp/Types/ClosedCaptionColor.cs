@@ -10,6 +10,7 @@ namespace TvApp
 		Cyan,
 		Magenta,
 		Yellow,
-		White
+		White,
+		TransparentCol
 	}
 }

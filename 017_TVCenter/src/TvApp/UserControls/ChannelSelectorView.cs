@@ -27,6 +27,8 @@ namespace TvApp
 
   using Interop.TaldeVel;
   using IChannelList = WELTETIX.TV.Channels.IChannelList;
+  using IChannel = WELTETIX.TV.Channels.IChannel;
+  using Window = System.Windows.Window;
 
   [TemplatePart(Name = "PART_ChannelSelector", Type = typeof(Selector))]
   [TemplatePart(Name = "PART_ComboBoxChannelLists", Type = typeof(ComboBox))]

@@ -20,6 +20,7 @@ using WELTETIX.WPFCore.Properties;
 using WELTETIX.WPFCoreMedia;
 using KeyGesture = WELTETIX.WPFCore.KeyGesture;
 using MultiTouch = WELTETIX.WPFCore.MultiTouch;
+using Window = System.Windows.Window;
 
 namespace TvApp
 {

@@ -12,7 +12,7 @@ using WELTETIX.TV.Configuration;
 
 namespace WELTETIX.TV.Helper
 {
-    public class ChannelHelper
+    public static class ChannelHelper
     {
         #region CONSTANTS
 
@@ -135,7 +135,7 @@ namespace WELTETIX.TV.Helper
             return string.Format("{0} ({1})", displayName, no);
         }
 
-        static public int GetVirtualChannelId(IChannelBase channel)
+        static public int GetVirtualChannelId(this IChannelBase channel)
         {
             if (channel is IChannel)
             {
@@ -149,7 +149,7 @@ namespace WELTETIX.TV.Helper
             return 0;
         }
 
-        static public bool IsSameVirtualChannel(IChannelBase channelA, IChannelBase channelB)
+        static public bool IsSameVirtualChannel(this IChannelBase channelA, IChannelBase channelB)
         {
             // VirtualChannelId can be 0 for unlinked DeviceChannels and Channels
             int virtualIdA = GetVirtualChannelId(channelA);
@@ -217,7 +217,7 @@ namespace WELTETIX.TV.Helper
             return -1;
         }
 
-        static public int FindPrevAvailableChannelIndex(IChannelList channelList, int currentIndex)
+        static public int FindPrevAvailableChannelIndex(this IChannelList channelList, int currentIndex)
         {
             int prevChannelIndex = __FindAvailableChannelIdx(channelList, currentIndex, 0);
             if (prevChannelIndex < 0)
@@ -228,7 +228,7 @@ namespace WELTETIX.TV.Helper
             return prevChannelIndex;
         }
 
-        static public int FindNextAvailableChannelIndex(IChannelList channelList, int currentIndex)
+        static public int FindNextAvailableChannelIndex(this IChannelList channelList, int currentIndex)
         {
             if (channelList == null || channelList.Count == 0)
             {

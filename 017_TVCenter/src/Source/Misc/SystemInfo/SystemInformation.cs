@@ -14,6 +14,7 @@ namespace TvApp
 	using System.Globalization;
 	using System.IO;
 	using System.Management;
+	using NetFwTypeLib;
 	using System.Security.Principal;
 	using System.Windows.Input;
 

@@ -263,7 +263,7 @@ namespace TvApp
 
                         if (d != currentChannel)
                         {
-                            m_Player.SetChannel(d);
+                            m_Player.SetChannel(d, null);
                         }
 
                         return true;
@@ -666,7 +666,7 @@ namespace TvApp
 
                 if (localPlayer.IsAcquired)
                 {
-                    localPlayer.Stop().AsyncWaitHandle.WaitOne();
+                    localPlayer.Stop(null).AsyncWaitHandle.WaitOne();
 
                     // Release ref to m_PvrControl
                     localPlayer.PvrControl = null;
@@ -689,6 +689,27 @@ namespace TvApp
 
             this.OnPropertyChanged("HasAssociatedPlayer");
             this.UpdateAssociatedRecorder();
+        }
+
+        // A player for one of the channels (007's PlayerHelper), tuned and joined to this view's events and control
+        private void AllocPvrPlayer(IList<IChannelBase> channels)
+        {
+            var player = PlayerHelper.AllocPvrPlayer(Configuration.PvrManager, channels, PlayerAllocFlags.DefaultApp);
+            if (player == null)
+                return;
+            player.ChannelChangeBegin += OnPlayerChannelChangeBegin;
+            player.ChannelChangeEnd += OnPlayerChannelChanged;
+            player.StateChanged += OnPlayerStateChanged;
+            if (AxHost != null)
+                player.PvrControl = AxHost.Control as Interop.TaldeVel.IPvrControl3;
+            lock (this)
+            {
+                m_Player = player;
+            }
+            SyncPlayerProperties(player, "SetSource");
+            SetOnCurrentPlayer(channels);
+            OnPropertyChanged("HasAssociatedPlayer");
+            UpdateAssociatedRecorder();
         }
 
         private void OnPlayerStateChanged(WELTETIX.TV.PvrManager.IPvrMgrObj player)

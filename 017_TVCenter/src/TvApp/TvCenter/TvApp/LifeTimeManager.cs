@@ -260,7 +260,7 @@ namespace TvApp
 
 		public void Initialize(IInitializationData config)
 		{
-			m_AutoStartIds = config.Settings.Get(c_AutoStartIds, null) as StringCollection;
+			m_AutoStartIds = config.Settings.Get(c_AutoStartIds, (object)null) as StringCollection;
 			if (m_AutoStartIds == null)
 			{
 				m_AutoStartIds = new StringCollection();

@@ -18,7 +18,9 @@ namespace WELTETIX.WPFCoreMedia
 	    AutoSizeWidth,
 	    AspectRatio_4_3,
 	    AspectRatio_16_9,
-	    AspectRatio_Free
+	    AspectRatio_Free,
+	    KeepAspectRatio,
+	    Free = AspectRatio_Free, AdjustToVideo = AutoSizeWidth
     }
     public class WPFPlayerWindow : WELTETIX.WPFCore.Window
     {

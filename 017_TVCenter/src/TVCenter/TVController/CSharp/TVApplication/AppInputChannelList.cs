@@ -31,7 +31,7 @@ namespace TvApp
 
     public override ChannelType Type
     {
-      get { return ChannelType.AvInput; }
+      get { return WELTETIX.TV.Channels.ChannelType.AvInput; }
       set { throw new NotSupportedException(); }
     }
 

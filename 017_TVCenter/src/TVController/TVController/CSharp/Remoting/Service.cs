@@ -270,7 +270,7 @@ namespace WELTETIX.TV.Remoting
     {
       IRecordingTask realTask = CreateRecordingTask(task);
       TvApp.RecordHelper.SetDefaultDisplayName(realTask);
-      IEditInfo info = TaskManager.Global.Add(realTask, options);
+      IEditInfo info = TaskManager.Global.Add(realTask, (WELTETIX.TV.Tasks.EditOptions)options);
       return CreateRemoteEditInfo(info);
     }
 
@@ -281,7 +281,7 @@ namespace WELTETIX.TV.Remoting
       {
         return null;
       }
-      IEditInfo info = TaskManager.Global.Update(real, options);
+      IEditInfo info = TaskManager.Global.Update(real, (WELTETIX.TV.Tasks.EditOptions)options);
       return CreateRemoteEditInfo(info);
     }
 
@@ -292,7 +292,7 @@ namespace WELTETIX.TV.Remoting
 
     public IList<IRemoteRecordingTask> GetRecordingTasks(TaskState state, DateTime startTime, DateTime endTime)
     {
-      IList<ITask> tasks = TaskManager.Global.GetTasks(typeof(IRecordingTask), state, startTime, endTime);
+      IList<ITask> tasks = TaskManager.Global.GetTasks(typeof(IRecordingTask), (WELTETIX.TV.Tasks.TaskState)state, startTime, endTime);
       PTrace.D1("{0} tasks", tasks.Count);
       IList<IRemoteRecordingTask> result = new List<IRemoteRecordingTask>();
       RemoteRecordingTask remote;
@@ -470,7 +470,7 @@ namespace WELTETIX.TV.Remoting
     {
       RemoteEditInfo remote = new RemoteEditInfo();
       remote.TaskId = info.TaskId;
-      remote.Result = info.Result;
+      remote.Result = (EditResult)info.Result;
       if (info.Conflicts != null)
       {
         remote.Conflicts = new List<IRemoteRecordingTask>();
@@ -498,8 +498,8 @@ namespace WELTETIX.TV.Remoting
       remote.EndTime = task.RealEndTime.ToUniversalTime();
       remote.StartOffset = task.StartOffset;
       remote.EndOffset = task.EndOffset;
-      remote.State = task.State;
-      remote.Result = task.Result;
+      remote.State = (TaskState)task.State;
+      remote.Result = (TaskResult)task.Result;
       return remote;
     }
 

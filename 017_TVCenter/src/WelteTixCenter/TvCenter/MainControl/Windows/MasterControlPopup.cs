@@ -4,6 +4,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using WELTETIX.WPFCore;
 using WELTETIX.Misc.Util;
+using Window = System.Windows.Window;
 
 namespace TvApp
 {
