@@ -41,6 +41,8 @@ namespace TvApp
             pageCollection.Add(SettingsPageItem.CreateFromType(typeof(SettingsPageChannelsRadio)));
             pageCollection.Add(SettingsPageItem.CreateFromType(typeof(SettingsPageRecording)));
             pageCollection.Add(SettingsPageItem.CreateFromType(typeof(SettingsPageTv)));
+            pageCollection.Add(SettingsPageItem.CreateFromType(typeof(SettingsPageParental)));
+            pageCollection.Add(SettingsPageItem.CreateFromType(typeof(SettingsPageClosedCaption)));
             if (DistanTvManager.IsInstalled)
             {
                 pageCollection.Add(SettingsPageItem.CreateFromType(typeof(SettingsPageDistanTv)));
