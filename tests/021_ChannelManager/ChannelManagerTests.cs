@@ -113,7 +113,7 @@ namespace Tests.ChannelManagerTests
             cm.ChannelsGet(channels, typeof(Channel), new ChannelFilter { Operand = FilterOperand.And, Type = ChannelType.Audio });
             Assert.Equal(new[] { "Radio" }, Names(channels));
             var devChannels = new List<IDeviceChannel>();
-            cm.DeviceChannelsGet(devChannels, typeof(DeviceChannel), new ChannelFilter { Operand = FilterOperand.And, Type = ChannelType.Video });
+            cm.DeviceChannelsGet(devChannels, typeof(DeviceChannel), new ChannelFilter { Operand = FilterOperand.And, Type = ChannelType.Tv });
             Assert.Equal(new[] { "TV1", "TV2" }, Names(devChannels).OrderBy(n => n));
 
             cm.ChannelsUpdateAvailable(new[] { radio }, 0);

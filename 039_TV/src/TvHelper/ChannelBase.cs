@@ -44,7 +44,7 @@ namespace WELTETIX.TV.Helper {
 				case ServiceType.AdvHDTV :
 				case ServiceType.AdvT2 :
 				case ServiceType.DTVData :
-					return ChannelType.Video;
+					return ChannelType.Tv;
 
 				case ServiceType.DTVAudio :
 				case ServiceType.AdvAudio :

@@ -839,7 +839,7 @@ namespace TvApp
             IList<ITask> tasks = TaskManager.Global.GetTasks(typeof(IRecordingTask), TaskState.Pending, now, DateTime.MaxValue);
             foreach (var task in tasks)
             {
-                if (ChannelHelper.IsSameVirtualChannel(((IRecordingTask)task).Settings.Source as IChannelBase, this.MediaPlayer.Source as IChannelBase))
+                if (ChannelHelper.IsSameVirtualChannel(((IRecordingTask)task).Settings.Source as IChannelBase, this.MediaPlayer?.Source as IChannelBase))
                 {
                     taskId = (task.State == TaskState.DoneCanceled) ? (TaskManager.InvalidTaskId) : (task.Id);
                     break;
@@ -851,7 +851,7 @@ namespace TvApp
                 tasks = TaskManager.Global.GetTasks(typeof(IRecordingTask), TaskState.Active, now, DateTime.MaxValue);
                 foreach (var task in tasks)
                 {
-                    if (ChannelHelper.IsSameVirtualChannel(((IRecordingTask)task).Settings.Source as IChannelBase, this.MediaPlayer.Source as IChannelBase))
+                    if (ChannelHelper.IsSameVirtualChannel(((IRecordingTask)task).Settings.Source as IChannelBase, this.MediaPlayer?.Source as IChannelBase))
                     {
                         taskId = (task.State == TaskState.DoneCanceled) ? (TaskManager.InvalidTaskId) : (task.Id);
                         break;

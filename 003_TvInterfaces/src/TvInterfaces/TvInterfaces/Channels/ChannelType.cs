@@ -28,7 +28,8 @@ namespace WELTETIX.TV.Channels
     Video = 3,
     TV = Tv, Television = Tv, Analog = Tv, Audio = Radio, TYPE_RADIO = Radio, Input = Video, AvInput = Video,
     None = Unknown, NotSet = Unknown, Null = Unknown,
-    // kinds by tuner, source or channel list
-    TVTuner = 4, DVB_T = 5, DVB_S = 6, DVB_C = 7, Device = 8, Virtual = 9, Epg = 10, Favourite = 11, Terrestrial = DVB_T, Satellite = DVB_S
+    // kinds by tuner, source or channel list; TVCenter's TV window takes DVB_T/DVB_S (TV and AV inputs), its radio DVB_C,
+    // and the EPG of a list's (virtual) channel is a TV channel's
+    TVTuner = Video, DVB_T = Tv, DVB_S = Video, DVB_C = Radio, Device = 8, Virtual = Tv, Epg = 10, Favourite = 11, Terrestrial = 5, Satellite = 6
   }
 }

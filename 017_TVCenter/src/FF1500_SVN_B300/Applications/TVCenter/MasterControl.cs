@@ -579,7 +579,7 @@ namespace TvApp
     {
       if (HasSettingsWindow == true)
       {
-        ShowSettings(null);
+        ShowTypedWindow(typeof(SettingsWindow));
         return;
       }
       ShowTypedWindow(typeof(SetupWizardWindow));

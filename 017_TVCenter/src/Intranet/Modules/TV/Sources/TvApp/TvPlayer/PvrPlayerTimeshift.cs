@@ -27,6 +27,7 @@ namespace TvApp
 
         public override void Run()
         {
+            base.Run();
             if (Player != null)
             {
                 // IMPORTANT: For whatever reason real record persists to work if

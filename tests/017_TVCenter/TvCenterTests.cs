@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+using TvApp;
+using WELTETIX.Misc.Util;
+using WELTETIX.TV;
+using WELTETIX.TV.Channels;
+using WELTETIX.TV.Epg;
+using WELTETIX.TV.Record;
+using WELTETIX.TV.Tasks;
+using Xunit;
+
+namespace Tests.TvCenter
+{
+    // The parts of TVCenter that run without WPF: the recording file names App registers and the EPG lookup of the views.
+    public class TvCenterTests
+    {
+        class Store : ISettings, IInitializationData
+        {
+            readonly Dictionary<string, object> m_Values = new Dictionary<string, object>();
+            public event SettingsChangedEventHandler SettingsChanged { add { } remove { } }
+            public bool ContainsKey(string key) { return m_Values.ContainsKey(key); }
+            public void Remove(string key) { m_Values.Remove(key); }
+            public void RemoveAll(SettingsType type) { m_Values.Clear(); }
+            T Get<T>(string key, T d) { object v; return m_Values.TryGetValue(key, out v) ? (T)v : d; }
+            public object Get(string key, object d) { return Get<object>(key, d); }
+            public string Get(string key, string d) { return Get<string>(key, d); }
+            public bool Get(string key, bool d) { return Get<bool>(key, d); }
+            public int Get(string key, int d) { return Get<int>(key, d); }
+            public long Get(string key, long d) { return Get<long>(key, d); }
+            public double Get(string key, double d) { return Get<double>(key, d); }
+            public DateTime Get(string key, DateTime d) { return Get<DateTime>(key, d); }
+            public void Set(string key, object v, SettingsType t) { m_Values[key] = v; }
+            public void Set(string key, string v, SettingsType t) { m_Values[key] = v; }
+            public void Set(string key, bool v, SettingsType t) { m_Values[key] = v; }
+            public void Set(string key, int v, SettingsType t) { m_Values[key] = v; }
+            public void Set(string key, long v, SettingsType t) { m_Values[key] = v; }
+            public void Set(string key, double v, SettingsType t) { m_Values[key] = v; }
+            public void Set(string key, DateTime v, SettingsType t) { m_Values[key] = v; }
+            public ISettings Settings { get { return this; } }
+            public string UserSettingsFolder { get; set; }
+            public string AppSettingsFolder { get; set; }
+        }
+
+        // An interface answered by a function of the member's name and arguments.
+        class Fake<T> : RealProxy
+        {
+            readonly Func<string, object[], object> m_Answer;
+            Fake(Func<string, object[], object> answer) : base(typeof(T)) { m_Answer = answer; }
+            public static T Make(Func<string, object[], object> answer) { return (T)new Fake<T>(answer).GetTransparentProxy(); }
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                return new ReturnMessage(m_Answer(call.MethodName, call.Args), call.Args, call.ArgCount, call.LogicalCallContext, call);
+            }
+        }
+
+        static IEpgEntry Entry(DateTime start, DateTime end)
+        {
+            return Fake<IEpgEntry>.Make((m, a) => m == "get_StartTime" ? start : m == "get_EndTime" ? (object)end : null);
+        }
+
+        [Fact]
+        public void NearEpgIsTheRunningEntryAndTheOneStartingWhenItEnds()
+        {
+            var t = new DateTime(2026, 12, 10, 20, 0, 0, DateTimeKind.Utc);
+            var guide = new List<IEpgEntry> { Entry(t, t.AddHours(1)), Entry(t.AddHours(1), t.AddHours(2)) };
+            PublicInterface.Register(Fake<IEpgManager>.Make((m, a) =>
+            {
+                if ((int)a[1] == 7) foreach (var e in guide) ((IList<IEpgEntry>)a[0]).Add(e); // device channel 7 has the guide
+                return null;
+            }));
+            try
+            {
+                IEpgEntry current, next;
+                Assert.True(EpgHelper.GetNearEpg(7, t.AddMinutes(30), out current, out next));
+                Assert.Same(guide[0], current);
+                Assert.Same(guide[1], next);
+                Assert.False(EpgHelper.GetNearEpg(7, t.AddMinutes(-5), out current, out next)); // nothing running yet
+                Assert.Null(current);
+                guide.RemoveAt(1);
+                Assert.False(EpgHelper.GetNearEpg(7, t.AddMinutes(30), out current, out next)); // running, nothing after it
+                Assert.Same(guide[0], current);
+                Assert.False(EpgHelper.GetNearEpg(8, t.AddMinutes(30), out current, out next));
+            }
+            finally { PublicInterface.Unregister<IEpgManager>(); }
+        }
+
+        [Fact]
+        public void RecordingFileGoesToTheVideoOrAudioFolderUnderTheTaskName()
+        {
+            string video = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "tvc-video-" + Guid.NewGuid().ToString("N"))).FullName;
+            string audio = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "tvc-audio-" + Guid.NewGuid().ToString("N"))).FullName;
+            var bag = new SettingsBag();
+            bag.Initialize(new Store());
+            bag.VideoRecordingFolderPath = video;
+            bag.AudioRecordingFolderPath = audio;
+            var resolver = new RecordingPathResolver(bag);
+
+            var task = new RecordingTask(null) { DisplayName = "News: 10/11" };
+            task.Settings.Source = new Channel { DisplayName = "ARD", ChannelType = ChannelType.Tv };
+            Assert.Equal(Path.Combine(video, "News_ 10_11.mpeg"), resolver.GetResolvedPath(task));
+
+            task.Settings.Source = new Channel { DisplayName = "Radio 1", ChannelType = ChannelType.Radio };
+            task.Flags |= TaskFlags.ExecutionCountAsPostfix;
+            task.ExecutionCount = 3;
+            Assert.Equal(Path.Combine(audio, "News_ 10_11 3.mpeg"), resolver.GetResolvedPath(task));
+
+            task.DisplayName = null; // no name of its own: the channel's
+            Assert.Equal(Path.Combine(audio, "Radio 1 3.mpeg"), resolver.GetResolvedPath(task));
+            Directory.Delete(video); Directory.Delete(audio);
+        }
+    }
+}
