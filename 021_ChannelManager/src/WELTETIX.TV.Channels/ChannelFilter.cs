@@ -110,6 +110,8 @@ namespace WELTETIX.TV.Channels
                         }
                     }
                     return (false);
+                case FilterOperand.AndNot:
+                    return !new ChannelFilter { Operand = FilterOperand.And, Device = Device, Antenna = Antenna, Type = Type, Tuner = Tuner, ScrambleMode = ScrambleMode, SubFilter = SubFilter }.Match(channelBase);
             }
             return (false);
         }

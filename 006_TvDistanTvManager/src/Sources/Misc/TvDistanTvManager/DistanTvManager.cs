@@ -74,10 +74,10 @@ namespace WELTETIX.TV.DistanTv
             this.m_Configuration.ChannelManager.ChannelListsChanged -= new DataChangedEventHandler(this.OnChannelListsChanged);
             this.m_Configuration.ChannelManager.ChannelListContentChanged -= new DataChangedEventHandler(this.OnChannelListContentChanged);
             this.m_Configuration.ChannelManager.DeviceChannelsChanged -= new DataChangedEventHandler(this.OnDeviceChannelsChanged);
-            if (this.m_Thread == null)
+            Thread thread = this.m_Thread;
+            if (thread == null)
                 return;
-            this.m_Thread.Priority = ThreadPriority.Normal;
-            this.m_Thread.Join();
+            thread.Join();
         }
 
         public bool IsServerRunning
@@ -97,12 +97,14 @@ namespace WELTETIX.TV.DistanTv
         }
 
         public void RestartServer() {
+            if (this.IsServerRunning)
+                this.StopServer();
             this.StartServer();
         }
 
         public void StopServer() {
             Process.Start(InstallPath.StreamingServerExe, "-stop");
-            while (this.IsServerRunning)
+            for (int i = 0; i < 60 && this.IsServerRunning; i++)
                 Thread.Sleep(500);
             RegistryKey localMachine = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run", true);
             if (localMachine != null)
