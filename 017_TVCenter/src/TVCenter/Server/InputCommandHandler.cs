@@ -136,7 +136,7 @@ namespace TvApp
                     return;
                 }
 
-                if (!App.Current.SettingsBag.UseMajorMinorChannelIds)
+                if (App.Current.SettingsBag.UseMajorMinorChannelIds)
                 {
                     // need to wait a little longer to accumulate the minor
                     interval = this.m_ExtendedTimerInterval;

@@ -222,8 +222,9 @@ namespace TvApp {
 					}
 				}
 			} 
-			catch 
+			catch (Exception ex)
 			{
+				PTrace.DERR("Start-up failed: " + ex);
 				ForceShutdown();
 			} 
 			finally 

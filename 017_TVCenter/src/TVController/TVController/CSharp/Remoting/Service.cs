@@ -109,7 +109,7 @@ namespace WELTETIX.TV.Remoting
       SettingsBag settings = App.Current.SettingsBag;
       if (settings.DisableScrambledChannels)
       {
-        filter.ScrambleMode = ScrambleMode.Any;
+        filter.ScrambleMode = ScrambleMode.NotScrambled;
       }
       IList<IChannelBase> channels = new List<IChannelBase>();
       ServiceHost.Global.Configuration.ChannelManager.ChannelsGet(channels, typeof(WELTETIX.TV.Channels.Channel), filter);
