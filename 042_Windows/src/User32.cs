@@ -30,7 +30,15 @@ namespace WELTETIX.Misc.Windows
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 32)] public byte[] rgbReserved;
         }
 
-        [DllImport("user32.dll", CharSet = CharSet.Auto)] public static extern int MessageBox(IntPtr hWnd, string text, string caption, uint type);
+        [DllImport("user32.dll", CharSet = CharSet.Auto, EntryPoint = "MessageBox")] static extern int NativeMessageBox(IntPtr hWnd, string text, string caption, uint type);
+
+        /// <summary>Off Windows (no user32) the message goes to standard error and counts as confirmed (IDOK).</summary>
+        public static int MessageBox(IntPtr hWnd, string text, string caption, uint type)
+        {
+            if (IsWindows) return NativeMessageBox(hWnd, text, caption, type);
+            Console.Error.WriteLine("{0}: {1}", caption, text);
+            return 1;
+        }
         [DllImport("user32.dll")] public static extern bool SetForegroundWindow(IntPtr hWnd);
         [DllImport("user32.dll")] public static extern bool ShowWindow(IntPtr hWnd, int cmdShow);
         [DllImport("user32.dll")] public static extern int SetWindowRgn(IntPtr hWnd, IntPtr hRgn, bool redraw);
