@@ -747,7 +747,7 @@ namespace TvApp
     private bool FilterChannel(object obj)
     {
       IChannelBase channel = obj as IChannelBase;
-      if (channel != null &&
+      if (m_DoCheckAvailability && channel != null &&
           channel.Available <= 0)
       {
         return false;
