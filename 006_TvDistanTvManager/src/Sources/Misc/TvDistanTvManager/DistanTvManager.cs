@@ -104,7 +104,7 @@ namespace WELTETIX.TV.DistanTv
 
         public void StopServer() {
             Process.Start(InstallPath.StreamingServerExe, "-stop");
-            for (int i = 0; i < 20 && this.IsServerRunning; i++)
+            while (this.IsServerRunning)
                 Thread.Sleep(500);
             RegistryKey localMachine = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run", true);
             if (localMachine != null)
