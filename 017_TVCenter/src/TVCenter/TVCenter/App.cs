@@ -514,6 +514,7 @@ namespace TvApp {
             if (cultureInfo == null) {
                 cultureInfo = new CultureInfo("en");
             }
+            translator.Add(new XmlTranslatorProvider(WELTETIX.WPFCore.Application.StartupPath, "TVCenterSettings"), false);
             translator.CurrentCulture = cultureInfo;
             translator.CultureChanged += OnCultureChanged;
         }
