@@ -79,6 +79,16 @@ namespace HttpServer
     {
         string Id { get; }
         object this[string name] { get; set; }
+        /// <summary>Raised when the session is removed from its store or expires.</summary>
+        event HttpSessionClearedHandler BeforeClear;
+    }
+
+    public delegate void HttpSessionClearedHandler(object source, HttpSessionClearedArgs args);
+
+    public class HttpSessionClearedArgs : EventArgs
+    {
+        public HttpSessionClearedArgs(bool expired) { Expired = expired; }
+        public bool Expired { get; private set; }
     }
 
     internal class HttpRequest : IHttpRequest
@@ -229,6 +239,12 @@ namespace HttpServer.Sessions
             get { lock (m_Values) { object v; return m_Values.TryGetValue(name, out v) ? v : null; } }
             set { lock (m_Values) { m_Values[name] = value; } }
         }
+        public event HttpSessionClearedHandler BeforeClear;
+        internal void Clear(bool expired)
+        {
+            BeforeClear?.Invoke(this, new HttpSessionClearedArgs(expired));
+            lock (m_Values) { m_Values.Clear(); }
+        }
     }
 
     /// <summary>Sessions in memory, dropped after ExpireTime minutes without a request.</summary>
@@ -239,11 +255,11 @@ namespace HttpServer.Sessions
 
         internal IHttpSession Load(string id)
         {
+            DateTime limit = DateTime.Now.AddMinutes(-ExpireTime);
+            foreach (string old in GetIDs())
+                Remove(old, limit);
             lock (m_Sessions)
             {
-                DateTime limit = DateTime.Now.AddMinutes(-ExpireTime);
-                foreach (string old in GetIDs())
-                    if (m_Sessions[old].Accessed < limit) m_Sessions.Remove(old);
                 MemorySession s;
                 if (id == null || !m_Sessions.TryGetValue(id, out s))
                     m_Sessions[(s = new MemorySession(Guid.NewGuid().ToString("N"))).Id] = s;
@@ -253,7 +269,14 @@ namespace HttpServer.Sessions
         }
 
         public string[] GetIDs() { lock (m_Sessions) { return new List<string>(m_Sessions.Keys).ToArray(); } }
-        public void Remove(string id) { lock (m_Sessions) { m_Sessions.Remove(id); } }
+        public void Remove(string id) { Remove(id, DateTime.MaxValue); }
+        // removes the session when it was last used before the given time
+        private void Remove(string id, DateTime before)
+        {
+            MemorySession s;
+            lock (m_Sessions) { if (!m_Sessions.TryGetValue(id, out s) || s.Accessed >= before) return; m_Sessions.Remove(id); }
+            s.Clear(before != DateTime.MaxValue);
+        }
     }
 }
 

@@ -1,12 +1,16 @@
 // Stands in for the TaldeVel tuner COM server's device side (Mono cannot activate COM and there is no tuner here):
 // one hybrid device with a DVB-T, an analog TV and an FM radio tuner and composite and S-Video inputs; its PVR modes
 // and parameters, tuning, band scans that report the services TunerServices.txt (beside this assembly) declares for
-// each frequency, capturers, and the "EpgDecoder"/"VbiDecoder" extensions. Recording writes a small MPEG-TS.
+// each frequency, capturers, and the "EpgDecoder"/"VbiDecoder" extensions. Recording writes a small MPEG-TS; a network
+// destination ("TCP:address:port") is served over HTTP as a live MPEG-2 TS (test picture and tone from Debian's ffmpeg), at
+// four times its real rate so that a reader's 5-second probe and first seconds of output take little time.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 
 namespace Interop.TaldeVel
@@ -553,7 +557,37 @@ namespace Interop.TaldeVel
                 }) { IsBackground = true };
                 m_Writer.Start();
             }
+            if (file != null && file.StartsWith("TCP:") && m_Sink == null)
+            {
+                string[] a = file.Split(':');
+                var sink = m_Sink = new TcpListener(IPAddress.Parse(a[1]), int.Parse(a[2]));
+                sink.Start();
+                new Thread(() => { try { for (;;) Send(sink.AcceptTcpClient()); } catch (SocketException) { } catch (ObjectDisposedException) { } }) { IsBackground = true }.Start();
+            }
             OnRun?.Invoke();
+        }
+        TcpListener m_Sink;
+        static void Send(TcpClient client)
+        {
+            new Thread(() =>
+            {
+                var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("ffmpeg", "-nostdin -v error -readrate 4 -f lavfi -i testsrc=size=320x240:rate=25 -f lavfi -i sine " +
+                    "-c:v mpeg2video -c:a mp2 -f mpegts -") { UseShellExecute = false, RedirectStandardOutput = true });
+                try
+                {
+                    using (client)
+                    using (Stream s = client.GetStream())
+                    {
+                        var request = new StreamReader(s);
+                        while (!string.IsNullOrEmpty(request.ReadLine())) { }
+                        byte[] header = System.Text.Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: video/mp2t\r\n\r\n");
+                        s.Write(header, 0, header.Length);
+                        p.StandardOutput.BaseStream.CopyTo(s);
+                    }
+                }
+                catch (IOException) { }
+                finally { try { p.Kill(); } catch (Exception) { } p.Dispose(); }  // the reader has gone
+            }) { IsBackground = true }.Start();
         }
         public virtual void Pause() { OnPause?.Invoke(); }
         public virtual void Stop()
@@ -561,6 +595,7 @@ namespace Interop.TaldeVel
             var w = m_Writer;
             m_Running = false; m_Writer = null;
             if (w != null) w.Join();
+            m_Sink?.Stop(); m_Sink = null;
             var cap = Capturer as Capturer;
             if (cap != null) cap.State = tagCapturerState.capturerStopped;
             OnStop?.Invoke();

@@ -17,9 +17,10 @@ using Xunit;
 
 namespace Tests.RemoteTv
 {
+    [Collection("Tuner")]
     public class RemoteTvTests
     {
-        class MemorySettings : ISettings
+        internal class MemorySettings : ISettings
         {
             public readonly Dictionary<string, object> Values = new Dictionary<string, object>();
             public event SettingsChangedEventHandler SettingsChanged;
@@ -43,7 +44,7 @@ namespace Tests.RemoteTv
             public void Set(string key, DateTime v, SettingsType t) { Values[key] = v; }
         }
 
-        class InitData : IInitializationData
+        internal class InitData : IInitializationData
         {
             public ISettings Settings { get; set; }
             public string UserSettingsFolder { get { return AppSettingsFolder; } }

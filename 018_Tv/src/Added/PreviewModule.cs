@@ -28,6 +28,7 @@ namespace WELTETIX.TV.RemoteTv
                     transcoder = new SessionTranscoder(Parent, session, Parent);
                     transcoder.Enable(request.QueryString[TvUriPath.ParamName].Value);
                     session[TvSessionParam.Transcoder] = transcoder;
+                    session.BeforeClear += delegate { transcoder.Deinit(); };
                 }
             }
 
