@@ -165,11 +165,21 @@ namespace Tests.RemoteTv
         {
             static Service()
             {
-                var server = new BinaryServerFormatterSinkProvider { TypeFilterLevel = TypeFilterLevel.Full };
-                ChannelServices.RegisterChannel(new IpcChannel(new Hashtable { { "portName", ServiceHelper.ChannelName } }, new BinaryClientFormatterSinkProvider(), server), false);
                 RemotingConfiguration.RegisterWellKnownServiceType(typeof(Service), ServiceHelper.ServiceName, WellKnownObjectMode.Singleton);
             }
-            public static void Register() { }
+            // The IPC name is fixed and one per machine: a test run in another worktree may hold it for a moment.
+            public static IChannel Listen()
+            {
+                for (int i = 0; ; i++)
+                    try
+                    {
+                        var server = new BinaryServerFormatterSinkProvider { TypeFilterLevel = TypeFilterLevel.Full };
+                        var channel = new IpcChannel(new Hashtable { { "portName", ServiceHelper.ChannelName } }, new BinaryClientFormatterSinkProvider(), server);
+                        ChannelServices.RegisterChannel(channel, false);
+                        return channel;
+                    }
+                    catch (Exception) when (i < 300) { System.Threading.Thread.Sleep(200); }
+            }
             public override object InitializeLifetimeService() { return null; }
             IRemoteUser User(string id)
             {
@@ -202,7 +212,7 @@ namespace Tests.RemoteTv
         [Fact]
         public void PinLoginLetsTheClientIn()
         {
-            Service.Register();
+            IChannel channel = Service.Listen();
             var addresses = new List<string>();
             IPHelper.LANAddresses(addresses, null, false);
             var cookies = new CookieContainer();
@@ -236,6 +246,7 @@ namespace Tests.RemoteTv
                 ok.Close();
                 using (HttpWebResponse index = send("/index.html", null)) Assert.Equal(HttpStatusCode.OK, index.StatusCode);
             });
+            ChannelServices.UnregisterChannel(channel);
         }
     }
 }
