@@ -77,7 +77,7 @@ namespace Tests.TaskManagerTests
             var states = new List<TaskState>();
             tm.TaskStateChanged += t => { if (t.DisplayName == "Now") lock (states) states.Add(t.State); };
             long missedId = tm.Add(Task("Past", DateTime.Now.AddHours(-2), TimeSpan.FromHours(1)), EditOptions.None).TaskId;
-            long nowId = tm.Add(Task("Now", DateTime.Now.AddSeconds(1), TimeSpan.FromSeconds(1)), EditOptions.None).TaskId;
+            long nowId = tm.Add(Task("Now", DateTime.Now.AddSeconds(1), TimeSpan.FromSeconds(4)), EditOptions.None).TaskId;
             long laterId = tm.Add(Task("Later", DateTime.Now.AddDays(1), TimeSpan.FromHours(1)), EditOptions.None).TaskId;
             string job = Path.Combine(m_Dir, "WELTETIX.TV.TaskManager.job");
             WaitFor(() => { try { return File.ReadAllText(job).Contains("</Job>"); } catch (IOException) { return false; } });
