@@ -111,7 +111,9 @@ namespace WELTETIX.TV.Channels
                     }
                     return (false);
                 case FilterOperand.AndNot:
-                    return !new ChannelFilter { Operand = FilterOperand.And, Device = Device, Antenna = Antenna, Type = Type, Tuner = Tuner, ScrambleMode = ScrambleMode, SubFilter = SubFilter }.Match(channelBase);
+                    ChannelFilter and = (ChannelFilter)MemberwiseClone();
+                    and.Operand = FilterOperand.And;
+                    return !and.Match(channelBase);
             }
             return (false);
         }
