@@ -12,16 +12,9 @@ namespace Tests.Configuration
     [CollectionDefinition("Tuner", DisableParallelization = true)]
     public class ConfigCollection { }
 
-    class InitData : IInitializationData
-    {
-        public ISettings Settings { get; set; }
-        public string UserSettingsFolder { get; set; }
-        public string AppSettingsFolder { get; set; }
-    }
-
     static class Config
     {
-        public static readonly InitData Init = new InitData { AppSettingsFolder = Dir(), UserSettingsFolder = Dir(), Settings = new RegionSettings() };
+        public static readonly InitData Init = new InitData { AppSettingsFolder = Dir(), UserSettingsFolder = Dir(), Settings = new MemorySettings { Values = { { "RegionCode", "DE" } } } };
         static string s_Dir;
         static string Dir() { if (s_Dir == null) Directory.CreateDirectory(s_Dir = Path.Combine(Path.GetTempPath(), "tvc-cfg-" + Guid.NewGuid().ToString("N"))); return s_Dir; }
         static Config() { ((IInitializable)ConfigurationManager.Global).Initialize(Init); }
@@ -37,26 +30,4 @@ namespace Tests.Configuration
         }
     }
 
-    // The one setting the device sync reads.
-    class RegionSettings : ISettings
-    {
-        public event SettingsChangedEventHandler SettingsChanged { add { } remove { } }
-        public bool ContainsKey(string key) { return key == "RegionCode"; }
-        public void Remove(string key) { }
-        public void RemoveAll(SettingsType type) { }
-        public object Get(string key, object aDefault) { return aDefault; }
-        public string Get(string key, string aDefault) { return key == "RegionCode" ? "DE" : aDefault; }
-        public bool Get(string key, bool aDefault) { return aDefault; }
-        public int Get(string key, int aDefault) { return aDefault; }
-        public long Get(string key, long aDefault) { return aDefault; }
-        public double Get(string key, double aDefault) { return aDefault; }
-        public DateTime Get(string key, DateTime aDefault) { return aDefault; }
-        public void Set(string key, object value, SettingsType type) { }
-        public void Set(string key, string value, SettingsType type) { }
-        public void Set(string key, bool value, SettingsType type) { }
-        public void Set(string key, int value, SettingsType type) { }
-        public void Set(string key, long value, SettingsType type) { }
-        public void Set(string key, double value, SettingsType type) { }
-        public void Set(string key, DateTime value, SettingsType type) { }
-    }
 }

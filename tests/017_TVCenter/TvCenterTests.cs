@@ -17,33 +17,6 @@ namespace Tests.TvCenter
     // The parts of TVCenter that run without WPF: the recording file names App registers and the EPG lookup of the views.
     public class TvCenterTests
     {
-        class Store : ISettings, IInitializationData
-        {
-            readonly Dictionary<string, object> m_Values = new Dictionary<string, object>();
-            public event SettingsChangedEventHandler SettingsChanged { add { } remove { } }
-            public bool ContainsKey(string key) { return m_Values.ContainsKey(key); }
-            public void Remove(string key) { m_Values.Remove(key); }
-            public void RemoveAll(SettingsType type) { m_Values.Clear(); }
-            T Get<T>(string key, T d) { object v; return m_Values.TryGetValue(key, out v) ? (T)v : d; }
-            public object Get(string key, object d) { return Get<object>(key, d); }
-            public string Get(string key, string d) { return Get<string>(key, d); }
-            public bool Get(string key, bool d) { return Get<bool>(key, d); }
-            public int Get(string key, int d) { return Get<int>(key, d); }
-            public long Get(string key, long d) { return Get<long>(key, d); }
-            public double Get(string key, double d) { return Get<double>(key, d); }
-            public DateTime Get(string key, DateTime d) { return Get<DateTime>(key, d); }
-            public void Set(string key, object v, SettingsType t) { m_Values[key] = v; }
-            public void Set(string key, string v, SettingsType t) { m_Values[key] = v; }
-            public void Set(string key, bool v, SettingsType t) { m_Values[key] = v; }
-            public void Set(string key, int v, SettingsType t) { m_Values[key] = v; }
-            public void Set(string key, long v, SettingsType t) { m_Values[key] = v; }
-            public void Set(string key, double v, SettingsType t) { m_Values[key] = v; }
-            public void Set(string key, DateTime v, SettingsType t) { m_Values[key] = v; }
-            public ISettings Settings { get { return this; } }
-            public string UserSettingsFolder { get; set; }
-            public string AppSettingsFolder { get; set; }
-        }
-
         // An interface answered by a function of the member's name and arguments.
         class Fake<T> : RealProxy
         {
@@ -94,7 +67,7 @@ namespace Tests.TvCenter
             string video = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "tvc-video-" + Guid.NewGuid().ToString("N"))).FullName;
             string audio = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "tvc-audio-" + Guid.NewGuid().ToString("N"))).FullName;
             var bag = new SettingsBag();
-            bag.Initialize(new Store());
+            bag.Initialize(new InitData { Settings = new MemorySettings() });
             bag.VideoRecordingFolderPath = video;
             bag.AudioRecordingFolderPath = audio;
             var resolver = new RecordingPathResolver(bag);

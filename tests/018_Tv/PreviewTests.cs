@@ -37,7 +37,7 @@ namespace Tests.RemoteTv
             typeof(RemoteTvManager).Assembly.GetType("WELTETIX.TV.RemoteTv.SessionTranscoder").GetField("usePort", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, FreePort());
 
             int port = FreePort();
-            var init = new RemoteTvTests.InitData { Settings = new RemoteTvTests.MemorySettings() };
+            var init = RemoteTvTests.Init();
             init.Settings.Set("RemoteTvServerHttp.Port", port, SettingsType.MachineSpecific);
             init.Settings.Set("RemoteTvServerHttp.IsLanEnabled", true, SettingsType.MachineSpecific);
             var manager = new RemoteTvManager(profile);

@@ -20,39 +20,10 @@ namespace Tests.RemoteTv
     [Collection("Tuner")]
     public class RemoteTvTests
     {
-        internal class MemorySettings : ISettings
-        {
-            public readonly Dictionary<string, object> Values = new Dictionary<string, object>();
-            public event SettingsChangedEventHandler SettingsChanged;
-            public bool ContainsKey(string key) { return Values.ContainsKey(key); }
-            public void Remove(string key) { Values.Remove(key); }
-            public void RemoveAll(SettingsType type) { Values.Clear(); }
-            T Read<T>(string key, T d) { object v; return Values.TryGetValue(key, out v) ? (T)v : d; }
-            public object Get(string key, object d) { return Read(key, d); }
-            public string Get(string key, string d) { return Read(key, d); }
-            public bool Get(string key, bool d) { return Read(key, d); }
-            public int Get(string key, int d) { return Read(key, d); }
-            public long Get(string key, long d) { return Read(key, d); }
-            public double Get(string key, double d) { return Read(key, d); }
-            public DateTime Get(string key, DateTime d) { return Read(key, d); }
-            public void Set(string key, object v, SettingsType t) { Values[key] = v; }
-            public void Set(string key, string v, SettingsType t) { Values[key] = v; }
-            public void Set(string key, bool v, SettingsType t) { Values[key] = v; }
-            public void Set(string key, int v, SettingsType t) { Values[key] = v; }
-            public void Set(string key, long v, SettingsType t) { Values[key] = v; }
-            public void Set(string key, double v, SettingsType t) { Values[key] = v; }
-            public void Set(string key, DateTime v, SettingsType t) { Values[key] = v; }
-        }
+        // the build puts DocRoot and ChannelLogos.zip beside the tests
+        internal static InitData Init() { string dir = AppDomain.CurrentDomain.BaseDirectory; return new InitData { Settings = new MemorySettings(), AppSettingsFolder = dir, UserSettingsFolder = dir }; }
 
-        internal class InitData : IInitializationData
-        {
-            public ISettings Settings { get; set; }
-            public string UserSettingsFolder { get { return AppSettingsFolder; } }
-            // the build puts DocRoot and ChannelLogos.zip here
-            public string AppSettingsFolder { get { return AppDomain.CurrentDomain.BaseDirectory; } }
-        }
-
-        readonly InitData m_Init = new InitData { Settings = new MemorySettings() };
+        readonly InitData m_Init = Init();
         readonly int m_Port;
 
         public RemoteTvTests()

@@ -15,13 +15,6 @@ namespace Tests.ChannelManagerTests
 {
     public class ChannelManagerTests : IDisposable
     {
-        class InitData : IInitializationData
-        {
-            public ISettings Settings { get { return null; } }
-            public string UserSettingsFolder { get; set; }
-            public string AppSettingsFolder { get; set; }
-        }
-
         readonly string m_Dir = Path.Combine(Path.GetTempPath(), "tvc-cm-" + Guid.NewGuid().ToString("N"));
 
         public ChannelManagerTests() { Directory.CreateDirectory(m_Dir); }

@@ -17,13 +17,6 @@ namespace Tests.TaskManagerTests
 
     public class TaskManagerTests : IDisposable
     {
-        class InitData : IInitializationData
-        {
-            public WELTETIX.Misc.Util.ISettings Settings { get { return null; } }
-            public string UserSettingsFolder { get; set; }
-            public string AppSettingsFolder { get; set; }
-        }
-
         readonly string m_Dir = Path.Combine(Path.GetTempPath(), "tvc-tasks-" + Guid.NewGuid().ToString("N"));
         readonly InitData m_Init;
 
