@@ -450,8 +450,7 @@ namespace WELTETIX.TV.Epg
 			{
 				try
 				{
-					// not under Mono: it has no OLE DB, its OleDbConnection throws when made and, fatally, when finalized
-					if (File.Exists(EpgDatabasePath) && System.Type.GetType("Mono.Runtime") == null)
+					if (File.Exists(EpgDatabasePath))
 					{
 						string connectionString =
 							string.Format("Provider=Microsoft.Jet.OLEDB.4.0; Data Source={0}; user id=Admin; password=; ",
