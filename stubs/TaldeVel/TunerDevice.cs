@@ -445,17 +445,7 @@ namespace Interop.TaldeVel
         public void UnregisterClient() { lock (m_Clients) m_Clients.Remove(System.Diagnostics.Process.GetCurrentProcess().Id); }
     }
 
-    // The "EpgDecoder" extension: reports the guide of the tuned service available and its events received at once.
-    public class EpgDecoder : PcleEpgDecoderLib.IEpgDecoder, PcleEpgDecoderLib.IEpgStatus
-    {
-        public string ConnectionString { get; set; }
-        public PcleEpgDecoderLib.IEpgStatus Status { get { return this; } }
-        public bool EpgAvailable { get; private set; }
-        public int EventsReceived { get; private set; }
-        public int EventsEstimated { get { return 24; } }
-        public void Start(object content, PcleEpgDecoderLib.EpgServices services) { EpgAvailable = true; EventsReceived = 24; }
-        public void Stop() { EpgAvailable = false; }
-    }
+    // The "EpgDecoder" extension is EpgDecoder.cs.
 
     // The "VbiDecoder" extension: a teletext cache per channel, fed by whoever has packets (TeletextCache.AddPacket).
     public class VbiDecoder : PcleVbiDecoderLib.IVbiDecoder

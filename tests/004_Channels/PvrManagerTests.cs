@@ -181,12 +181,14 @@ namespace Tests.Channels
             {
                 var ard = Scan(m)[0];
                 var epg = m.GetEpgDecoders(ard, 1, GetObjFlags.Default).Single();
+                epg.ConnectionString = Path.Combine(Path.GetTempPath(), "tvc-epg-" + Guid.NewGuid().ToString("N") + ".mdb");
                 var received = new ManualResetEvent(false);
                 epg.DataReceived += e => received.Set();
                 Assert.Equal(Result.Success, Wait(epg.Run(null)));
                 Assert.True(received.WaitOne(10000));
                 Assert.Equal(100, epg.Progress);
                 Wait(epg.Stop(null));
+                File.Delete(epg.ConnectionString);
                 var vbi = m.GetVbiDecoders(ard, 1, GetObjFlags.Default).Single();
                 Assert.Equal(Result.Success, Wait(vbi.Run(null)));
                 Assert.IsAssignableFrom<Interop.PcleVbiDecoderLib.ITeletextCache>(vbi.GetTeletextCache(ard));
