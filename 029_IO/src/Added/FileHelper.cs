@@ -109,7 +109,8 @@ namespace WELTETIX.Misc.IO
                 return File.Exists(ini) ? ini : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "WELTETIX Systems", "StreamingServer", "StrmServer.ini");
             }
         }
-        public static string StreamingServerDocRoot { get { return Folder(Path.Combine("StreamingServer", "DocRoot")); } }
+        /// <summary>The streaming server's DocRoot, whether or not it exists (DistanTV is available only when it does).</summary>
+        public static string StreamingServerDocRoot { get { return Path.Combine(Root, "StreamingServer", "DocRoot"); } }
         public static string RemoTermExe { get { return Path.Combine(Root, "RemoTerm.exe"); } }
         public static string RemoTermProfilesIni { get { return Path.Combine(Root, "RemoTerm.ini"); } }
     }
