@@ -5,7 +5,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using Tests.Configuration;
-using WELTETIX.Misc.Media;
 using WELTETIX.Misc.Util;
 using WELTETIX.TV.RemoteTv;
 using Xunit;
@@ -31,8 +30,6 @@ namespace Tests.RemoteTv
             WELTETIX.TV.Licensing.LicensingManager.Global.Initialize(null);
             var profile = Config.Default();
             int channel = profile.ChannelManager.DeviceChannelAdd(ChannelMapperTests.Scanned("Das Erste", 1, ChannelMapperTests.Source));
-            FFMpeg.ExecutablePath = "/usr/bin/ffmpeg";
-            FFMpeg.PresetsPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "presets");
             // the player's network sink on a free port, not in the transcoder's fixed range other test runs use too
             typeof(RemoteTvManager).Assembly.GetType("WELTETIX.TV.RemoteTv.SessionTranscoder").GetField("usePort", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, FreePort());
 

@@ -130,25 +130,16 @@ namespace Tests.Media
 {
     public class FFMpegTests
     {
-        static string Which(string name)
-        {
-            foreach (string dir in (Environment.GetEnvironmentVariable("PATH") ?? "").Split(Path.PathSeparator))
-                if (File.Exists(Path.Combine(dir, name))) return Path.Combine(dir, name);
-            return null;
-        }
-
         [Fact]
         public void ConvertsAClipWithAPreset()
         {
-            FFMpeg.ExecutablePath = Which("ffmpeg");
-            FFMpeg.PresetsPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "presets");
             Assert.True(FFMpeg.IsAvailable, "Debian's ffmpeg (installed by .ci/run)");
             Assert.Contains("iPhone.H264(320x240).stream.ffpreset", FFMpeg.Presets);
 
             string dir = Path.Combine(Path.GetTempPath(), "ffm" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             string clip = Path.Combine(dir, "clip.mpg"), dest = Path.Combine(dir, "out.ts");
-            var make = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(FFMpeg.ExecutablePath,
+            var make = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(FFMpeg.PathExecutable,
                 "-nostdin -v error -f lavfi -i testsrc=duration=1:size=160x120:rate=10 -f lavfi -i sine=duration=1 -c:v mpeg2video -c:a mp2 " + clip) { UseShellExecute = false });
             make.WaitForExit();
 

@@ -38,7 +38,8 @@ namespace WELTETIX.Misc.Media
             }
         }
 
-        /// <summary>Settings: where ffmpeg and its *.ffpreset files are (default: the TranscodeServer install folder).</summary>
+        /// <summary>Settings: where ffmpeg and its *.ffpreset files are (default: the TranscodeServer install folder; off Windows
+        /// without it, the ffmpeg on the PATH and the presets folder beside the program).</summary>
         public static string ExecutablePath { get; set; }
         public static string PresetsPath { get; set; }
 
@@ -48,6 +49,7 @@ namespace WELTETIX.Misc.Media
             {
                 if (!string.IsNullOrEmpty(ExecutablePath)) return ExecutablePath;
                 String pathParent = Path.Combine(RootPath, WELTETIX.Misc.IO.InstallPath.TranscodeServerSubfolder);
+                if (!IsTranscodeServerFolder(pathParent)) return OnPath("ffmpeg");
                 return Path.Combine(pathParent, "ffmpeg.exe");
             }
         }
@@ -58,6 +60,7 @@ namespace WELTETIX.Misc.Media
             {
                 if (!string.IsNullOrEmpty(PresetsPath)) return PresetsPath;
                 String pathParent = Path.Combine(RootPath, WELTETIX.Misc.IO.InstallPath.TranscodeServerSubfolder);
+                if (!IsTranscodeServerFolder(pathParent)) return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "presets");
                 return Path.Combine(pathParent, "presets");
             }
         }
@@ -571,6 +574,26 @@ namespace WELTETIX.Misc.Media
 
                 return rootPath ?? string.Empty;
             }
+        }
+
+        /// <summary>False off Windows when the TranscodeServer install folder is missing.</summary>
+        private static bool IsTranscodeServerFolder(string path)
+        {
+            return Environment.OSVersion.Platform == PlatformID.Win32NT || Directory.Exists(path);
+        }
+
+        /// <summary>The full path of a program on the PATH (the name itself when none is found).</summary>
+        private static string OnPath(string name)
+        {
+            foreach (string dir in (Environment.GetEnvironmentVariable("PATH") ?? string.Empty).Split(Path.PathSeparator))
+            {
+                if (dir.Length > 0 && File.Exists(Path.Combine(dir, name)))
+                {
+                    return Path.Combine(dir, name);
+                }
+            }
+
+            return name;
         }
 
         private void CheckForTranscoding()
