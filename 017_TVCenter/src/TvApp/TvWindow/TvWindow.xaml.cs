@@ -881,6 +881,12 @@ namespace TvApp
                         // the easy thing is to remove m_TransportControl from m_Root.Children
                         m_Root.Children.Remove(m_TransportControl);
                         break;
+                    case TvWindowControllerMode.Floating:
+                        // the floating window hands m_TransportControl back
+                        m_TransportControlWindow.Content = null;
+                        m_TransportControlWindow.Close();
+                        m_TransportControlWindow = null;
+                        break;
                     default:
                         break;
                 }
@@ -893,6 +899,13 @@ namespace TvApp
                 case TvWindowControllerMode.Docked:
                     // this cannot be set as m_TransportControl must be added to m_Root.Children in the right order
                     // (which does not match the visible order) here
+                    m_TransportControl.TransportControlUsage = TransportControlUsage.Window;
+                    m_TransportControl.Margin = new Thickness(0);
+                    m_TransportControl.SetValue(WPFCore.Window.HorizontalAlignmentProperty, HorizontalAlignment.Stretch);
+                    m_TransportControl.SetValue(WPFCore.Window.VerticalAlignmentProperty, VerticalAlignment.Bottom);
+                    m_TransportControl.Visibility = Visibility.Visible;
+                    Grid.SetRow(m_TransportControl, 2);
+                    m_Root.Children.Insert(0, m_TransportControl);
                     break;
                 case TvWindowControllerMode.Overlay:
                     m_TransportControl.TransportControlUsage = TransportControlUsage.Overlay;
@@ -903,6 +916,17 @@ namespace TvApp
                     Grid.SetRow(m_TransportControl, 2);
                     Panel.SetZIndex(m_TransportControl, 1);
                     m_Root.Children.Insert(0, m_TransportControl);
+                    HideTransportController();
+                    break;
+                case TvWindowControllerMode.Floating:
+                    m_TransportControl.TransportControlUsage = TransportControlUsage.Floating;
+                    m_TransportControl.Margin = new Thickness(0);
+                    m_TransportControl.Visibility = Visibility.Visible;
+                    m_TransportControlWindow = new TransportControlWindow();
+                    m_TransportControlWindow.Owner = this;
+                    // the floating window is not below this one: its buttons' commands reach this window's bindings
+                    m_TransportControlWindow.CommandBindings.AddRange(CommandBindings);
+                    m_TransportControlWindow.Content = m_TransportControl;
                     HideTransportController();
                     break;
                 default:
