@@ -40,6 +40,11 @@ namespace TvApp
         IDeviceChannel m_DeviceChannel;
         #endregion
         #region Constructors
+        static ChannelInfoView()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(ChannelInfoView), new FrameworkPropertyMetadata(typeof(ChannelInfoView)));
+        }
+
         public ChannelInfoView()
         {
             CommandBindings.Add(new CommandBinding(CmdSelectChannelType, ExecuteSelectChannelType));
