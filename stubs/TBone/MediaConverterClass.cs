@@ -135,10 +135,12 @@ namespace WELTETIX.Misc.DirectShow.TBone
             p.WaitForExit();
             m_Running = false;
             int code = m_Stopping ? 2 : p.ExitCode == 0 ? 1 : 3;
-            object[] sinks;
-            lock (m_Sinks) sinks = m_Sinks.Values.ToArray();
-            foreach (object sink in sinks)
+            int[] cookies;
+            lock (m_Sinks) cookies = m_Sinks.Keys.ToArray();
+            foreach (int cookie in cookies)
             {
+                object sink; // as a connection point does, a sink unadvised meanwhile (by an earlier one) hears nothing
+                lock (m_Sinks) if (!m_Sinks.TryGetValue(cookie, out sink)) continue;
                 Type itf = sink.GetType().GetInterfaces().FirstOrDefault(i => i.GUID == IID_IMediaEventSink);
                 if (itf != null)
                     itf.GetMethod("Notify").Invoke(sink, new object[] { code, code == 3 ? E_FAIL : 0, 0 });

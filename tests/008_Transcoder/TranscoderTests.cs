@@ -165,6 +165,38 @@ namespace Tests.Transcoder
             Directory.Delete(dir, true);
         }
 
+        // A settings directory of the test's own (its jobs are kept there), with the tests' profile registry.
+        static string Settings(string dir)
+        {
+            string settings = Directory.CreateDirectory(Path.Combine(dir, "settings")).FullName;
+            File.Copy(Path.Combine(ProfileStore.Dir, "CompressionProfileManager3.data"), Path.Combine(settings, "CompressionProfileManager3.data"));
+            return settings;
+        }
+
+        [Fact]
+        public void ServerGoesOnAfterAFailedJob()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "tf" + Guid.NewGuid().ToString("N"));
+            CompressionProfile profile;
+            ITranscodeJob missing = Jobs.PspJob(dir, out profile);
+            missing.Parameters[TranscodeJobParams.SourcePath] = Path.Combine(dir, "missing.mp4");
+            ITranscodeJob[] jobs = { missing, Jobs.PspJob(dir, out profile), Jobs.PspJob(Path.Combine(dir, "2"), out profile) };
+            using (var proxy = new TranscodeServerProxy(Settings(dir)))
+            {
+                foreach (ITranscodeJob job in jobs)
+                    proxy.AddJob(job);
+                for (int i = 0; i < 600 && proxy.GetFinishedJobs(Guid.Empty, true, true).Length < 3; i++) Thread.Sleep(100);
+                Assert.Equal(new[] { ErrorCode.Failed, ErrorCode.OK, ErrorCode.OK }, proxy.GetFinishedJobs(Guid.Empty, true, true).Select(j => j.Result).ToArray());
+                Jobs.AssertPspFile(Path.Combine(dir, "out", "clip.mp4"));
+                Jobs.AssertPspFile(Path.Combine(dir, "2", "out", "clip.mp4"));
+
+                int server = ServerPid();
+                proxy.Shutdown();
+                Assert.True(Exits(server, 60000));
+            }
+            Directory.Delete(dir, true);
+        }
+
         [Fact]
         public void ServerShutsDownWhenIdle()
         {
