@@ -198,6 +198,42 @@ namespace Tests.Transcoder
         }
 
         [Fact]
+        public void ShutdownKeepsTheActiveJob()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "tk" + Guid.NewGuid().ToString("N"));
+            CompressionProfile profile;
+            ITranscodeJob active = Jobs.PspJob(dir, out profile), waiting = Jobs.PspJob(Path.Combine(dir, "2"), out profile);
+            active.Parameters[TranscodeJobParams.SourcePath] = Clips.Make(dir, "long.mpg", "-f lavfi -i testsrc=duration=300:size=64x48:rate=25 -f lavfi -i sine=duration=300 -c:v mpeg2video -c:a mp2");
+            string settings = Settings(dir);
+            using (var proxy = new TranscodeServerProxy(settings))
+            {
+                // a client (the gallery) that takes its time over the stopped job
+                proxy.ActiveJobChanged += delegate (object sender, ITranscodeJob oldJob, ITranscodeJob newJob, ITranscodeJob finished) { if (newJob == null) Thread.Sleep(2000); };
+                proxy.AddJob(active);
+                proxy.AddJob(waiting);
+                double progress = 0;
+                TimeSpan elapsed, remaining;
+                for (int i = 0; i < 300 && progress == 0; i++, Thread.Sleep(100))
+                    proxy.GetActiveJobStatistics(out progress, out elapsed, out remaining);
+                Assert.Equal(active.ID, proxy.ActiveJob.ID);
+                int server = ServerPid();
+                proxy.Shutdown();
+                Assert.True(Exits(server, 60000));
+            }
+            // restarted, the server runs the job it stopped again
+            using (var proxy = new TranscodeServerProxy(settings))
+            {
+                ITranscodeJob[] done = null;
+                for (int i = 0; i < 600 && (done = proxy.GetFinishedJobs(Guid.Empty, true, true)).Length < 2; i++) Thread.Sleep(100);
+                Assert.Equal(ErrorCode.OK, done.Single(j => j.ID == active.ID).Result);
+                int server = ServerPid();
+                proxy.Shutdown();
+                Assert.True(Exits(server, 60000));
+            }
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
         public void ServerShutsDownWhenIdle()
         {
             using (var proxy = new TranscodeServerProxy(ProfileStore.Dir))
