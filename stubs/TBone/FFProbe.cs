@@ -124,7 +124,9 @@ namespace WELTETIX.Misc.DirectShow.TBone
         {
             string p = "streams.stream." + i + ".";
             string codec = Get(d, p + "codec_name");
-            AMMediaType mt = new AMMediaType { subtype = CodecSubtype(codec), bFixedSizeSamples = true };
+            // MP3 that the container tags WAVE_FORMAT_MPEGLAYER3 (AVI) is reported as such, other MPEG audio as WAVE_FORMAT_MPEG
+            bool layer3 = codec == "mp3" && Get(d, p + "codec_tag") == "0x0055";
+            AMMediaType mt = new AMMediaType { subtype = layer3 ? MediaSubType.MP3 : CodecSubtype(codec), bFixedSizeSamples = true };
             if (Get(d, p + "codec_type") == "video")
             {
                 VideoInfoHeader v = new VideoInfoHeader();
@@ -144,7 +146,7 @@ namespace WELTETIX.Misc.DirectShow.TBone
                     v.bmiHeader.biXPelsPerMeter = int.Parse(sar[1], Inv) * 1000;
                     v.bmiHeader.biYPelsPerMeter = int.Parse(sar[0], Inv) * 1000;
                 }
-                mt.majortype = major == MediaType.Image ? major : MediaType.Video;
+                mt.majortype = major == MediaType.Image || Get(d, p + "disposition.attached_pic") == "1" ? MediaType.Image : MediaType.Video; // a cover is no video
                 mt.formattype = MediaFormatType.VideoInfo;
                 mt.cbFormat = (uint)Marshal.SizeOf(v);
                 mt.pbFormat = Marshal.AllocCoTaskMem((int)mt.cbFormat);
@@ -153,7 +155,7 @@ namespace WELTETIX.Misc.DirectShow.TBone
             else if (Get(d, p + "codec_type") == "audio")
             {
                 Mpeg1WaveFormat m = new Mpeg1WaveFormat();
-                m.wfx.wFormatTag = (ushort)(codec == "mp1" || codec == "mp2" || codec == "mp3" ? 0x50 : codec.StartsWith("pcm_") ? 1 : codec == "aac" ? 0xFF : 0);
+                m.wfx.wFormatTag = (ushort)(layer3 ? 0x55 : codec == "mp1" || codec == "mp2" || codec == "mp3" ? 0x50 : codec.StartsWith("pcm_") ? 1 : codec == "aac" ? 0xFF : 0);
                 m.wfx.nChannels = (ushort)Num(d, p + "channels");
                 m.wfx.nSamplesPerSec = (uint)Num(d, p + "sample_rate");
                 m.wfx.wBitsPerSample = (ushort)(Num(d, p + "bits_per_sample") > 0 ? Num(d, p + "bits_per_sample") : Num(d, p + "bits_per_raw_sample") > 0 ? Num(d, p + "bits_per_raw_sample") : 16);

@@ -2,8 +2,10 @@ using System;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using WELTETIX.BaseMedia;
 using WELTETIX.Misc.DirectShow;
+using WELTETIX.Mobile;
 using Xunit;
 
 namespace Tests.MediaInfoNET
@@ -54,6 +56,18 @@ namespace Tests.MediaInfoNET
             using (var thumbs = new ThumbnailProvider())
             using (Image thumb = thumbs.CreateThumbnail(video, new Size(160, 160)))
                 Assert.Equal(160, thumb.Width);
+
+            // an MP3 with a front cover (an attached picture, no video stream): its thumbnail is the cover
+            IPMediaItem covered = MediaDetect.CreateMediaItemFromFile(Clips.Make(dir, "covered.mp3", "-f lavfi -i sine=duration=1 -i \"" + image.StoragePath + "\" -map 0 -map 1 -c:a libmp3lame -c:v copy -disposition:v attached_pic"));
+            Assert.Equal(MediaTypes.Audio, covered.MediaType);
+            using (var thumbs = new ThumbnailProvider())
+            using (Image thumb = thumbs.CreateThumbnail(covered))
+                Assert.Equal(new Size(64, 48), thumb.Size);
+
+            // DivX with MP3 in AVI (WAVE_FORMAT_MPEGLAYER3), what the Archos players take
+            var avi = (VideoItem)MediaDetect.CreateMediaItemFromFile(Clips.Make(dir, "divx.avi", "-f lavfi -i testsrc=duration=1:size=320x240:rate=25 -f lavfi -i sine=duration=1 -c:v mpeg4 -vtag DIVX -c:a libmp3lame"));
+            Assert.Equal(MediaSubType.MP3, avi.aStreamSubtype);
+            Assert.True(TranscodeCheckerHelper.GetDeviceTranscodeChecker().Single(c => c.GroupID == DeviceGroupIDs.ArchosAV500).IsSupported(avi));
 
             var tags = new MediaTag();
             tags.ReadFromFile(audio.StoragePath, MediaTag.Flags.Clear);
