@@ -25,6 +25,7 @@ namespace WELTETIX.Misc.DirectShow.TBone
         Process m_Process;
         long m_Duration, m_Position;
         volatile bool m_Running, m_Stopping;
+        int m_Notified;
         int m_NextCookie;
 
         public void BeginSetup() { m_Sources.Clear(); m_Params.Clear(); m_Sink = m_Codec = null; m_Duration = m_Position = 0; }
@@ -115,6 +116,7 @@ namespace WELTETIX.Misc.DirectShow.TBone
             if (m_Sink == null)
                 return E_UNEXPECTED;
             m_Stopping = false;
+            m_Notified = 0;
             m_Position = 0;
             m_Process = FFProbe.Start("ffmpeg", Arguments(), true);
             m_Running = true;
@@ -134,12 +136,20 @@ namespace WELTETIX.Misc.DirectShow.TBone
             }
             p.WaitForExit();
             m_Running = false;
-            int code = m_Stopping ? 2 : p.ExitCode == 0 ? 1 : 3;
+            if (!m_Stopping) // a stop is told by Stop itself
+                Notify(p.ExitCode == 0 ? 1 : 3);
+        }
+
+        // Tells the sinks once per run; as a connection point does, a sink unadvised meanwhile (by an earlier one) hears nothing.
+        void Notify(int code)
+        {
+            if (Interlocked.Exchange(ref m_Notified, 1) == 1)
+                return;
             int[] cookies;
             lock (m_Sinks) cookies = m_Sinks.Keys.ToArray();
             foreach (int cookie in cookies)
             {
-                object sink; // as a connection point does, a sink unadvised meanwhile (by an earlier one) hears nothing
+                object sink;
                 lock (m_Sinks) if (!m_Sinks.TryGetValue(cookie, out sink)) continue;
                 Type itf = sink.GetType().GetInterfaces().FirstOrDefault(i => i.GUID == IID_IMediaEventSink);
                 if (itf != null)
@@ -156,6 +166,7 @@ namespace WELTETIX.Misc.DirectShow.TBone
                 try { p.Kill(); } catch (InvalidOperationException) { }
                 p.WaitForExit(10000);
                 m_Running = false;
+                Notify(2); // the engine tells its sinks it stopped before Stop returns (the transcoder re-queues the job then)
             }
             return 0;
         }

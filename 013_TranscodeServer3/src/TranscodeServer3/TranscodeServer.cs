@@ -174,11 +174,7 @@ namespace WELTETIX.Transcode
             StopShutdownThread();
 
             // the process is real shutting down so stop all running transcodes..
-            ITranscodeJob active = ActiveJob;
             Stop();
-            // the converter hands the stopped job back to the waiting jobs on its own thread: wait for it (they are saved at exit)
-            for (int i = 0; i < 100 && active != null && (ActiveJob != null || GetJobFromID(active.ID) == null); i++)
-                Thread.Sleep(100);
 
             StateCore = TranscodeServerState.Down;
             OnDoShutdown();
