@@ -1,9 +1,10 @@
 // Stands in for the TaldeVel tuner COM server's device side (Mono cannot activate COM and there is no tuner here):
 // one hybrid device with a DVB-T, an analog TV and an FM radio tuner and composite and S-Video inputs; its PVR modes
 // and parameters, tuning, band scans that report the services TunerServices.txt (beside this assembly) declares for
-// each frequency, capturers, and the "EpgDecoder"/"VbiDecoder" extensions. Recording writes a small MPEG-TS; a network
-// destination ("TCP:address:port") is served over HTTP as a live MPEG-2 TS (test picture and tone from Debian's ffmpeg), at
-// four times its real rate so that a reader's 5-second probe and first seconds of output take little time.
+// each frequency, capturers, and the "EpgDecoder"/"VbiDecoder" extensions. Recording has Debian's ffmpeg code a test picture
+// and tone as the tuned service's streams into the mode's file, in real time; a network destination ("TCP:address:port") is
+// served over HTTP as a live MPEG-2 TS (the same from ffmpeg), at four times its real rate so that a reader's 5-second probe
+// and first seconds of output take little time.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -467,49 +468,12 @@ namespace Interop.TaldeVel
         }
     }
 
-    // What the device writes while recording: PAT, PMT and PES packets of the tuned service's first stream, 188 bytes each.
-    static class TransportStream
-    {
-        static void Crc(byte[] p, int from, int to)
-        {
-            uint crc = 0xFFFFFFFF;
-            for (int i = from; i < to; i++) { crc ^= (uint)p[i] << 24; for (int k = 0; k < 8; k++) crc = (crc & 0x80000000) != 0 ? crc << 1 ^ 0x04C11DB7 : crc << 1; }
-            p[to] = (byte)(crc >> 24); p[to + 1] = (byte)(crc >> 16); p[to + 2] = (byte)(crc >> 8); p[to + 3] = (byte)crc;
-        }
-        static byte[] Packet(int pid, bool start, int cc)
-        {
-            var p = new byte[188];
-            for (int i = 4; i < 188; i++) p[i] = 0xFF;
-            p[0] = 0x47; p[1] = (byte)((start ? 0x40 : 0) | pid >> 8); p[2] = (byte)pid; p[3] = (byte)(0x10 | cc & 15);
-            return p;
-        }
-        public static byte[] Tables(int sid, int pmt, int pid, int cc)
-        {
-            var pat = Packet(0, true, cc);
-            byte[] s = { 0, 0x00, 0xB0, 13, 0, 1, 0xC1, 0, 0, (byte)(sid >> 8), (byte)sid, (byte)(0xE0 | pmt >> 8), (byte)pmt };
-            Array.Copy(s, 0, pat, 4, s.Length); Crc(pat, 5, 17);
-            var pm = Packet(pmt, true, cc);
-            byte[] t = { 0, 0x02, 0xB0, 18, (byte)(sid >> 8), (byte)sid, 0xC1, 0, 0, (byte)(0xE0 | pid >> 8), (byte)pid, 0xF0, 0, 0x06, (byte)(0xE0 | pid >> 8), (byte)pid, 0xF0, 0 };
-            Array.Copy(t, 0, pm, 4, t.Length); Crc(pm, 5, 22);
-            return pat.Concat(pm).ToArray();
-        }
-        public static byte[] Pes(int pid, int cc)
-        {
-            var p = Packet(pid, true, cc);
-            byte[] h = { 0, 0, 1, 0xBD, 0, 178, 0x80, 0, 0 };
-            Array.Copy(h, 0, p, 4, h.Length);
-            for (int i = 13; i < 188; i++) p[i] = 0;
-            return p;
-        }
-    }
-
     // The PVR of one manager object: a mode on a source; runs, pauses and stops, and records into the mode's file.
     public partial class Pvr3Class
     {
         readonly PvrModes m_Modes = new PvrModes();
         readonly Controller m_Timeshift = new Controller("Timeshift");
-        Thread m_Writer;
-        volatile bool m_Running;
+        System.Diagnostics.Process m_Writer;   // ffmpeg, while recording
         public virtual void GetDeviceEnumerator(out IPvrDeviceEnumerator ppDevEnum) { ppDevEnum = TunerDevice.Global; }
         public virtual void GetModeEnumerator(out IPvrModes ppPvrModes) { ppPvrModes = m_Modes; }
         public virtual IPvrMode Mode { get; set; }
@@ -532,20 +496,19 @@ namespace Interop.TaldeVel
             string file = (Mode.Destination as IFileDestination)?.File;
             if (Mode.Id.StartsWith("record.") && !string.IsNullOrEmpty(file) && m_Writer == null)
             {
-                int sid = channel?.Long((int)_ChannelProperty.SERVICE_ID) ?? 1, pmt = channel?.Long((int)_ChannelProperty.PMT_ID) ?? 0x100;
-                int pid = streams != null && streams.Count > 0 ? ((ParamObject)streams.Get(1)).Long(12304) : 0x101;
-                m_Running = true;
-                m_Writer = new Thread(() =>
-                {
-                    using (var f = new FileStream(file, FileMode.Create, FileAccess.Write, FileShare.Read))
-                        for (int cc = 0; m_Running; cc++)
-                        {
-                            var b = TransportStream.Tables(sid, pmt == 0 ? 0x100 : pmt, pid, cc).Concat(Enumerable.Range(0, 20).SelectMany(i => TransportStream.Pes(pid, cc * 20 + i))).ToArray();
-                            f.Write(b, 0, b.Length); f.Flush();
-                            Thread.Sleep(100);
-                        }
-                }) { IsBackground = true };
-                m_Writer.Start();
+                // Debian's ffmpeg records in real time: a test picture (none for radio) and a tone, coded as the service's first
+                // video and audio streams, a TS with the service's PIDs for "record.mpeg.ts", MPEG audio for "record.mpa", else MPEG-PS.
+                var st = streams?.Cast<ParamObject>().ToList() ?? new List<ParamObject>();
+                ParamObject video = st.FirstOrDefault(s => s.Long(12289) >= 10 && s.Long(12289) <= 12 || s.Long(12289) == 21), audio = st.FirstOrDefault(s => s.Long(12289) == 13 || s.Long(12289) == 14);
+                string mux = Mode.Id == "record.mpeg.ts" ? "mpegts" : Mode.Id == "record.mpa" ? "mp2" : "vob";
+                bool pictures = mux != "mp2" && (st.Count > 0 ? video != null : input?.Type != (int)_TunerType.tunerAnalogRadio);
+                string args = "-v error -y" + (pictures ? " -re -f lavfi -i testsrc=size=720x576:rate=25" : "") + " -re -f lavfi -i sine=sample_rate=48000 -ac 2" +
+                    (pictures ? video?.Long(12289) == 12 ? " -c:v libx264 -preset ultrafast -pix_fmt yuv420p" : " -c:v mpeg2video" : "") +
+                    (audio?.Long(12289) == 14 && mux != "mp2" ? " -c:a ac3" : " -c:a mp2");
+                if (mux == "mpegts" && channel?.Long((int)_ChannelProperty.SERVICE_ID) > 0)   // a DVB service
+                    args += string.Format(" -mpegts_service_id {0} -mpegts_pmt_start_pid {1} -metadata \"service_name={2}\"", channel.Long((int)_ChannelProperty.SERVICE_ID),
+                        channel.Long((int)_ChannelProperty.PMT_ID), channel[(int)_ChannelProperty.CHN_NAME]) + string.Concat(new[] { pictures ? video : null, audio }.Where(s => s != null).Select((s, i) => string.Format(" -streamid {0}:{1}", i, s.Long(12304))));
+                m_Writer = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("ffmpeg", args + " -f " + mux + " \"" + file + "\"") { UseShellExecute = false, RedirectStandardInput = true });
             }
             if (file != null && file.StartsWith("TCP:") && m_Sink == null)
             {
@@ -583,8 +546,13 @@ namespace Interop.TaldeVel
         public virtual void Stop()
         {
             var w = m_Writer;
-            m_Running = false; m_Writer = null;
-            if (w != null) w.Join();
+            m_Writer = null;
+            if (w != null)   // "q" ends ffmpeg's recording with a whole file
+            {
+                try { w.StandardInput.Write('q'); w.StandardInput.Flush(); } catch (IOException) { }
+                if (!w.WaitForExit(5000)) w.Kill();
+                w.Dispose();
+            }
             m_Sink?.Stop(); m_Sink = null;
             var cap = Capturer as Capturer;
             if (cap != null) cap.State = tagCapturerState.capturerStopped;
