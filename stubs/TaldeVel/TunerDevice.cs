@@ -462,10 +462,35 @@ namespace Interop.TaldeVel
             lock (m_Caches)
             {
                 PcleVbiDecoderLib.TeletextCache c;
-                if (!m_Caches.TryGetValue(name ?? "", out c)) m_Caches[name ?? ""] = c = new PcleVbiDecoderLib.TeletextCache();
+                if (!m_Caches.TryGetValue(name ?? "", out c)) m_Caches[name ?? ""] = c = Received(name);
                 return c;
             }
         }
+
+        // The cache of a service with a teletext stream holds the pages TunerTeletext.txt (beside this assembly) gives for it,
+        // added as packets: 2 address bytes (Hamming 8/4) and 40 bytes (header and links Hamming 8/4, text odd parity).
+        static PcleVbiDecoderLib.TeletextCache Received(string name)
+        {
+            var cache = new PcleVbiDecoderLib.TeletextCache();
+            if (!Service.All.Any(s => s.Name == name && ("," + s.Streams).Contains(",15:"))) return cache;
+            string file = Path.Combine(Path.GetDirectoryName(typeof(VbiDecoder).Assembly.Location), "TunerTeletext.txt");
+            foreach (var f in System.IO.File.ReadAllLines(file).Where(l => !l.StartsWith("#")).Select(l => l.Split(new[] { ';' }, 5)).Where(f => f.Length == 5 && f[0] == name))
+            {
+                int page = Convert.ToInt32(f[1], 16), option = int.Parse(f[2]), row = int.Parse(f[3]);
+                string text = System.Text.RegularExpressions.Regex.Unescape(f[4]);
+                IEnumerable<byte> data = row == 0 ? new[] { page & 15, page >> 4 & 15, 0, 0, 0, 0, 0, (option >> 2 & 1) << 1 | (option >> 1 & 1) << 2 | (option & 1) << 3 }.Select(Ham)
+                    .Concat(text.PadRight(32).Take(32).Select(Odd)) : row == 27 ? new[] { Ham(0) }.Concat(text.Split(',').Select(l => Convert.ToInt32(l, 16))
+                    .SelectMany(l => new[] { l & 15, l >> 4 & 15, 15, 7 | ((page ^ l) >> 8 & 1) << 3, 15, 3 | ((page ^ l) >> 9 & 3) << 2 }.Select(Ham))) : text.PadRight(40).Take(40).Select(Odd);
+                cache.AddPacket(new[] { Ham(page >> 8 & 7 | (row & 1) << 3), Ham(row >> 1) }.Concat(data).Concat(new byte[40]).Take(42).ToArray());
+            }
+            return cache;
+        }
+        static byte Ham(int d)
+        {
+            int d1 = d & 1, d2 = d >> 1 & 1, d3 = d >> 2 & 1, d4 = d >> 3 & 1, p1 = 1 ^ d1 ^ d3 ^ d4, p2 = 1 ^ d1 ^ d2 ^ d4, p3 = 1 ^ d1 ^ d2 ^ d3;
+            return (byte)(p1 | d1 << 1 | p2 << 2 | d2 << 3 | p3 << 4 | d3 << 5 | (1 ^ p1 ^ d1 ^ p2 ^ d2 ^ p3 ^ d3 ^ d4) << 6 | d4 << 7);
+        }
+        static byte Odd(char c) { int n = 0; for (int i = 0; i < 7; i++) n += c >> i & 1; return (byte)(c & 0x7f | (n % 2 == 0 ? 0x80 : 0)); }
     }
 
     // The PVR of one manager object: a mode on a source; runs, pauses and stops, and records into the mode's file.
