@@ -422,7 +422,7 @@ namespace TvApp
         {
             get
             {
-                return MemoryStickHelper.GetDefaultBasePathFromDriveLetter(LogicalDisk.Path + @"\");
+                return MemoryStickHelper.GetDefaultBasePathFromDriveLetter(LogicalDisk.Path + Path.DirectorySeparatorChar);
             }
         }
 
@@ -430,7 +430,7 @@ namespace TvApp
         {
             get
             {
-                return LogicalDisk.Path + @"\";
+                return LogicalDisk.Path + Path.DirectorySeparatorChar;
             }
         }
 
