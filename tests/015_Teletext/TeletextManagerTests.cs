@@ -1,6 +1,11 @@
+using System;
 using System.Drawing;
 using System.Linq;
+using System.Threading;
 using Interop.PcleVbiDecoderLib;
+using Tests.Configuration;
+using WELTETIX.TV.Channels;
+using WELTETIX.TV.PvrManager;
 using WELTETIX.TV.Teletext;
 using Xunit;
 using static Tests.Teletext.TeletextPackets;
@@ -43,6 +48,43 @@ namespace Tests.Teletext
                 manager.DisplayHiddenSymbols = false;
                 Assert.Equal(0, Lit(manager.PageBitmap, 9, 1));
             }
+        }
+    }
+
+    // TVCenter's teletext window (TeletextWindow, PvrPlayerVbi) on the channel playing: the VBI decoder the PVR manager then
+    // gives for the player's channel, page 100 first.
+    [Collection("Tuner")]
+    public class TeletextOfThePlayingChannelTests
+    {
+        static void Wait(IAsyncResult r) { Assert.True(r.AsyncWaitHandle.WaitOne(10000)); }
+
+        [Fact]
+        public void ShowsPage100OfTheChannelPlaying()
+        {
+            WELTETIX.TV.Licensing.LicensingManager.Global.Initialize(null);
+            var m = new PvrManager();
+            m.Initialize();
+            try
+            {
+                var ard = ChannelMapperTests.Scanned("Das Erste", 1, ChannelMapperTests.Source);
+                IPlayer player = m.GetPlayers(ard, 1, GetObjFlags.Default).Single();
+                player.PvrControl = new Interop.TaldeVel.PvrControl3Class();
+                Wait(player.Run(null));
+                Wait(player.SetChannel(ard, null));
+                var vbi = m.GetVbiDecoders(player.CurrentChannel, 1, GetObjFlags.CreateObject | GetObjFlags.IfAvailable).Single();
+                vbi.Acquire();
+                using (var manager = new TeletextManager { VbiDecoder = vbi, Channel = player.CurrentChannel as IDeviceChannel, PageNumber = 100 })
+                {
+                    for (int i = 0; i < 50 && manager.Page == null; i++) Thread.Sleep(100);   // refreshed each second
+                    Assert.Contains("Nachrichten", new string(manager.Page.Characters.Skip(3 * 40).Take(40).Select(c => c.WideChar).ToArray()));
+                }
+                Wait(vbi.Stop(null));
+                vbi.Release();
+                vbi.Dispose();
+                Wait(player.Stop(null));
+                player.Dispose();
+            }
+            finally { m.Shutdown(); }
         }
     }
 }

@@ -18,8 +18,8 @@ namespace WELTETIX.TV.PvrManager
     Default                = (AvailableOnly | DeviceInUse | DeviceNotInUse),
     // the PvrManager keeps a device when the flag for its state is set: in use (OnlyAvailable) or free (OnlyUnAvailable)
     OnlyAvailable = DeviceInUse, Running = DeviceInUse, InUse = DeviceInUse, Acquired = DeviceInUse, Aquired = DeviceInUse, GETOBJ_USED = DeviceInUse,
-    OnlyUnAvailable = DeviceNotInUse, Free = DeviceNotInUse, NotAquired = DeviceNotInUse, IfAvailable = DeviceNotInUse, GETOBJ_AVAIL = DeviceNotInUse, Capabilities = DeviceNotInUse,
-    NoStateCheck = DeviceInUse | DeviceNotInUse, Enabled = AvailableOnly,
+    OnlyUnAvailable = DeviceNotInUse, Free = DeviceNotInUse, NotAquired = DeviceNotInUse, GETOBJ_AVAIL = DeviceNotInUse, Capabilities = DeviceNotInUse,
+    NoStateCheck = DeviceInUse | DeviceNotInUse, Enabled = AvailableOnly, IfAvailable = AvailableOnly,   // in use or free (the teletext of the channel playing)
     ComplementaryOnly = DeviceInUseByService, NonComplementaryOnly = DeviceNotInUseByService,
     MultipleObjects = 0x40, Unconditional = 0x80, Alternative = 0x100, SelectWELTETIXChannelCapability = 0x200, Preview = 0x400, LinkedOnly = 0x800,
     WasOpened = 0x1000, NoTunerCheck = 0x2000, GetOne = 0x4000, RejectNonTv = 0x8000, OrderByFreeDevice = 0x10000, AvoidConflict = 0x20000,
