@@ -1,10 +1,10 @@
 // Stands in for the TaldeVel tuner COM server's device side (Mono cannot activate COM and there is no tuner here):
-// one hybrid device with a DVB-T, an analog TV and an FM radio tuner and composite and S-Video inputs; its PVR modes
-// and parameters, tuning, band scans that report the services TunerServices.txt (beside this assembly) declares for
-// each frequency, capturers, and the "EpgDecoder"/"VbiDecoder" extensions. Recording has Debian's ffmpeg code a test picture
-// and tone as the tuned service's streams into the mode's file, in real time; a network destination ("TCP:address:port") is
-// served over HTTP as a live MPEG-2 TS (the same from ffmpeg), at four times its real rate so that a reader's 5-second probe
-// and first seconds of output take little time.
+// one hybrid device with a DVB-T, an analog TV and an FM radio tuner and composite and S-Video inputs (two sources: the
+// DVB-T tuner; the others); its PVR modes and parameters, tuning, band scans that report the services TunerServices.txt
+// (beside this assembly) declares for each frequency, capturers, and the "EpgDecoder"/"VbiDecoder" extensions. Recording
+// has Debian's ffmpeg code a test picture and tone as the tuned service's streams into the mode's file, in real time; a
+// network destination ("TCP:address:port") is served over HTTP as a live MPEG-2 TS (the same from ffmpeg), at four times
+// its real rate so that a reader's 5-second probe and first seconds of output take little time.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -365,8 +365,10 @@ namespace Interop.TaldeVel
         public object Value { get; set; }
     }
 
-    // The device as a source. Each source object handed out remembers its current input: the one last enumerated (the
-    // PvrManager picks an object's input by enumerating the inputs and stopping at it; no caller selects one otherwise).
+    // A source of the device (one tuner chain: its inputs are used one at a time), made with the inputs first..first+count-1
+    // of DVB-T, analog TV, FM radio, composite and S-Video. Each source object handed out remembers its current input: the
+    // one last enumerated (the PvrManager picks an object's input by enumerating the inputs and stopping at it; no caller
+    // selects one otherwise).
     public class DeviceSource : Controller, IDeviceSource, IInputs, IExtensions
     {
         public readonly List<Input> All = new List<Input>();
@@ -375,17 +377,15 @@ namespace Interop.TaldeVel
         {
             All = device.All; m_Extensions = device.m_Extensions; CurrentInput = All[0];
         }
-        public DeviceSource(string name) : base(name, null)
+        public DeviceSource(string name, int first, int count) : base(name, null)
         {
             var uhf = Enumerable.Range(21, 49).Select(c => new Band { Id = c - 20, Name = "K" + c, MidFrequency = 306000 + 8000 * c, Width = 8000 }).ToList();
             var vhf = Enumerable.Range(5, 8).Select(c => new Band { Id = c - 4, Name = "E" + c, MidFrequency = 140250 + 7000 * c, Width = 7000 })
                 .Concat(uhf.Select(b => new Band { Id = b.Id + 8, Name = b.Name, MidFrequency = b.MidFrequency - 2750, Width = 8000 })).ToList();
             var fm = Enumerable.Range(0, 206).Select(i => new Band { Id = i + 1, Name = (87.5 + i / 10.0).ToString("0.0", System.Globalization.CultureInfo.InvariantCulture), MidFrequency = 87500 + 100 * i, Width = 100 }).ToList();
-            All.Add(new Input("DVBTTuner", _TunerType.tunerDvbT, uhf));
-            All.Add(new Input("AnalogTvTuner", _TunerType.tunerAnalogTv, vhf));
-            All.Add(new Input("FMRadioTuner", _TunerType.tunerAnalogRadio, fm));
-            All.Add(new Input("Composite Input", _TunerType.tunerAnalogTv, null));
-            All.Add(new Input("SVideo Input", _TunerType.tunerAnalogTv, null));
+            All.AddRange(new[] { new Input("DVBTTuner", _TunerType.tunerDvbT, uhf), new Input("AnalogTvTuner", _TunerType.tunerAnalogTv, vhf),
+                new Input("FMRadioTuner", _TunerType.tunerAnalogRadio, fm), new Input("Composite Input", _TunerType.tunerAnalogTv, null),
+                new Input("SVideo Input", _TunerType.tunerAnalogTv, null) }.Skip(first).Take(count));
             CurrentInput = All[0];
             m_Extensions = new[] { new Extension { Name = "EpgDecoder", Value = new EpgDecoder() }, new Extension { Name = "VbiDecoder", Value = new VbiDecoder() } };
         }
@@ -419,17 +419,21 @@ namespace Interop.TaldeVel
         public IEnumerator GetEnumerator() { yield return m_Compressor; }
     }
 
-    // The device enumerator: one device; capturers are shared per source and counted.
+    // The device enumerator: one device, whose DVB-T and analog tuners run at the same time, so they are two sources, named
+    // as the server names the sources of one device ("name", "name.1"); capturers are shared per source and counted.
     public class TunerDevice : IPvrDeviceEnumerator, ISources
     {
         public static readonly TunerDevice Global = new TunerDevice();
-        readonly DeviceSource m_Source = new DeviceSource("TaldeVel Hybrid Stand-in");
+        readonly DeviceSource[] m_Sources = { new DeviceSource("TaldeVel Hybrid Stand-in", 0, 1), new DeviceSource("TaldeVel Hybrid Stand-in.1", 1, 4) };
         readonly Dictionary<ISource, Capturer> m_Capturers = new Dictionary<ISource, Capturer>();
         readonly HashSet<int> m_Clients = new HashSet<int>();
         public ISources Sources { get { return this; } }
-        ISource ISources.this[object i] { get { return (i is string ? (string)i == m_Source.Name : Convert.ToInt32(i) == 1) ? new DeviceSource(m_Source) : null; } }
-        int ISources.Count { get { return 1; } }
-        public IEnumerator GetEnumerator() { yield return new DeviceSource(m_Source); }
+        ISource ISources.this[object i]
+        {
+            get { var s = i is string ? m_Sources.FirstOrDefault(x => x.Name == (string)i) : m_Sources.ElementAtOrDefault(Convert.ToInt32(i) - 1); return s == null ? null : new DeviceSource(s); }
+        }
+        int ISources.Count { get { return m_Sources.Length; } }
+        public IEnumerator GetEnumerator() { return m_Sources.Select(s => new DeviceSource(s)).GetEnumerator(); }
         public void CreateCapturer(ISource pSource, out ICapturer3 ppCapturer)
         {
             lock (m_Capturers)

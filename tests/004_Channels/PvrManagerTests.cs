@@ -69,8 +69,8 @@ namespace Tests.Channels
                 var names = new[] { _TunerType.tunerDvbT, _TunerType.tunerAnalogTv, _TunerType.tunerAnalogRadio }
                     .Select(t => m.GetScanners(new PvrMgrObjDesc((int)t), 1, GetObjFlags.Default).Single())
                     .Select(s => { s.Dispose(); return s.DeviceName + "/" + s.InputName; });
-                Assert.Equal(new[] { Device + "/DVBTTuner", Device + "/AnalogTvTuner", Device + "/FMRadioTuner" }, names);
-                var svideo = m.GetPlayers(new InputChannel { DeviceName = Device, InputName = "SVideo Input" }, 1, GetObjFlags.Default).Single();
+                Assert.Equal(new[] { Device + "/DVBTTuner", Device + ".1/AnalogTvTuner", Device + ".1/FMRadioTuner" }, names);   // the analog tuners: a source of their own
+                var svideo = m.GetPlayers(new InputChannel { DeviceName = Device + ".1", InputName = "SVideo Input" }, 1, GetObjFlags.Default).Single();
                 Assert.Equal("SVideo Input", svideo.InputName);
                 svideo.Dispose();
             }
@@ -94,6 +94,37 @@ namespace Tests.Channels
                 Assert.Equal(1, ard.ServiceId);
                 Assert.Equal(Device, ard.Device);
                 Assert.Equal(5, ard.StreamCount);
+            }
+            finally { m.Shutdown(); }
+        }
+
+        // The setup wizard scans the device's DVB-T and analog tuners at once (017 ChannelScanModel): each scanner acquired, then
+        // both run; each time both find their channels.
+        [Fact]
+        public void ScansTheDigitalAndTheAnalogTunerAtOnce()
+        {
+            var m = Start();
+            try
+            {
+                for (int round = 0; round < 3; round++)
+                {
+                    var scanners = new[] { _TunerType.tunerDvbT, _TunerType.tunerAnalogTv }.Select(t => m.GetScanners(new PvrMgrObjDesc((int)t), 1, GetObjFlags.Default).Single()).ToList();
+                    var found = new[] { new List<string>(), new List<string>() };
+                    var ends = new[] { new ManualResetEvent(false), new ManualResetEvent(false) };
+                    for (int i = 0; i < 2; i++)
+                    {
+                        int k = i;
+                        scanners[k].Acquire();
+                        scanners[k].Config = new Antenna { TunerType = scanners[k].TunerType };
+                        scanners[k].ChannelFound += (s, c) => found[k].Add(c.DisplayName);
+                        scanners[k].ChannelScanEnd += s => ends[k].Set();
+                    }
+                    scanners.ForEach(s => s.Run(null));
+                    Assert.True(WaitHandle.WaitAll(ends, 30000));
+                    scanners.ForEach(s => { s.Release(); s.Dispose(); });
+                    Assert.Equal(new[] { "Das Erste", "ZDF", "Radio Eins", "Arte HD" }, found[0]);
+                    Assert.Equal(new[] { "Analog 1" }, found[1]);
+                }
             }
             finally { m.Shutdown(); }
         }

@@ -36,7 +36,7 @@ namespace Tests.Assistant
             Assert.NotNull(Config.Manager.DeviceGet(device.PvrId, typeof(DeviceConfig)));
             var inputs = new List<IInputConfig>();
             profile.InputConfigManager.Get(inputs, typeof(InputConfig), null);
-            Assert.Contains(inputs, i => i.PvrInputName == "SVideo Input" && i.PvrSourceName == Source);
+            Assert.Contains(inputs, i => i.PvrInputName == "SVideo Input" && i.PvrSourceName == Source + ".1");
             var antennas = new List<IAntennaConfig>();
             profile.AntennaConfigManager.Get(antennas, typeof(AntennaConfig), null);
             var dvbt = antennas.Single(a => a.TunerType == _TunerType.tunerDvbT);

@@ -38,7 +38,7 @@ namespace Tests.Configuration
             var checker = Config.Default().ChannelChecker;
             Assert.True(checker.IsAvailable(Scanned("ZDF", 2, Source), null));
             Assert.False(checker.IsAvailable(Scanned("ZDF", 2, "Other Tuner"), null));
-            Assert.Equal(1, checker.GetAvailableDevices(ChannelType.TV));
+            Assert.Equal(2, checker.GetAvailableDevices(ChannelType.TV));   // the DVB-T and the analog tuner
         }
     }
 }

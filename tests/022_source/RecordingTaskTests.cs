@@ -93,6 +93,7 @@ namespace Tests.Record
             var channel = ChannelMapperTests.Scanned("ZDF", serviceId, ChannelMapperTests.Source);
             channel.TunerType = tuner;
             channel.Frequency = frequency;
+            if (frequency == 175250) channel.Device += ".1";   // the analog tuner's source
             if (serviceId == 3) channel.ServiceType = WELTETIX.Misc.Media.ServiceType.DigitalRadio;
             var recorder = new Recorder(m_Profile);
             recorder.Settings.Source = channel;
