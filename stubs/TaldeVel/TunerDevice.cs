@@ -252,6 +252,7 @@ namespace Interop.TaldeVel
         {
             Name = name; this[16384] = (int)type; Bands = bands == null ? null : new Bands(bands);
             var connector = new ParamObject(); connector[3] = "UHF/VHF"; m_Connector = connector;
+            connector[2] = "282E0001";   // the board: a USB device's is its instance id (USB\VID_0000&PID_0282\282E0001), whose last part 035 reads too
         }
         public string Name { get; private set; }
         public int Type { get { return Long(16384); } }
@@ -424,7 +425,7 @@ namespace Interop.TaldeVel
     public class TunerDevice : IPvrDeviceEnumerator, ISources
     {
         public static readonly TunerDevice Global = new TunerDevice();
-        readonly DeviceSource[] m_Sources = { new DeviceSource("TaldeVel Hybrid Stand-in", 0, 1), new DeviceSource("TaldeVel Hybrid Stand-in.1", 1, 4) };
+        readonly DeviceSource[] m_Sources = { new DeviceSource("WELTETIX 282e", 0, 1), new DeviceSource("WELTETIX 282e.1", 1, 4) };
         readonly Dictionary<ISource, Capturer> m_Capturers = new Dictionary<ISource, Capturer>();
         readonly HashSet<int> m_Clients = new HashSet<int>();
         public ISources Sources { get { return this; } }

@@ -32,7 +32,7 @@ namespace Tests.Channels
             public DeviceFlags PvrConnectorFlags { get; set; }
         }
 
-        const string Device = "TaldeVel Hybrid Stand-in";
+        const string Device = "WELTETIX 282e";
 
         static object Wait(IAsyncResult r) { Assert.True(r.AsyncWaitHandle.WaitOne(10000)); return r.AsyncState; }
 

@@ -76,7 +76,7 @@ namespace Tests.Assistant
         public void ChannelsAndListsOfVersions1And2AreImported(string format)
         {
             DeviceManagerTests.Synced();
-            const string dc = "<DeviceChannel DisplayName=\"{0}\" TunerType=\"tunerDvbT\" Frequency=\"474000\" ServiceId=\"{1}\" ServiceType=\"DTV\" ChannelType=\"TV\" Device=\"TaldeVel Hybrid Stand-in\" Antenna=\"1;0;0\"/>";
+            const string dc = "<DeviceChannel DisplayName=\"{0}\" TunerType=\"tunerDvbT\" Frequency=\"474000\" ServiceId=\"{1}\" ServiceType=\"DTV\" ChannelType=\"TV\" Device=\"WELTETIX 282e\" Antenna=\"1;0;0\"/>";
             string file = Path.Combine(m_Dir, "Channels.xml");
             File.WriteAllText(file, string.Format(format, string.Format(dc, "Das Erste", 1) + string.Format(dc, "ZDF", 2),
                 "<ChannelList DisplayName=\"Favourites\" ChannelType=\"TV\"><Channel Name=\"TV_ZDF\"/><Channel Name=\"TV_Das Erste\"/></ChannelList>"));

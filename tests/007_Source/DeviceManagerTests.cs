@@ -12,7 +12,7 @@ namespace Tests.Assistant
     [Collection("Tuner")]
     public class DeviceManagerTests
     {
-        const string Source = "TaldeVel Hybrid Stand-in";
+        const string Source = "WELTETIX 282e";
 
         // As the program starts it: DeviceInstall.exe (stand-in) runs, then the tuner stand-in's device gets its configurations.
         internal static DeviceManager Synced()

@@ -10,7 +10,7 @@ namespace Tests.Configuration
     [Collection("Tuner")]
     public class ChannelMapperTests
     {
-        internal const string Source = "TaldeVel Hybrid Stand-in";
+        internal const string Source = "WELTETIX 282e";
 
         // A DVB-T service as a scan on the given tuner, on the roof antenna, stores it.
         internal static DeviceChannel Scanned(string name, int serviceId, string device)
