@@ -108,15 +108,19 @@ namespace Tests.Assistant
             WELTETIX.Misc.IO.FileHelper.DeleteDirectoryDeep(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "WELTETIX Systems", "TVCenter Flash Recovery"));
         }
 
+        // As the memory-stick view (017 MemoryStickItem) writes it: into the sync folder of the stick's folder, for the tuner the
+        // stick belongs to (035 names it "<device> [<USB instance id>]").
         [Fact]
-        public void MemoryStickSyncDataIsWrittenToAFolderAndReadBack()
+        public void MemoryStickSyncDataIsWrittenToTheStickOfTheTunerAndReadBack()
         {
             var dm = DeviceManagerTests.Synced();
             var profile = Config.Default();
             Fill(profile);
-            string stick = MemoryStickHelper.GetDefaultBasePathFromDriveLetter(m_Dir);
+            WELTETIX.TV.Licensing.LicensingManager.Global.Initialize(null);   // as the program, before the write (its trial features)
+            var disk = new WELTETIX.TV.MemoryStick.LogicalDisk(m_Dir, "TVCENTER", "WELTETIX 282e [282E0001]");
+            string stick = MemoryStickHelper.GetDefaultBasePathFromDriveLetter(disk.Path + Path.DirectorySeparatorChar);
             Assert.Equal(DateTime.MinValue, MemoryStickHelper.GetConfigurationDate(stick));
-            Assert.True(MemoryStickHelper.EndWriteSyncData(MemoryStickHelper.BeginWriteSyncData(dm, Config.Manager, profile, stick, null, null, null)));
+            Assert.True(MemoryStickHelper.EndWriteSyncData(MemoryStickHelper.BeginWriteSyncData(dm, Config.Manager, profile, stick, disk, null, null)));
             Assert.True(MemoryStickHelper.CanReadSync(stick));
             Assert.NotEqual(DateTime.MinValue, MemoryStickHelper.GetConfigurationDate(stick));
             var copy = Copy(profile);

@@ -45,7 +45,7 @@ namespace WELTETIX.TV.Assistant
 					{
 						if (ChannelHelper.IsSerializedDeviceChannels(reader))
 						{
-							deviceChannels = ChannelHelper.DeserializeDeviceChannels(reader);
+							foreach (IChannelBase deviceChannel in ChannelHelper.DeserializeDeviceChannels(reader)) deviceChannels.Add(deviceChannel); // one list per antenna of the device
 						}
 						else if (ChannelListHelper.IsSerializedChannelLists(reader))
 						{
