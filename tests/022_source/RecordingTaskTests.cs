@@ -142,7 +142,8 @@ namespace Tests.Record
             m_Tasks.Remove(id);
             Assert.Equal(new[] { TaskState.Prepared, TaskState.Running, TaskState.Done }, states.ToArray());
             Assert.Equal(TaskResult.Ok, done.Result);
-            Assert.True(FileLength("News.ts") > 0);
+            var video = Assert.IsType<WELTETIX.BaseMedia.VideoItem>(WELTETIX.BaseMedia.MediaDetect.CreateMediaItemFromFile(Path.Combine(m_Dir, "News.ts")));
+            Assert.True(video.vWidth > 0 && video.vDuration > 0);   // a picture and a length, as the gallery plays and converts it
             Assert.True(Free(zdf)); // the recorder is given back
         }
 
