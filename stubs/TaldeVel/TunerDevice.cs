@@ -504,6 +504,7 @@ namespace Interop.TaldeVel
         readonly PvrModes m_Modes = new PvrModes();
         readonly Controller m_Timeshift = new Controller("Timeshift");
         System.Diagnostics.Process m_Writer;   // ffmpeg, while recording
+        Thread m_Copy;   // its output into the file: ffmpeg ends when this process does
         public virtual void GetDeviceEnumerator(out IPvrDeviceEnumerator ppDevEnum) { ppDevEnum = TunerDevice.Global; }
         public virtual void GetModeEnumerator(out IPvrModes ppPvrModes) { ppPvrModes = m_Modes; }
         public virtual IPvrMode Mode { get; set; }
@@ -538,7 +539,9 @@ namespace Interop.TaldeVel
                 if (mux == "mpegts" && channel?.Long((int)_ChannelProperty.SERVICE_ID) > 0)   // a DVB service
                     args += string.Format(" -mpegts_service_id {0} -mpegts_pmt_start_pid {1} -metadata \"service_name={2}\"", channel.Long((int)_ChannelProperty.SERVICE_ID),
                         channel.Long((int)_ChannelProperty.PMT_ID), channel[(int)_ChannelProperty.CHN_NAME]) + string.Concat(new[] { pictures ? video : null, audio }.Where(s => s != null).Select((s, i) => string.Format(" -streamid {0}:{1}", i, s.Long(12304))));
-                m_Writer = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("ffmpeg", args + " -f " + mux + " \"" + file + "\"") { UseShellExecute = false, RedirectStandardInput = true });
+                var p = m_Writer = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("ffmpeg", args + " -f " + mux + " -") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
+                var f = new FileStream(file, FileMode.Create, FileAccess.Write, FileShare.Read);
+                (m_Copy = new Thread(() => { using (f) { var b = new byte[65536]; for (int n; (n = p.StandardOutput.BaseStream.Read(b, 0, b.Length)) > 0; ) { f.Write(b, 0, n); f.Flush(); } } }) { IsBackground = true }).Start();
             }
             if (file != null && file.StartsWith("TCP:") && m_Sink == null)
             {
@@ -581,6 +584,7 @@ namespace Interop.TaldeVel
             {
                 try { w.StandardInput.Write('q'); w.StandardInput.Flush(); } catch (IOException) { }
                 if (!w.WaitForExit(5000)) w.Kill();
+                m_Copy.Join();
                 w.Dispose();
             }
             m_Sink?.Stop(); m_Sink = null;
