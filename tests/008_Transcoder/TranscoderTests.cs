@@ -139,6 +139,14 @@ namespace Tests.Transcoder
             return false;
         }
 
+        // Shut down as the gallery does; the server process ends.
+        static void ShutDown(TranscodeServerProxy proxy)
+        {
+            int server = ServerPid();
+            proxy.Shutdown();
+            Assert.True(Exits(server, 60000));
+        }
+
         [Fact]
         public void ProxyRunsAJobOnTheServer()
         {
@@ -158,9 +166,7 @@ namespace Tests.Transcoder
                 // the server keeps its statistics in the settings directory the proxy gave it
                 Assert.True(File.Exists(Path.Combine(ProfileStore.Dir, "TranscoderStatistics.data")));
 
-                int server = ServerPid();
-                proxy.Shutdown();
-                Assert.True(Exits(server, 60000));
+                ShutDown(proxy);
             }
             Directory.Delete(dir, true);
         }
@@ -190,9 +196,7 @@ namespace Tests.Transcoder
                 Jobs.AssertPspFile(Path.Combine(dir, "out", "clip.mp4"));
                 Jobs.AssertPspFile(Path.Combine(dir, "2", "out", "clip.mp4"));
 
-                int server = ServerPid();
-                proxy.Shutdown();
-                Assert.True(Exits(server, 60000));
+                ShutDown(proxy);
             }
             Directory.Delete(dir, true);
         }
@@ -216,9 +220,7 @@ namespace Tests.Transcoder
                 for (int i = 0; i < 300 && progress == 0; i++, Thread.Sleep(100))
                     proxy.GetActiveJobStatistics(out progress, out elapsed, out remaining);
                 Assert.Equal(active.ID, proxy.ActiveJob.ID);
-                int server = ServerPid();
-                proxy.Shutdown();
-                Assert.True(Exits(server, 60000));
+                ShutDown(proxy);
             }
             // restarted, the server runs the job it stopped again
             using (var proxy = new TranscodeServerProxy(settings))
@@ -226,9 +228,7 @@ namespace Tests.Transcoder
                 ITranscodeJob[] done = null;
                 for (int i = 0; i < 600 && (done = proxy.GetFinishedJobs(Guid.Empty, true, true)).Length < 2; i++) Thread.Sleep(100);
                 Assert.Equal(ErrorCode.OK, done.Single(j => j.ID == active.ID).Result);
-                int server = ServerPid();
-                proxy.Shutdown();
-                Assert.True(Exits(server, 60000));
+                ShutDown(proxy);
             }
             Directory.Delete(dir, true);
         }
