@@ -6,7 +6,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using Mono.Data.Sqlite;
 
@@ -99,8 +98,7 @@ namespace Interop.TaldeVel
             get
             {
                 if (s_All != null) return s_All;
-                string file = Path.Combine(Path.GetDirectoryName(typeof(GuideEvent).Assembly.Location), "TunerGuide.txt");
-                return s_All = File.ReadAllLines(file).Where(l => l.Trim().Length > 0 && !l.StartsWith("#")).Select(l => l.Split(';')).Select((f, i) => new GuideEvent
+                return s_All = Service.Rows("TunerGuide.txt").Select((f, i) => new GuideEvent
                 {
                     Service = Service.All.First(s => s.Name == f[0]), Id = i + 1, Start = int.Parse(f[1]), Duration = int.Parse(f[2]), Title = f[3], Description = f.Length > 4 ? f[4] : "",
                 }).ToList();

@@ -184,13 +184,19 @@ namespace Interop.TaldeVel
             get
             {
                 if (s_All != null) return s_All;
-                string file = Path.Combine(Path.GetDirectoryName(typeof(Service).Assembly.Location), "TunerServices.txt");
-                return s_All = System.IO.File.ReadAllLines(file).Where(l => l.Trim().Length > 0 && !l.StartsWith("#")).Select(l => l.Split(';')).Select(f => new Service
+                return s_All = Rows("TunerServices.txt").Select(f => new Service
                 {
                     Frequency = int.Parse(f[0]), TunerType = (int)Enum.Parse(typeof(_TunerType), f[1]), ServiceId = int.Parse(f[2]), Name = f[3],
                     ServiceType = int.Parse(f[4]), TsId = int.Parse(f[5]), Onid = int.Parse(f[6]), Pmt = int.Parse(f[7]), Pcr = int.Parse(f[8]), Streams = f.Length > 9 ? f[9] : null,
                 }).ToList();
             }
+        }
+
+        // The rows of a data file beside this assembly (blank and # lines left out), split at ';' into at most count fields.
+        public static IEnumerable<string[]> Rows(string name, int count = int.MaxValue)
+        {
+            string file = Path.Combine(Path.GetDirectoryName(typeof(Service).Assembly.Location), name);
+            return System.IO.File.ReadAllLines(file).Where(l => l.Trim().Length > 0 && !l.StartsWith("#")).Select(l => l.Split(new[] { ';' }, count));
         }
     }
 
@@ -478,8 +484,7 @@ namespace Interop.TaldeVel
         {
             var cache = new PcleVbiDecoderLib.TeletextCache();
             if (!Service.All.Any(s => s.Name == name && ("," + s.Streams).Contains(",15:"))) return cache;
-            string file = Path.Combine(Path.GetDirectoryName(typeof(VbiDecoder).Assembly.Location), "TunerTeletext.txt");
-            foreach (var f in System.IO.File.ReadAllLines(file).Where(l => !l.StartsWith("#")).Select(l => l.Split(new[] { ';' }, 5)).Where(f => f.Length == 5 && f[0] == name))
+            foreach (var f in Service.Rows("TunerTeletext.txt", 5).Where(f => f.Length == 5 && f[0] == name))
             {
                 int page = Convert.ToInt32(f[1], 16), option = int.Parse(f[2]), row = int.Parse(f[3]);
                 string text = System.Text.RegularExpressions.Regex.Unescape(f[4]);
