@@ -32,7 +32,7 @@ namespace Tests.Channels
             public DeviceFlags PvrConnectorFlags { get; set; }
         }
 
-        const string Device = "WELTETIX 282e";
+        const string Device = Tests.Configuration.ChannelMapperTests.Source;
 
         static object Wait(IAsyncResult r) { Assert.True(r.AsyncWaitHandle.WaitOne(10000)); return r.AsyncState; }
 

@@ -12,7 +12,7 @@ namespace Tests.Assistant
     [Collection("Tuner")]
     public class DeviceManagerTests
     {
-        const string Source = "WELTETIX 282e";
+        const string Source = Tests.Configuration.ChannelMapperTests.Source;
 
         // As the program starts it: DeviceInstall.exe (stand-in) runs, then the tuner stand-in's device gets its configurations.
         internal static DeviceManager Synced()

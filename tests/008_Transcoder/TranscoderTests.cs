@@ -28,12 +28,14 @@ namespace Tests.Transcoder
             return job;
         }
 
-        public static ITranscodeJob WaitFinished(ITranscoder t)
+        public static ITranscodeJob WaitFinished(ITranscoder t) { return WaitFinished(t, 1)[0]; }
+
+        public static ITranscodeJob[] WaitFinished(ITranscoder t, int count)
         {
             for (int i = 0; i < 600; i++, Thread.Sleep(100))
             {
                 ITranscodeJob[] done = t.GetFinishedJobs(Guid.Empty, true, true);
-                if (done.Length > 0) return done[0];
+                if (done.Length >= count) return done;
             }
             throw new TimeoutException("no finished job");
         }
@@ -191,8 +193,7 @@ namespace Tests.Transcoder
             {
                 foreach (ITranscodeJob job in jobs)
                     proxy.AddJob(job);
-                for (int i = 0; i < 600 && proxy.GetFinishedJobs(Guid.Empty, true, true).Length < 3; i++) Thread.Sleep(100);
-                Assert.Equal(new[] { ErrorCode.Failed, ErrorCode.OK, ErrorCode.OK }, proxy.GetFinishedJobs(Guid.Empty, true, true).Select(j => j.Result).ToArray());
+                Assert.Equal(new[] { ErrorCode.Failed, ErrorCode.OK, ErrorCode.OK }, Jobs.WaitFinished(proxy, 3).Select(j => j.Result).ToArray());
                 Jobs.AssertPspFile(Path.Combine(dir, "out", "clip.mp4"));
                 Jobs.AssertPspFile(Path.Combine(dir, "2", "out", "clip.mp4"));
 
@@ -225,9 +226,7 @@ namespace Tests.Transcoder
             // restarted, the server runs the job it stopped again
             using (var proxy = new TranscodeServerProxy(settings))
             {
-                ITranscodeJob[] done = null;
-                for (int i = 0; i < 600 && (done = proxy.GetFinishedJobs(Guid.Empty, true, true)).Length < 2; i++) Thread.Sleep(100);
-                Assert.Equal(ErrorCode.OK, done.Single(j => j.ID == active.ID).Result);
+                Assert.Equal(ErrorCode.OK, Jobs.WaitFinished(proxy, 2).Single(j => j.ID == active.ID).Result);
                 ShutDown(proxy);
             }
             Directory.Delete(dir, true);
