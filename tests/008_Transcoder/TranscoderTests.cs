@@ -186,14 +186,15 @@ namespace Tests.Transcoder
         {
             string dir = Path.Combine(Path.GetTempPath(), "tf" + Guid.NewGuid().ToString("N"));
             CompressionProfile profile;
-            ITranscodeJob missing = Jobs.PspJob(dir, out profile);
+            ITranscodeJob missing = Jobs.PspJob(dir, out profile), missingToo = Jobs.PspJob(dir, out profile);
             missing.Parameters[TranscodeJobParams.SourcePath] = Path.Combine(dir, "missing.mp4");
-            ITranscodeJob[] jobs = { missing, Jobs.PspJob(dir, out profile), Jobs.PspJob(Path.Combine(dir, "2"), out profile) };
+            missingToo.Parameters[TranscodeJobParams.SourcePath] = Path.Combine(dir, "missing2.mp4");
+            ITranscodeJob[] jobs = { missing, missingToo, Jobs.PspJob(dir, out profile), Jobs.PspJob(Path.Combine(dir, "2"), out profile) };
             using (var proxy = new TranscodeServerProxy(Settings(dir)))
             {
                 foreach (ITranscodeJob job in jobs)
                     proxy.AddJob(job);
-                Assert.Equal(new[] { ErrorCode.Failed, ErrorCode.OK, ErrorCode.OK }, Jobs.WaitFinished(proxy, 3).Select(j => j.Result).ToArray());
+                Assert.Equal(new[] { ErrorCode.Failed, ErrorCode.Failed, ErrorCode.OK, ErrorCode.OK }, Jobs.WaitFinished(proxy, 4).Select(j => j.Result).ToArray());
                 Jobs.AssertPspFile(Path.Combine(dir, "out", "clip.mp4"));
                 Jobs.AssertPspFile(Path.Combine(dir, "2", "out", "clip.mp4"));
 

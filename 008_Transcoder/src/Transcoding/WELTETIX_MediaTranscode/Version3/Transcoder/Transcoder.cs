@@ -697,6 +697,7 @@ namespace WELTETIX.Transcode
 						OnActiveJobChanged(null, job, null);
 						m_TBoneHelper.Start(ref job);						
 					}catch(Exception e){
+						m_TBoneHelper.Stop();
 						lock(m_Jobs){
 							m_ActiveJob = null;
 						}
