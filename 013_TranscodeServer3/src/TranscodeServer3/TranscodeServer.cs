@@ -110,6 +110,7 @@ namespace WELTETIX.Transcode
             if (m_ShutdownThread != null)
                 return;
 
+            this.m_evtStopShutdownThread.Reset();
             m_ShutdownThread = new Thread(new ThreadStart(ShutdownThread));
             m_ShutdownThread.Start();
 
@@ -138,8 +139,6 @@ namespace WELTETIX.Transcode
         private void ShutdownThread()
         {
             PTrace.D1("ShutdownThread started");
-
-            this.m_evtStopShutdownThread.Reset();
 
             // wait for the event and if timed-out we will do the shutdown
             if (!m_evtStopShutdownThread.WaitOne(m_AutoshutdownTimespan, false))
