@@ -285,12 +285,15 @@ namespace WELTETIX.Transcode
 						break;
 					}
 					
-					min = System.Math.Min(min, range);
+					if (System.Math.Abs(range - Value) < System.Math.Abs(min - Value))
+						min = range;
 				}
 				else if (obj is ParamRange)
 				{
 					ParamRange range = (ParamRange)obj;
-					min = System.Math.Min(min, range.GetNearestMatch(Value, ParamRange.NearestMatchMode.NextLower));
+					double match = range.GetNearestMatch(Value, ParamRange.NearestMatchMode.NextLower);
+					if (System.Math.Abs(match - Value) < System.Math.Abs(min - Value))
+						min = match;
 				}
 			}
      
