@@ -137,8 +137,8 @@ namespace WELTETIX.Transcode {
       double steps = tmp / Step;
       switch (matchMode) {
         case NearestMatchMode.Round: steps = Math.Round(steps); break;
-        case NearestMatchMode.NextLower: steps = Math.Round(steps - 0.5); break;
-        case NearestMatchMode.NextUpper: steps = Math.Round(steps - 0.5) + 1; break;
+        case NearestMatchMode.NextLower: steps = Math.Floor(steps); break;
+        case NearestMatchMode.NextUpper: steps = Math.Ceiling(steps); break;
       }
       if (steps < 0)
         return Min; // fix NextLower
