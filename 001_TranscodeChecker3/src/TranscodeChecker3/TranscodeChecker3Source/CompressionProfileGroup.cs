@@ -92,7 +92,7 @@ namespace WELTETIX.Transcode
 
         public override string ToString()
         {
-            return DisplayName + " (" + ID.ToString() + ")";
+            return DisplayName + " (" + ID + ")";
         }
 
         #endregion
