@@ -305,13 +305,16 @@ namespace WELTETIX.Transcode
         {
             groupQuery = groupQuery.ToUpper();
             IList<Guid> arrProfileIDs = GetCompressionProfileIDs(groupQuery);
-            CompressionProfile[] result = new CompressionProfile[arrProfileIDs.Count];
+            List<CompressionProfile> result = new List<CompressionProfile>(arrProfileIDs.Count);
             for (int i = 0; i < arrProfileIDs.Count; i++)
             {
                 CompressionProfile profile = this.GetCompressionProfile(arrProfileIDs[i]);
-                result[i] = profile.Clone() as CompressionProfile;
+                if (profile != null)
+                {
+                    result.Add(profile.Clone() as CompressionProfile);
+                }
             }
-            return result;
+            return result.ToArray();
         }
 
         public void RegisterProfileWithGroup(Guid profileID, string groupID)
