@@ -28,11 +28,13 @@ namespace WELTETIX.TV.PvrManager
                     break;
 
                 case _MediaStreamType.StreamTypeVideoMpeg1:
+                case _MediaStreamType.StreamTypeVideoMpeg2:
                 case _MediaStreamType.StreamTypeVideoMpeg4:
                 case _MediaStreamType.StreamTypeVideoH264:
                 case _MediaStreamType.StreamTypeAudioAc3:
                 case _MediaStreamType.StreamTypeAudioLpcm:
                 case _MediaStreamType.StreamTypeTeletextBbc:
+                case _MediaStreamType.StreamTypeTeletextEbu:
                 case _MediaStreamType.StreamTypeSubtitleDvb:
                 case _MediaStreamType.StreamTypeSubtitleBitmap:
                 case _MediaStreamType.StreamTypeAudioDtsHd:
