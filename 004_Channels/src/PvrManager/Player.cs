@@ -25,7 +25,7 @@ namespace WELTETIX.TV.PvrManager
             get { return m_PvrControl; }
             set
             {
-                if (Pvr != null)
+                if ((Pvr != null) && (m_PvrControl != null))
                     m_PvrControl.Pvrs.Remove(m_PreviewName);
                 m_PvrControl = value;
                 if ((Pvr != null) && (m_PvrControl != null))
@@ -300,7 +300,7 @@ namespace WELTETIX.TV.PvrManager
         private PvrParam<string> m_Interlacing = new PvrParam<string>("Video.Interlacing");
         public Interlace Interlacing
         {
-            get { return (Interlace)Enum.Parse(typeof(Interlace), m_Interlacing.Get(Destination)); }
+            get { string s = m_Interlacing.Get(Destination); return string.IsNullOrEmpty(s) ? default(Interlace) : (Interlace)Enum.Parse(typeof(Interlace), s); }
             set { this.SetPvrParam(m_Interlacing, Destination, value.ToString()); }
         }
 
