@@ -62,7 +62,7 @@ namespace WELTETIX.TV.PvrManager
 																						{
 																						if ( paramController != null )
 																							{
-																							m_Hue.Set( paramController, ( value * 3600 ) - 180000 );
+																							m_Hue.Set( paramController, ( value * 3600 ) - 18000 );
 																							}
 																						}
 																					}
