@@ -76,6 +76,7 @@ namespace WELTETIX.TV.PvrManager
           }
         case Interop.TaldeVel.tagAnalogVideoStandard.Pal60:
           {
+            height = 480;
             framerate = 29970;
             break;
           }
