@@ -719,7 +719,7 @@ namespace WELTETIX.TV.PvrManager
               }
             }
 
-            if (MediaStream.IsSimilarType(s.logtype, param))
+            if (MediaStream.IsSimilarType(s.logtype, param) && !(pid == desiredPid && channelStreamType == (int)streamType))
             {
               int index = GetStreamIndex(tvInputStreams, pid, channelStreamType);
               if (0 <= index)
