@@ -120,6 +120,7 @@ namespace WELTETIX.TV.PvrManager
 						deviceChannel.OuterFecRate = (BinaryConvolutionCodeRate)pvrchwrap.GetLong((int)Interop.TaldeVel._ChannelProperty.FEC_RATE);
 						deviceChannel.Modulation = (Modulation)pvrchwrap.GetLong((int)Interop.TaldeVel._ChannelProperty.MODULATION);
 						deviceChannel.OuterFecMethod = (FecMethod)pvrchwrap.GetLong((int)Interop.TaldeVel._ChannelProperty.FEC_METHOD);
+						deviceChannel.Bandwidth = pvrchwrap.GetLong((int)Interop.TaldeVel._ChannelProperty.BANDWIDTH);
 						deviceChannel.SignalStrength = pvrchwrap.GetLong((int)Interop.TaldeVel._ChannelProperty.SIGNAL_STRENGTH);
 						deviceChannel.SignalQuality = pvrchwrap.GetLong((int)Interop.TaldeVel._ChannelProperty.SIGNAL_QUALITY);
 						deviceChannel.ServiceId = pvrchwrap.GetLong((int)Interop.TaldeVel._ChannelProperty.SERVICE_ID);
@@ -242,6 +243,7 @@ namespace WELTETIX.TV.PvrManager
 					pvrch.SetLongParam((int)Interop.TaldeVel._ChannelProperty.FEC_RATE, (int)devch.OuterFecRate);
 					pvrch.SetLongParam((int)Interop.TaldeVel._ChannelProperty.MODULATION, (int)devch.Modulation);
 					pvrch.SetLongParam((int)Interop.TaldeVel._ChannelProperty.FEC_METHOD, (int)devch.OuterFecMethod);
+					pvrch.SetLongParam((int)Interop.TaldeVel._ChannelProperty.BANDWIDTH, devch.Bandwidth);
 					pvrch.SetLongParam((int)Interop.TaldeVel._ChannelProperty.SERVICE_ID, devch.ServiceId);
 					pvrch.SetLongParam((int)Interop.TaldeVel._ChannelProperty.ORIG_ID, devch.OriginalNetworkId);
 					pvrch.SetLongParam((int)Interop.TaldeVel._ChannelProperty.TS_ID, devch.TransportStreamId);
