@@ -44,6 +44,10 @@ namespace WELTETIX.TV.PvrManager
 		public static void CopyDeviceChannelToPvrMediaStreams (IDeviceChannel channel, Interop.TaldeVel.IMediaStreams3 mediaStreams)
 		{
 			string serialized = channel.StreamInfo;
+			if (null == serialized)
+			{
+				return;
+			}
 			foreach (string stringInfo in serialized.Split(new char[] { ';' }))
 			{
 				PvrMediaStream stream = new PvrMediaStream(stringInfo);
