@@ -62,7 +62,7 @@ namespace WELTETIX.RALRONOR
 				if (value != m_nSelectedIndex)
 				{
 					m_nSelectedIndex = value;
-					Fire(m_evtSelected, this, m_Pages[m_nSelectedIndex]);
+					Fire(m_evtSelected, this, SelectedObject);
 				}
 			}
 		}
