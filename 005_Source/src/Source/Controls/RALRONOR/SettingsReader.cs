@@ -182,6 +182,17 @@ namespace WELTETIX.RALRONOR
       return null;
     }
 
+    static bool ContainsPageId(IList PageNames, string id)
+    {
+      foreach (object po in PageNames)
+      {
+        Page page = po as Page;
+        if (page != null && page.Id == id)
+          return true;
+      }
+      return false;
+    }
+
     static IList ExcludingList(IList objects, IList PageNames)
     {
       ArrayList keep = new ArrayList();
@@ -189,7 +200,7 @@ namespace WELTETIX.RALRONOR
       foreach (object o in objects)
       {
         ISettings so = o as ISettings;
-        if (so == null || !PageNames.Contains(so.Id))
+        if (so == null || !(PageNames.Contains(so.Id) || ContainsPageId(PageNames, so.Id)))
           keep.Add(o);
       }
 
