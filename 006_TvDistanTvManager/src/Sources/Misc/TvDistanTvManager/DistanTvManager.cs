@@ -163,15 +163,17 @@ namespace WELTETIX.TV.DistanTv
             }
             else {
                 lock (this)
+                {
                     this.m_ThreadAsyncDelay = 10000;
-                if (this.m_Thread != null)
-                    return;
+                    if (this.m_Thread != null)
+                        return;
 
                
-                this.m_Terminate = false;
-                this.m_Thread = new Thread(new ThreadStart(this.UpdateChannelListsAsync));
-                this.m_Thread.Priority = ThreadPriority.BelowNormal;
-                this.m_Thread.Start();
+                    this.m_Terminate = false;
+                    this.m_Thread = new Thread(new ThreadStart(this.UpdateChannelListsAsync));
+                    this.m_Thread.Priority = ThreadPriority.BelowNormal;
+                    this.m_Thread.Start();
+                }
             }
         }
 
@@ -443,7 +445,17 @@ namespace WELTETIX.TV.DistanTv
             {
                 this.m_UniqueKey2PrvChannelList.Clear();
                 this.m_PvrLnbCache.Clear();
-                this.m_Thread = null;
+                lock (this)
+                {
+                    if (this.m_ThreadAsyncDelay != 0 && !this.m_Terminate)
+                    {
+                        this.m_Thread = new Thread(new ThreadStart(this.UpdateChannelListsAsync));
+                        this.m_Thread.Priority = ThreadPriority.BelowNormal;
+                        this.m_Thread.Start();
+                    }
+                    else
+                        this.m_Thread = null;
+                }
             }
 
             PTrace.D1("Update DistanTv Channel lists...done!");
