@@ -153,7 +153,7 @@ namespace WELTETIX.Transcode
 						continue;
 					ITranscodeJob job = (ITranscodeJob)m_Jobs[index];
 					m_Jobs.RemoveAt(index);
-					if(NewPos < index)
+					if(NewPos <= index)
 						m_Jobs.Insert(NewPos, job);
 					else
 						m_Jobs.Insert(NewPos - 1, job);
@@ -296,7 +296,7 @@ namespace WELTETIX.Transcode
 
 		public void GetOverAllJobStatistics(Guid JobID, out System.TimeSpan RemainingTime) {
 			RemainingTime = TimeSpan.Zero;
-			lock(m_Jobs){
+			lock(this) lock(m_Jobs){
 				// find job in lists of jobs
 				int jobIndex = -1;
 				for(int i=0; i<m_Jobs.Count; i++) {
@@ -718,7 +718,8 @@ namespace WELTETIX.Transcode
 				}
 				else{
 					lock(m_Jobs){
-						Monitor.Wait(m_Jobs);
+						if(!m_bStopWorker && (m_ActiveJob != null || m_Jobs.Count == 0))
+							Monitor.Wait(m_Jobs);
 					}
 				}
 			}
