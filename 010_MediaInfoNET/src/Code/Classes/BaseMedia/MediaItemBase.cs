@@ -162,6 +162,7 @@ namespace WELTETIX.BaseMedia
             }
         }
 
+        [field: NonSerialized]
         private event PropertyChangedEventHandler ItemPropertyChanged;
         public event PropertyChangedEventHandler PropertyChanged
         {
