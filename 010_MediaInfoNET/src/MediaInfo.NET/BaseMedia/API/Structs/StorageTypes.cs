@@ -10,6 +10,6 @@ namespace WELTETIX.BaseMedia
 		Database,
 		DVD,
 		iTunes,
-		Deterministic = File, FILE = File, TS, WMP9
+		Deterministic = File, FILE = File, TS = iTunes + 1, WMP9
 	}
 }
