@@ -165,7 +165,14 @@ namespace WELTETIX.BaseMedia
 					hBitmap = IMediaImporter.GetThumbnail(FileName, uiWidth, uiRow);
 				}
 
-				return System.Drawing.Image.FromHbitmap(hBitmap);
+				try
+				{
+					return System.Drawing.Image.FromHbitmap(hBitmap);
+				}
+				finally
+				{
+					if (hBitmap != IntPtr.Zero) WELTETIX.Misc.Windows.GDI32.DeleteObject(hBitmap);
+				}
 			}
 			catch (System.Exception){}
 			return null;
