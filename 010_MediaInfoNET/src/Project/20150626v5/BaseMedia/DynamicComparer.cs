@@ -41,9 +41,9 @@ namespace WELTETIX.BaseMedia
 				xValue = propertyDescriptor.GetValue(x);
 				yValue = propertyDescriptor.GetValue(y);
 
-				if((xValue != null) && (yValue != null))
+				if((xValue != null) || (yValue != null))
 				{
-					if((eval = ((IComparable)xValue).CompareTo(yValue)) != 0)
+					if((eval = (xValue == null) ? -1 : (yValue == null) ? 1 : ((IComparable)xValue).CompareTo(yValue)) != 0)
 					{
 						if(sorting.SortDirection == ListSortDirection.Ascending)
 							return eval;
