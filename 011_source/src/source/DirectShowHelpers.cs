@@ -162,7 +162,7 @@ namespace WELTETIX.Misc.DirectShow
                 {
                     GraphNotifyEventHandler h = Notify;
                     if (h != null)
-                        h(this, (EventCode)code, p1.ToInt32(), p2.ToInt32());
+                        h(this, (EventCode)code, unchecked((int)p1.ToInt64()), unchecked((int)p2.ToInt64()));
                 }
                 finally
                 {
@@ -185,7 +185,9 @@ namespace WELTETIX.Misc.DirectShow
             IRunningObjectTable rot;
             IMoniker mk;
             Marshal.ThrowExceptionForHR(GetRunningObjectTable(0, out rot));
-            string item = string.Format("FilterGraph {0:x8} pid {1:x8}", Marshal.GetIUnknownForObject(graph).ToInt64(), System.Diagnostics.Process.GetCurrentProcess().Id);
+            IntPtr unk = Marshal.GetIUnknownForObject(graph);
+            string item = string.Format("FilterGraph {0:x8} pid {1:x8}", unk.ToInt64(), System.Diagnostics.Process.GetCurrentProcess().Id);
+            Marshal.Release(unk);
             Marshal.ThrowExceptionForHR(CreateItemMoniker("!", item, out mk));
             m_Cookie = rot.Register(1, graph, mk);
         }
