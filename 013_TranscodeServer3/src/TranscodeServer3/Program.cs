@@ -53,6 +53,7 @@ namespace WELTETIX.Transcode
                 System.Runtime.Remoting.Channels.BinaryClientFormatterSinkProvider clientProvider = new BinaryClientFormatterSinkProvider();
                 IDictionary ipcClientProps = new Hashtable();
                 ipcClientProps["portName"] = TranscodeServerHelper.ChannelName;
+                ipcClientProps["authorizedGroup"] = WindowsIdentity.GetCurrent().Name;
 
                 // Create and register IPC Channel
                 IpcChannel chan = new IpcChannel(ipcClientProps, clientProvider, ServerProvider);
