@@ -7,7 +7,7 @@ namespace WELTETIX.TBone
     
     
     ///_AMMediaType
-    [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Pack=4)]
+    [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Pack=8)]
     [System.Runtime.InteropServices.ComConversionLossAttribute()]
     public struct _AMMediaType
     {
