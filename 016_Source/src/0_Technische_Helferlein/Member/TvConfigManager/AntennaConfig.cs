@@ -63,6 +63,7 @@ namespace WELTETIX.TV.Configuration
         if (m_AntennaType != value)
         {
           m_AntennaType = value;
+          m_AntennaCfg = null;
           OnPropertyChanged("AntennaType");
         }
       }
@@ -169,7 +170,7 @@ namespace WELTETIX.TV.Configuration
     public ILnb Lnb
     {
       get { return m_Lnb; }
-      set { m_Lnb = value; }
+      set { m_Lnb = value; m_AntennaCfg = null; }
     }
 
     public void CopyFrom(IAntennaConfig antennaConfig)
@@ -214,6 +215,7 @@ namespace WELTETIX.TV.Configuration
       m_DeviceConfigId = antennaConfig.DeviceConfigId;
       m_AntennaId = antennaConfig.AntennaId;
       m_AntennaType = antennaConfig.AntennaType;
+      m_AntennaCfg = null;
       // AntennaCfg is a calculated property, so that you cannot copy 
       // it. It will be calculated on demand - so not copied is OK!
       m_TunerType = antennaConfig.TunerType;
