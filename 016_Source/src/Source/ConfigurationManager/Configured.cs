@@ -15,8 +15,10 @@ namespace WELTETIX.TV.Configuration {
         }
       }
       ConfigurationManager.Global.DevicesChanged += OnDevicesChanged;
-      IAntennaConfigManager antennaConfigManager = m_Configuration.AntennaConfigManager;
-      antennaConfigManager.AntennaConfigChanged += OnAntennaConfigChanged;
+      if (m_Configuration != null) {
+        IAntennaConfigManager antennaConfigManager = m_Configuration.AntennaConfigManager;
+        antennaConfigManager.AntennaConfigChanged += OnAntennaConfigChanged;
+      }
     }
 
     public IConfiguration Configuration {
