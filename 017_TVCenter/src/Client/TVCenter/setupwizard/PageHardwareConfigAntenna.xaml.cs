@@ -402,7 +402,7 @@ namespace TvApp.SetupWizard
         void HandleMemoryStickStoredConfiguration()
         {
             WELTETIX.TV.MemoryStick.IMemoryStickManager msmgr = PublicInterface.Get<WELTETIX.TV.MemoryStick.IMemoryStickManager>();
-            if (msmgr == null || msmgr.LogicalDisks.Count == 0)
+            if (msmgr == null || msmgr.LogicalDisks.Count == 0 || m_InitData.Device == null)
                 return;
 
             String pvrId = m_InitData.Device.PvrId;
