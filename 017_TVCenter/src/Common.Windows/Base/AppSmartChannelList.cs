@@ -146,7 +146,9 @@ namespace TvApp {
       ExtendedObservableCollection<IChannelBase> appChannels = Channels as ExtendedObservableCollection<IChannelBase>;
       appChannels.BeginUpdate();
       appChannels.Clear();
-      ChannelManager.ChannelsGet(appChannels, ChannelType, ChannelFilter);      
+      IChannelManager manager = ChannelManager;
+      if (manager != null)
+        manager.ChannelsGet(appChannels, ChannelType, ChannelFilter);
       if (appChannels.Count > 0)
         UpdateListIndex(0, appChannels.Count - 1);
       appChannels.EndUpdate();
