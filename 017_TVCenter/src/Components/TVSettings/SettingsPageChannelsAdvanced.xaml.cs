@@ -50,6 +50,7 @@ namespace TvApp
 
         public bool AllowClose(bool dialogResult)
         {
+            App.Current.TvContext.ChannelManager.DeviceChannelsChanged -= OnDeviceChannelsChanged;
             if (m_ChannelInfoView.MediaPlayer != null)
             {
                 ((INotifyPropertyChanged)m_ChannelInfoView.MediaPlayer).PropertyChanged -= OnMediaPlayerPropertyChanged;
