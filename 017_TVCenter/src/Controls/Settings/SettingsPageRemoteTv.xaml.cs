@@ -411,7 +411,7 @@ namespace TvApp
       // get a handle of the remote TV interface and interlock it ...
       IRemoteTvServerHttp si = IRemoteTvServerHttp;
 
-      if (si.IsInternetAccessEnabled)
+      if (si != null && si.IsInternetAccessEnabled)
       {
         // interlock
         lock (this)
@@ -507,7 +507,8 @@ namespace TvApp
     /// <param name="e">The <see cref="System.Windows.Input.CanExecuteRoutedEventArgs"/> instance containing the event data.</param>
     private void CanCheckInternetAccess(object sender, CanExecuteRoutedEventArgs e)
     {
-      e.CanExecute = IRemoteTvServerHttp.IsInternetAccessEnabled && !IsInternetAccessCheckActive;
+      IRemoteTvServerHttp si = IRemoteTvServerHttp;
+      e.CanExecute = si != null && si.IsInternetAccessEnabled && !IsInternetAccessCheckActive;
     }
 
     /// <summary>
