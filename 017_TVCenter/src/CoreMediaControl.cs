@@ -485,6 +485,7 @@ namespace TvApp {
       base.OnPropertyChanged(propertyName);
       switch (propertyName) {
         case "HasAttachedDevice":
+        case "CurrentChannelList":
           base.OnPropertyChanged("IsHintVisible");
           base.OnPropertyChanged("Hint");
           break;
@@ -515,7 +516,7 @@ namespace TvApp {
       if (e.Action == NotifyCollectionChangedAction.Add) {
         int index = e.NewStartingIndex;
         foreach (IChannelList channelList in e.NewItems) {
-          if (!m_ChannelLists.Contains(channelList)) {
+          if (IsValidChannelList(channelList) && !m_ChannelLists.Contains(channelList)) {
             if (index >= m_ChannelLists.Count) {
               m_ChannelLists.Add(channelList);
             }
