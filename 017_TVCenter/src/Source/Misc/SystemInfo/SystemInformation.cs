@@ -376,7 +376,7 @@ namespace TvApp
 				var deviceInfo = ProductManager.Global.GetDeviceInfo(sourceName);
 				foreach (ManagementObject driver in drivers)
 				{
-					if (((string)driver["DeviceID"]).StartsWith(deviceInfo.DeviceID))
+					if (deviceInfo != null && ((string)driver["DeviceID"]).StartsWith(deviceInfo.DeviceID))
 					{
 						writer.WriteLine("Driver: {0} {1}", driver["DriverName"], driver["DriverVersion"]);
 						writer.WriteLine();
