@@ -25,7 +25,8 @@ namespace TvApp
 
 		public bool AllowClose(bool dialogResult)
 		{
-			m_ViewModel.SaveAntennas();
+			if (dialogResult)
+				m_ViewModel.SaveAntennas();
 			return true;
 		}
 
