@@ -437,7 +437,7 @@ namespace TvApp
       RecordingTaskWindow window = (RecordingTaskWindow)d;
 
       DateTime start = (DateTime)value;
-      if (start < window.MinStartDateTime)
+      if (start < window.MinStartDateTime && (window.m_Task == null || (window.m_Task.State != TaskState.Running && window.m_Task.State != TaskState.Pending)))
         return window.MinStartDateTime;
       if (start > window.MaxStartDateTime)
         return window.MaxStartDateTime;
