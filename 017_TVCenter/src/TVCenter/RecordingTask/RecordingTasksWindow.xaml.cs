@@ -73,6 +73,9 @@ namespace TvApp
         private void OnLocalize(System.Globalization.CultureInfo culture)
         {
             ITranslator translator = Translator.Global;
+            m_LinkEpgGuide.Inlines.Clear();
+            m_LinkEpgGuide.Click -= OnLinkEpgGuide_Click;
+            m_LinkEpgGuide.Click -= OnLinkOnGuide_Click;
             if (CountryHelper.Global.IsTunerTypeCountry(_TunerType.DigitalAustralia, App.Current.SettingsBag.RegionCode))
             {
                 m_ImageEpgGuide.Source = new BitmapImage(new Uri("pack://application:,,,/Images/EpgTitanTV.png"));
