@@ -117,6 +117,7 @@ namespace TvApp
         private void OnLocalize(System.Globalization.CultureInfo culture)
         {
             ITranslate translator = Translator.Global;
+            if (m_Devices != null)
             foreach (IDevice device in m_Devices)
             {
                 // Localize connector labels
@@ -297,7 +298,7 @@ namespace TvApp
             comboBox.ItemsSource = antennas;
             // Set current selection.
             IList<IAntennaConfig> antennaConfigs = connector.AntennaConfigs;
-            if (antennaConfigs != null)
+            if (antennaConfigs != null && antennaConfigs.Count > 0)
             {
                 comboBox.SelectedValue = antennaConfigs[0].AntennaId;
             }
