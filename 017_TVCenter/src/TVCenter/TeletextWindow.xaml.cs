@@ -44,6 +44,7 @@ namespace TvApp
             m_TreeView.PreviewMouseDown += OnTreeViewPreviewMouseDown;
             m_Image.MouseMove += OnImageMouseMove;
             m_Image.MouseLeftButtonDown += OnImageMouseLeftButtonDown;
+            m_Image.MouseLeave += (s, args) => Mouse.OverrideCursor = null;
 
             DataContext = m_TeletextManager;
             Loaded += OnLoaded;
@@ -107,6 +108,8 @@ namespace TvApp
         protected override void OnClosed(EventArgs e)
         {
             TvWindow = null;
+            Translator.Global.CultureChanged -= OnLocalize;
+            Mouse.OverrideCursor = null;
             if (m_InputCommandHandler != null)
             {
                 m_InputCommandHandler.PropertyChanged -= OnInputCommandPropertyChanged;
@@ -185,7 +188,7 @@ namespace TvApp
             var saveFileDialog = new SaveFileDialog();
             string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
             string filename = string.Format("{0} {1}-{2} {3}",
-                m_TeletextManager.Channel.DisplayName,
+                m_TeletextManager.Channel != null ? m_TeletextManager.Channel.DisplayName : string.Empty,
                 m_TeletextManager.PageNumber,
                 m_TeletextManager.SubPageNumber,
                 DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss"));
