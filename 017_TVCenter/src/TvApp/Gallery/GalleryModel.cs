@@ -372,6 +372,11 @@ namespace TvApp.Gallery
         {
             RefCountedFileSystemWatcher watcher = null;
 
+            if (string.IsNullOrEmpty(path) || !Directory.Exists(path))
+            {
+                return;
+            }
+
             if (m_PathToWatcherDict.TryGetValue(path, out watcher))
             {
                 watcher.RefCount = watcher.RefCount + 1;
@@ -499,6 +504,8 @@ namespace TvApp.Gallery
                 Dispatcher.BeginInvoke(DispatcherPriority.Normal, new RenamedEventHandler(OnFsWatcherRenamed), sender, e);
                 return;
             }
+
+            m_DelayedFiles.Remove(e.OldFullPath);
 
             GalleryItem item = m_GalleryItems.GalleryItemFromPmfPath(e.OldFullPath);
             if (item != null)
