@@ -635,16 +635,22 @@ namespace TvApp
                             data =>
                                 {
                                     long positionToSet;
+                                    bool done;
                                     do
                                     {
-                                        positionToSet = m_PositionToSet;
+                                        lock (this)
+                                        {
+                                            positionToSet = m_PositionToSet;
+                                        }
                                         ((IMediaPlayer) data).CurrentPosition = positionToSet;
-                                    } while (positionToSet != m_PositionToSet);
 
-                                    lock (this)
-                                    {
-                                        m_SetPositionThread = null;
-                                    }
+                                        lock (this)
+                                        {
+                                            done = positionToSet == m_PositionToSet;
+                                            if (done)
+                                                m_SetPositionThread = null;
+                                        }
+                                    } while (!done);
                                 });
                         m_SetPositionThread.Start(MediaPlayer);
                     }
