@@ -176,7 +176,7 @@ namespace TvApp
 
 			if (!CheckAccess())
 			{
-				Dispatcher.BeginInvoke(DispatcherPriority.Normal, new EventHandlerT<bool>(this.CheckForShutdown), allowUI);
+				Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action<bool, bool>(this.QueryShutdown), allowUI, forceShutdown);
 				return;
 			}
 
