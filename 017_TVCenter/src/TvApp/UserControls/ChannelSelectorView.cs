@@ -663,7 +663,7 @@ namespace TvApp
 
     private void UpdateChannelSelector()
     {
-      if (m_ChannelSelector != null)
+      if (m_ChannelSelector != null && m_CollectionViewSource != null)
       {
         IChannelBase oldSelectedChannel = m_ChannelSelector.SelectedItem as IChannelBase;
 
