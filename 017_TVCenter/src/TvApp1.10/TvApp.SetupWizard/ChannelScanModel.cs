@@ -422,7 +422,7 @@ namespace TvApp.SetupWizard
         {
           foreach (Scanner scanner in m_Scanners)
           {
-            if (scanner.IsEnabled && ((scanner.ScanState == ScanState.Idle) || (scanner.ScanState == ScanState.Scanning)))
+            if (scanner.IsEnabled && (((scanner.ScanState == ScanState.Idle) && (scanner.PvrScanner != null)) || (scanner.ScanState == ScanState.Scanning)))
             {
               numActiveScanners++;
             }
