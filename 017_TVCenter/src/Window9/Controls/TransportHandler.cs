@@ -722,12 +722,12 @@ namespace TvApp
 
         private void CanExecuteSnapshot(Object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = (m_MediaPlayer != null) && (m_MediaPlayer.Source != null);
+            e.CanExecute = (m_MediaPlayer is PvrMediaPlayer) && (m_MediaPlayer.Source is IChannelBase);
         }
 
         private void ExecuteSnapshot(Object sender, ExecutedRoutedEventArgs e)
         {
-            if (m_MediaPlayer != null && m_MediaPlayer.Source != null)
+            if (m_MediaPlayer is PvrMediaPlayer && m_MediaPlayer.Source is IChannelBase)
             {
                 string filename = string.Format("{0} {1}.jpg", (m_MediaPlayer.Source as IChannelBase).DisplayName, DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss"));
                 filename = WELTETIX.Misc.IO.FileHelper.ValidateFilename(filename, "_");
@@ -749,7 +749,7 @@ namespace TvApp
 
         private void CanExecuteRecord(Object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = true;
+            e.CanExecute = this.IsRecording || (m_MediaPlayer != null);
         }
 
         private void ExecuteRecord(Object sender, ExecutedRoutedEventArgs e)
