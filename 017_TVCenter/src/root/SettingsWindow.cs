@@ -161,6 +161,8 @@ namespace TvApp
             if (m_MemoryStickManager != null)
                 m_MemoryStickManager.PropertyChanged -= new System.ComponentModel.PropertyChangedEventHandler(this.OnMemoryStickManagerPropertyChanged);
 
+            Translation.Translator.Global.CultureChanged -= new Translation.CultureChangedEventHandler(OnLocalize);
+
             base.OnClosed(e);
         }
 
