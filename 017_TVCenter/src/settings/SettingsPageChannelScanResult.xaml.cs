@@ -69,6 +69,7 @@ namespace TvApp
         else if ( e.Action == NotifyCollectionChangedAction.Reset )
         {
           Clear( );
+          m_nScrambled = 0;
 
           // Raise notification.
           OnPropertyChanged( new PropertyChangedEventArgs( "DisplayName" ) );
