@@ -627,7 +627,7 @@ namespace TvApp
                     if (list != null)
                     {
                         foreach (IChannel channel in list)
-                            channels.Add(channel);
+                            channels.Add(new AppChannel(channel));
                     }
                     newList.UpdateToChannelManager = true;
                     newList.UpdateFromChannelManager = true;
