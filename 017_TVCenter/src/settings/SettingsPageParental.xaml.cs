@@ -92,7 +92,8 @@ namespace TvApp
 
       void UpdateParentalControlEnabled()
       {
-         if (ParentalControlProvider.IsParentalControlEnabled)
+         IParentalControlProvider p = ParentalControlProvider;
+         if (p != null && p.IsParentalControlEnabled)
             Content = new ViewParentalControlEditSettings();
          else
             Content = new ViewParentalControlEnable();
