@@ -33,7 +33,7 @@ namespace TvApp.SetupWizard
 		// IWizardPage members
 		public bool WillEnterPage(SettingsPageItem from, NavigationDirection direction)
 		{
-			if (!m_IsInitialized)
+			if (!m_IsInitialized || (m_InitData == null && m_DevicePollWorker == null))
 			{
 				// Lazy init on first entering
 				if (m_InitData == null)
@@ -199,8 +199,14 @@ namespace TvApp.SetupWizard
 			IConfigurationManager globalConfigurationManager = ConfigurationManager.Global;
 			IConfiguration applicationConfiguration = App.Current.TvContext.Configuration;
 			DeviceCollection devices = new DeviceCollection();
+			BackgroundWorker worker = sender as BackgroundWorker;
 			while (true)
 			{
+				if (worker.CancellationPending)
+				{
+					e.Cancel = true;
+					return;
+				}
 				IAsyncResult result;
 				result = deviceManager.BeginDeviceInstall(null, 2000);
 				result.AsyncWaitHandle.WaitOne();
@@ -208,6 +214,11 @@ namespace TvApp.SetupWizard
 					break;
 
 				deviceManager.GetDevicesWithConfigurations(devices, globalConfigurationManager, applicationConfiguration);
+				if (worker.CancellationPending)
+				{
+					e.Cancel = true;
+					return;
+				}
 
 				// Only take first entry for assistance
 				foreach (IDevice device in devices)
@@ -226,7 +237,12 @@ namespace TvApp.SetupWizard
 
 		private void OnDevicePollWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
-			InitDeviceCore(e.Result as IDevice, 0, 1);
+			if (e.Cancelled || sender != m_DevicePollWorker)
+				return;
+			if (e.Error != null)
+				PTrace.DERR(e.Error.ToString());
+			else
+				InitDeviceCore(e.Result as IDevice, 0, 1);
 
 			if (m_InitData == null)
 				m_TransitionPresenter.Content = null;
