@@ -544,7 +544,7 @@ namespace WELTETIX.TV.RemoteTv
                 CleanupUserData();
                 settings.Set(c_Users, m_RemoteUsers, SettingsType.MachineSpecific);
 
-                settings.Set(c_PinCode, Pin, SettingsType.MachineSpecific);
+                settings.Set(c_PinCode, 0, SettingsType.MachineSpecific);
                 settings.Set(c_Port, Port, SettingsType.MachineSpecific);
                 settings.Set(c_IsLanEnabled, IsLanAccessEnabled, SettingsType.MachineSpecific);
                 settings.Set(c_IsInternetEnabled, IsInternetAccessEnabled, SettingsType.MachineSpecific);
