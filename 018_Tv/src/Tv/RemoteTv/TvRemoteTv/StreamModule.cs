@@ -105,7 +105,7 @@ namespace WELTETIX.TV.RemoteTv
         if (!string.IsNullOrEmpty(request.Headers["if-Modified-Since"]))
         {
           DateTime modifedSince = DateTime.Parse(request.Headers["if-Modified-Since"]);
-          if (modifedSince.CompareTo(File.GetLastWriteTime(dstPath)) <= 0)
+          if (modifedSince.CompareTo(File.GetLastWriteTime(dstPath)) >= 0)
           {
             response.Status = System.Net.HttpStatusCode.NotModified;
           }
