@@ -155,7 +155,7 @@ namespace WELTETIX.WPFCore
 		///<param name="allowedCharacters">Characters which only should be allowed to input into textbox</param>
 		public static Regex CreateKeyCharacters(string allowedCharacters)
 		{
-			return new Regex("^([" + RegularExpression.Escape(allowedCharacters) + "]+)$");
+			return new Regex("^([" + RegularExpression.Escape(allowedCharacters).Replace("-", "\\-") + "]+)$");
 		}
 
 		///<summary>
@@ -182,7 +182,7 @@ namespace WELTETIX.WPFCore
 		///<returns>Returns a new Instance of the Regex</returns>
 		public static Regex CreateEmail()
 		{
-			return new Regex(@"^([A-Z0-9._%+-]+@[A-Z0-9.-]+\.[A-Z]{2,6})$");
+			return new Regex(@"^([A-Z0-9._%+-]+@[A-Z0-9.-]+\.[A-Z]{2,6})$", RegexOptions.IgnoreCase);
 		}
 		
 		///<summary>
