@@ -265,6 +265,7 @@ namespace WELTETIX.WPFCore
 		{
 			IsAnimating = false;
 			SyncBounds();
+			Hide();
 
 			// close window if close flag is on
 			if (m_CloseOnAnimationEnd)
