@@ -76,7 +76,7 @@ namespace WELTETIX.WPFCore
                 int n = displayName.IndexOf(mapping.DisplayName);
                 if (n == 0)
                 {
-                    displayName = displayName.Replace(mapping.DisplayName, mapping.Path);
+                    displayName = mapping.Path + displayName.Substring(mapping.DisplayName.Length);
                     break;
                 }
             }
