@@ -93,7 +93,12 @@ namespace WELTETIX.WPFCore
 
         protected override void OnOpened(EventArgs e)
         {
-            IntPtr hwnd = ((HwndSource)PresentationSource.FromVisual(Child)).Handle;
+            HwndSource source = Child != null ? PresentationSource.FromVisual(Child) as HwndSource : null;
+            if (source == null)
+            {
+                return;
+            }
+            IntPtr hwnd = source.Handle;
             int exStyle = GetWindowLong(hwnd, GWL_EXSTYLE);
             SetWindowLong(hwnd, GWL_EXSTYLE, exStyle | WS_EX_TRANSPARENT | WS_EX_LAYERED);
         }
