@@ -155,6 +155,8 @@ namespace WELTETIX.WPFCore
             }
             else
             {
+                BeginAnimation(AnimationProgressProperty, null);
+                BeginAnimation(OpacityProperty, null);
                 AnimationProgress = isHidden ? 0 : 1;
             }
         }
