@@ -93,6 +93,11 @@ namespace WELTETIX.WPFCore
 
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
+            if (m_CurrentOverlayMode == HwndHostOverlayPanelMode.Transparency)
+            {
+                m_CurrentOverlayMode = HwndHostOverlayPanelMode.Off;
+                TerminatePopups();
+            }
         }
 
         private void OnWindowLocationChanged(object sender, EventArgs e)
