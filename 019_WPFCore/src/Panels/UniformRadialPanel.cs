@@ -203,7 +203,8 @@ namespace WELTETIX.WPFCore
 			if (double.IsNaN(outerRadius))
 			{
 				// Compute as much radius as needed
-				m_MidRadius = m_NonCollapsedChildCount * m_MaxDim / (2 * Math.PI) * 1.42 * 360 / TotalAngle;
+				double totalAngleAbs = Math.Abs(TotalAngle);
+				m_MidRadius = totalAngleAbs == 0 ? 0 : m_NonCollapsedChildCount * m_MaxDim / (2 * Math.PI) * 1.42 * 360 / totalAngleAbs;
 				double tmp = 2*m_MidRadius + m_MaxDim;
 				size = new Size(tmp, tmp);
 			}
@@ -355,16 +356,10 @@ namespace WELTETIX.WPFCore
 	        // 0 1
 	        int startingQuadrant = ((int)(startAngle/90))%4;
 	        
-	        // Get zone:  number of quadrants traversed
-	        int numQuadrants = (int)(totalAngleAbs/90);
-	        // Special case:  exactly 90 or 180 degrees from a quadrant boundary reduces by 1
-	        if (totalAngleAbs == 90 || totalAngleAbs == 180)
-	        {
-	            if ((Math.IEEERemainder((double)startAngle, 90) == 0))
-	            {
-	                numQuadrants--;
-	            }
-	        }
+	        // Get zone:  number of quadrant boundaries crossed strictly inside the arc
+	        double beginAngle = totalAngle >= 0 ? startAngle : startAngle - totalAngleAbs;
+	        double endAngle = totalAngle >= 0 ? startAngle + totalAngleAbs : startAngle;
+	        int numQuadrants = Math.Max(0, (int)Math.Ceiling(endAngle / 90) - 1 - (int)Math.Floor(beginAngle / 90));
 	          
 	        // Compute bounding box based on zone
             Size size = new Size(2 * radius, 2 * radius);
