@@ -120,8 +120,14 @@ namespace WELTETIX.WPFCore {
 				return CreateValidTimespanFromSeconds(totalSeconds);
 			}
 			TimeSpan result;
-			TimeSpan.TryParse(text, out result);
-			return result;
+			if (TimeSpan.TryParse(text, out result)) {
+				return result;
+			}
+			long longHours, longMinutes, longSeconds;
+			long.TryParse(parts[0], out longHours);
+			long.TryParse(parts[1], out longMinutes);
+			long.TryParse(parts[2], out longSeconds);
+			return CreateValidTimespanFromSeconds(longHours * 3600.0 + longMinutes * 60.0 + longSeconds);
 		}
 
 		/// <summary>
