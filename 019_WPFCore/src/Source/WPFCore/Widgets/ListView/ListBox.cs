@@ -511,7 +511,7 @@ public class ListBox : System.Windows.Controls.ListBox
         {
           foreach (Object dragObject in dragObjects)
           {
-            target.Insert(insertionIndex++, CloneListBoxDataItem(dragObject));
+            target.Insert(insertionIndex++, (CloneListBoxDataItem != null) ? CloneListBoxDataItem(dragObject) : dragObject);
           }
         }
         else if ((e.DragEventArgs.Effects & DragDropEffects.Move) != 0)
@@ -544,6 +544,10 @@ public class ListBox : System.Windows.Controls.ListBox
                   target.RemoveAt(index);
                   target.Insert(insertionIndex++, dragObject);
                 }
+              }
+              else
+              {
+                insertionIndex++;
               }
             }
             else
