@@ -162,7 +162,7 @@ namespace WELTETIX.WPFCore
             if (s.IsSnapToValueEnabled && s.IsDragging)
             {
                 double val = (double)baseValue;
-                if (!double.IsInfinity(val) && !DoubleUtil.IsNaN(val))
+                if (!double.IsInfinity(val) && !DoubleUtil.IsNaN(val) && s.SnapToValueList != null)
                 {
                     foreach (double preset in s.SnapToValueList)
                     {
@@ -242,7 +242,7 @@ namespace WELTETIX.WPFCore
 
         private void ApplyAutoToolTipContent()
         {
-            if (this.AutoToolTipContent != null)
+            if (this.AutoToolTipContent != null && AutoToolTip != null)
             {
                 AutoToolTip.Content = this.AutoToolTipContent;
                 AutoToolTip.Measure(new System.Windows.Size(800, 600));
