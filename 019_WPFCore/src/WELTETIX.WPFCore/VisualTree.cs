@@ -81,7 +81,16 @@ namespace WELTETIX.WPFCore
 			if (includeNode &&type.IsAssignableFrom(node.GetType())) {
 				return node;
 			}
-			return FindAssignableChild(node, type);
+			if (includeNode) {
+				return FindAssignableChild(node, type);
+			}
+			for (int count = 0; count < VisualTreeHelper.GetChildrenCount(node); count++) {
+				DependencyObject result = FindAssignableChild(VisualTreeHelper.GetChild(node, count), type);
+				if (null != result) {
+					return result;
+				}
+			}
+			return null;
 		}
 
 		public static T FindAssignableChild<T>(DependencyObject node) where T : DependencyObject {
@@ -114,7 +123,16 @@ namespace WELTETIX.WPFCore
 			if (includeNode && type == node.GetType()) {
 				return node;
 			}
-			return FindChild(node, type);
+			if (includeNode) {
+				return FindChild(node, type);
+			}
+			for (int count = 0; count < VisualTreeHelper.GetChildrenCount(node); count++) {
+				DependencyObject result = FindChild(VisualTreeHelper.GetChild(node, count), type);
+				if (null != result) {
+					return result;
+				}
+			}
+			return null;
 		}
 
 		public static T FindChild<T>(DependencyObject node) where T : DependencyObject {
