@@ -50,12 +50,12 @@ namespace WELTETIX.WPFCore {
         /// <summary>Saves the App and User dictionaries to their respective locations on disk</summary>
         public void Save() {
             if (m_UserSettingsModified) {
-                WriteSettings(m_UserSettingsPath, m_UserDictionary, false);
                 m_UserSettingsModified = false;
+                WriteSettings(m_UserSettingsPath, m_UserDictionary, false);
             }
             if (m_AppSettingsModified) {
-                WriteSettings(m_AppSettingsPath, m_AppDictionary, true);
                 m_AppSettingsModified = false;
+                WriteSettings(m_AppSettingsPath, m_AppDictionary, true);
             }
         }
 
@@ -260,6 +260,12 @@ namespace WELTETIX.WPFCore {
             }
             catch (Exception ex) {
                 Trace.WriteLine(ex.ToString());
+                if (isAppSettings) {
+                    m_AppSettingsModified = true;
+                }
+                else {
+                    m_UserSettingsModified = true;
+                }
             }
         }
 
