@@ -126,7 +126,13 @@ namespace WELTETIX.WPFCore
 						}
 						else
 						{
-							rotateElement = totalTransform.Children[0] as RotateTransform;
+							if (totalTransform.Children.Count > 0)
+								rotateElement = totalTransform.Children[0] as RotateTransform;
+							if (rotateElement == null)
+							{
+								rotateElement = new RotateTransform();
+								totalTransform.Children.Insert(0, rotateElement);
+							}
 						}
 						child.Arrange(VisualObjectAlign.CenterOverPoint(child.DesiredSize, ptCenter));
 						rotateElement.Angle = rotate;
