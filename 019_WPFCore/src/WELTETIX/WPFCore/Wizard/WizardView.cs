@@ -304,7 +304,7 @@ namespace WELTETIX.WPFCore
 			OnShowPage(e);
 			
 			IWizardPage sourceWizardPage = (e.SourcePage == null ? null : e.SourcePage.Instance as IWizardPage);
-			IWizardPage destinationWizardPage = (e.DestinationPage.Instance as IWizardPage);
+			IWizardPage destinationWizardPage = (e.DestinationPage == null ? null : e.DestinationPage.Instance as IWizardPage);
 			
 			NavigationDirection direction = GetNavigationDirection(e.SourcePage, e.DestinationPage);
 			if (sourceWizardPage != null)
