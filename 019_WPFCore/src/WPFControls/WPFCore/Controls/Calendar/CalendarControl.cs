@@ -157,7 +157,7 @@ namespace WELTETIX.WPFCore
             calendar.CoerceValue(CurrentMonthProperty);
 
             // Only refresh the calendar if the new MinDate actually affects the months displayed
-            if (((DateTime)e.OldValue).IsSameYearMonth(calendar.CurrentMonth))
+            if (((DateTime)e.OldValue).IsSameYearMonth(calendar.CurrentMonth) || ((DateTime)e.NewValue).IsSameYearMonth(calendar.CurrentMonth))
                 calendar.UpdateVisibleDays();
         }
 
@@ -168,7 +168,7 @@ namespace WELTETIX.WPFCore
             calendar.CoerceValue(CurrentMonthProperty);
 
             // Only refresh the calendar if the new MaxDate actually affects the months displayed
-            if (((DateTime)e.OldValue).IsSameYearMonth(calendar.CurrentMonth))
+            if (((DateTime)e.OldValue).IsSameYearMonth(calendar.CurrentMonth) || ((DateTime)e.NewValue).IsSameYearMonth(calendar.CurrentMonth))
                 calendar.UpdateVisibleDays();
         }
 
