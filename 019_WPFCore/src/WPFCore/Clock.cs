@@ -34,6 +34,7 @@ namespace WELTETIX.WPFCore
                 m_Minute = value;
                 OnPropertyChanged("Minute");
                 OnPropertyChanged("MinuteAngle");
+                OnPropertyChanged("HourAngle");
             }
         }
 
