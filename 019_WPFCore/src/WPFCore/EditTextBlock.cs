@@ -85,6 +85,9 @@ namespace WELTETIX.WPFCore {
 
 			if ((bool) e.NewValue) {
 				target.m_OriginalText = target.Text;
+				if (target.m_TextBox != null) {
+					target.m_TextBox.Text = target.Text;
+				}
 			}
 
 			if (!target.IsInEditMode && target.IsKeyboardFocusWithin) {
