@@ -73,6 +73,11 @@ namespace WELTETIX.WPFCore
 
         private void HandleIncDec(int delta)
         {
+            if (IsNegativValueAllowed == false && Value + delta < 0)
+            {
+                return;
+            }
+
             Value += delta;
         }
     }
