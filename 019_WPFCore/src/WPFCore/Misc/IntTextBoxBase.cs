@@ -20,10 +20,10 @@ namespace WELTETIX.WPFCore
             new FrameworkPropertyMetadata(int.MinValue, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnValueChanged, OnCoerceValue));
 
         public static readonly DependencyProperty MinValueProperty = DependencyProperty.Register("MinValue",
-            typeof(int?), typeof(IntTextBoxBase), new UIPropertyMetadata(null));
+            typeof(int?), typeof(IntTextBoxBase), new UIPropertyMetadata(null, (d, e) => d.CoerceValue(ValueProperty)));
 
         public static readonly DependencyProperty MaxValueProperty = DependencyProperty.Register("MaxValue",
-            typeof(int?), typeof(IntTextBoxBase), new UIPropertyMetadata(null));
+            typeof(int?), typeof(IntTextBoxBase), new UIPropertyMetadata(null, (d, e) => d.CoerceValue(ValueProperty)));
 
         public static readonly DependencyProperty IsNegativValueAllowedProperty = DependencyProperty.Register("IsNegativValueAllowed",
             typeof(bool), typeof(IntTextBoxBase), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.AffectsMeasure));
