@@ -225,7 +225,7 @@ namespace WELTETIX.WPFCore
         {
             m_MessageBoxResult = (MessageBoxResult)((Button)sender).Tag;
 
-            if(m_CheckBox.IsChecked.Value) { MessageBox.SetDontAskAgain((string)m_CheckBox.Tag, m_MessageBoxResult); }
+            if(m_CheckBox != null && m_CheckBox.IsChecked.Value) { MessageBox.SetDontAskAgain((string)m_CheckBox.Tag, m_MessageBoxResult); }
 
             Window.GetWindow(this).Close();
         }
