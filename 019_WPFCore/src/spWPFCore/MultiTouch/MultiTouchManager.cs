@@ -31,6 +31,9 @@ namespace WELTETIX.WPFCore.MultiTouch
         static extern bool GetGestureInfo(IntPtr gestureinfohandle, ref GESTUREINFO gestureinfo);
 
         [DllImport("user32")]
+        static extern bool CloseGestureInfoHandle(IntPtr gestureinfohandle);
+
+        [DllImport("user32")]
         static extern bool SetGestureConfig(IntPtr window, int reserved, int gestureConfigCounts, GestureConfig[] configs, int gestureConfig);
 
         [DllImport("user32")]
@@ -204,7 +207,11 @@ namespace WELTETIX.WPFCore.MultiTouch
                         GESTUREINFO gestureInfo = new GESTUREINFO();
                         gestureInfo.Size = Marshal.SizeOf(gestureInfo);
                         if ( GetGestureInfo(lParam, ref gestureInfo) )
+                        {
                             bHandled = HandleGestures(winmap, gestureInfo);
+                            if (bHandled)
+                                CloseGestureInfoHandle(lParam);
+                        }
                     }
                 }
             }
@@ -262,6 +269,9 @@ namespace WELTETIX.WPFCore.MultiTouch
                         }
                     }
                 }
+
+                if (handled)
+                    break;
 
                 hitTestResult = VisualTreeHelper.GetParent(hitTestResult);
             }
