@@ -522,7 +522,7 @@ namespace WELTETIX.QUASL {
 		[Conditional("TRACE")]
 		private static void __WriteLine(PTraceModule module, string message, TraceLevel level)
 		{
-			if (module != null)
+			if (module != null && level != TraceLevel.Off)
 			{
 				if (!module.Check(level))
 					return;
@@ -1242,7 +1242,7 @@ namespace WELTETIX.QUASL {
 
             bool bInit = DBG__SetCheck(m_Module, code | Level1);
 		    if(bInit)
-                dprintf(message);
+                dprintf(message.Replace("%", "%%"));
         }
 
         /// <summary>
