@@ -236,7 +236,7 @@ namespace WELTETIX.TV.Channels
                     toIndex++;
                     if (thisIndex != toIndex)
                     {
-                        MoveIndex(channelListId, exprFromIndex, toIndex, -i);
+                        MoveIndex(channelListId, toIndex, thisIndex, -i);
                         exprFromIndex = toIndex = thisIndex;
                     }
                 }
