@@ -513,11 +513,11 @@ namespace WELTETIX.TV.Channels
             {
                 if (string.IsNullOrEmpty(filterWhereClause))
                 {
-                    filterWhereClause = string.Format("WHERE '{0}'", filter.SqlCondition);
+                    filterWhereClause = string.Format("WHERE ({0})", filter.SqlCondition);
                 }
                 else
                 {
-                    filterWhereClause += string.Format(" AND '{0}'", filter.SqlCondition);
+                    filterWhereClause += string.Format(" AND ({0})", filter.SqlCondition);
                 }
             }
             filterWhereClause += " ORDER BY VirtualChannelTunerParamMap.Quality DESC,VirtualChannelTunerParamMap.Strength DESC";
