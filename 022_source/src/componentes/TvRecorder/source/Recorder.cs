@@ -103,8 +103,17 @@ namespace WELTETIX.TV.Record
         PvrManager.IRecorder recorder = RecorderHelper.AllocPvrRecorder(
           m_Configuration.PvrManager, Channels, allocFlags);
 
+        bool canRecord = recorder != null;
+        if (recorder != null)
+        {
+          if (recorder.IsAcquired)
+          {
+            recorder.Release();
+          }
+          recorder.Dispose();
+        }
         return
-          recorder != null;
+          canRecord;
       }
     }
 
@@ -146,6 +155,7 @@ namespace WELTETIX.TV.Record
       if (m_PvrRecorder.CurrentChannel == null)
       {
         PTrace.DERR("Acquired recorder has no CurrentChannel!");
+        DisposePvrRecorder();
         return;
       }
 
