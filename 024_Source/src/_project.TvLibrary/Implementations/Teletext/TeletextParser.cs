@@ -160,6 +160,9 @@ namespace WELTETIX.TV.Teletext
 
         protected int GetPOPPageNumber(int nPage)
         {
+            if (!m_bMOT)
+                return 0;
+
             int nRow    = 0;
             int nColumn = 0;
 
@@ -1124,7 +1127,7 @@ namespace WELTETIX.TV.Teletext
                         case TeletextCode.ttxDoubleHeight:
                             if (!bDoubleHeight)
                                 nFillM = 0x20;
-                            bDoubleHeight = !bDoubleHeight;
+                            bDoubleHeight = true;
                             bDoubleWidth = false;
                             break;
 
