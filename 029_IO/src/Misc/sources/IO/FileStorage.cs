@@ -103,7 +103,7 @@ namespace WELTETIX.Misc.IO
                 Kernel32.AutoSemaphore lock_entry = new Kernel32.AutoSemaphore(m_Lock);
                 try
                 {
-                    return m_Index.Keys;
+                    return new ArrayList(m_Index.Keys);
                 }
                 finally { lock_entry.Dispose(); }
             }
@@ -262,7 +262,7 @@ namespace WELTETIX.Misc.IO
                 if (!m_Stream.CanWrite)
                     throw new Exception("FileStorage: Storage is read-only.");
 
-                if (m_Index.Contains(fileID))
+                if (__GetIndex(fileID) != null)
                     throw new ArgumentException("FileStorage: Storage already contains fileID.", "fileID");
 
 
@@ -494,6 +494,7 @@ namespace WELTETIX.Misc.IO
 
                 Kernel32.SetEndOfFile(m_Stream.SafeFileHandle.DangerousGetHandle());
                 Kernel32.SetEndOfFile(m_StreamI.SafeFileHandle.DangerousGetHandle());
+                m_Index.Clear();
 
                 // Revision
                 __IncreaseRevision();
@@ -619,6 +620,7 @@ namespace WELTETIX.Misc.IO
             m_Index.Clear();
             
             int count = 0;
+            m_StreamI.Seek(0, SeekOrigin.Begin);
             using (BinaryReaderNC reader = new BinaryReaderNC(m_StreamI))
             {
                 int fcc = reader.ReadInt32();
