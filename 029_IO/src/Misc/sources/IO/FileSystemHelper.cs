@@ -932,7 +932,7 @@ namespace WELTETIX.Misc.IO
 		{
 			SHFILEOPSTRUCT lpFileOp = new SHFILEOPSTRUCT();
 			lpFileOp.wFunc = FO_DELETE;
-			lpFileOp.pFrom = filename;
+			lpFileOp.pFrom = filename + '\0';
 			lpFileOp.fFlags = FOF_ALLOWUNDO | FOF_NOCONFIRMATION | FOF_SILENT;
 			return SHFileOperation(lpFileOp);
 		}
@@ -981,7 +981,7 @@ namespace WELTETIX.Misc.IO
 		/// </returns>
 		public static string SHGetFolderPath(int nFolder)
 		{
-			StringBuilder lpPath = new StringBuilder(255);
+			StringBuilder lpPath = new StringBuilder(260);
 			SHGetFolderPath(IntPtr.Zero, nFolder, IntPtr.Zero, SHGFP_TYPE_CURRENT, lpPath);
 			return lpPath.ToString();
 		}
