@@ -85,10 +85,18 @@ namespace iTVCenter
             Response.AddHeader(enabled, "true");
 
             string path = Request.QueryString["request"];
-            if (string.IsNullOrEmpty(path))
+            if (string.IsNullOrEmpty(path) || !IsLocalPath(path))
                 path = MyHeader.BackPage;
             
             Response.Redirect(path, false);
+        }
+
+        private static bool IsLocalPath(string path)
+        {
+            if (path.StartsWith("//") || path.StartsWith("/\\") || path.StartsWith("\\"))
+                return false;
+            Uri uri;
+            return Uri.TryCreate(path, UriKind.Relative, out uri);
         }
 
         private bool DoSkipLogin()
