@@ -350,6 +350,7 @@ namespace iTVCenter
                 // update service
                 string id = m_Languages[DropDownListLanguage.SelectedIndex].Id;
                 client.SetRemoteUserData(userId, "Language", id);
+                ViewState["IdxLanguage"] = DropDownListLanguage.SelectedIndex;
                 
                 // store to session
                 ITranslator t = Session["ITranslator"] as ITranslator;
@@ -372,21 +373,25 @@ namespace iTVCenter
             {
                 // update service
                 client.SetRemoteUserData(userId, "ChannelList", m_ChannelLists[DropDownListChannelList.SelectedIndex].Id);
+                ViewState["IdxChannelList"] = DropDownListChannelList.SelectedIndex;
             }
 
             if( DropDownListProfileLocal.SelectedIndex != (int)ViewState["IdxProfileLocal"])
             {           
                 client.SetRemoteUserData(userId, "ProfileLocal", m_Profiles[DropDownListProfileLocal.SelectedIndex].Id);
+                ViewState["IdxProfileLocal"] = DropDownListProfileLocal.SelectedIndex;
             }
 
             if (DropDownListProfileInternet.SelectedIndex != (int)ViewState["IdxProfileInternet"])
             {
                 // update service
                 client.SetRemoteUserData(userId, "ProfileInternet", m_Profiles[DropDownListProfileInternet.SelectedIndex].Id);
+                ViewState["IdxProfileInternet"] = DropDownListProfileInternet.SelectedIndex;
             }
             if (DropDownListAspectRatio.SelectedIndex != (int)ViewState["IdxAspectRatio"])
             {
                 client.SetRemoteUserData(userId, "AspectRatio", m_AspectRatios[DropDownListAspectRatio.SelectedIndex].Id);
+                ViewState["IdxAspectRatio"] = DropDownListAspectRatio.SelectedIndex;
             }
 
         }
