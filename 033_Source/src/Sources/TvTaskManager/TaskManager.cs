@@ -346,6 +346,8 @@ namespace WELTETIX.TV.Tasks
                     // BEWARE !!! m_Tasks may not contain objects implementing ITaskInternal
                     // so a MISSED task may be returned !!!
                     ITask task = FindTask(taskId);
+                    if (task == null)
+                        return null;
                     ITask ret = Activator.CreateInstance(task.GetType(), new object[1] {m_Configuration}) as ITask;
                     (ret as ITaskInternal).CopyFrom(task, false);
 
@@ -461,6 +463,7 @@ namespace WELTETIX.TV.Tasks
 				writer.WriteStartElement("Tasks");
 				writer.WriteAttributeString("Version", c_XmlVersion.ToString());
 
+				lock(m_Tasks)
 				foreach(ITask t in m_Tasks)
 				{
 					ITaskInternal tInt = t as ITaskInternal;
@@ -866,7 +869,7 @@ namespace WELTETIX.TV.Tasks
 			tshift.IsRecurrent = false;
 			tshift.StartTime = recurrentTask.GetNextExecutionTime(recurrentTask.StartTime);
 			tshift.ExecutionCount++;
-			ishift.Id = tshift.Id+1;
+			ishift.Id = recurrentTask.Id + tshift.ExecutionCount;
 			ishift.StateChanged += new EventHandlerT<ITask>(OnTaskStateChanged);
 
 			recurrentTask.ExecutionCount++;
