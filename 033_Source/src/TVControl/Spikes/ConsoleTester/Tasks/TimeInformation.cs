@@ -35,8 +35,9 @@ namespace WELTETIX.TV.Tasks
         if (m_StartTime == value)
           return;
         TimeSpan duration = Duration;
+        bool hasStartTime = m_StartTime != DateTime.MinValue;
         m_StartTime = value;
-        if (m_EndTime != DateTime.MaxValue)
+        if (hasStartTime && m_EndTime != DateTime.MaxValue)
           m_EndTime = m_StartTime + duration; // assume a fixed duration
         OnPropertyChanged("StartTime");
         OnPropertyChanged("EndTime");
