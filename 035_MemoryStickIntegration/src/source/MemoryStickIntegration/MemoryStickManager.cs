@@ -325,7 +325,7 @@ namespace WELTETIX.TV.MemoryStick
                         // get a ManagementObject from a specific instance of this class
                         // and create a Disk Drive if it is a valid memory stick
 
-                        ManagementObject mo = new ManagementObject(string.Format("win32_diskdrive.deviceid='{0}'", deviceID));
+                        ManagementObject mo = new ManagementObject(string.Format("win32_diskdrive.deviceid='{0}'", deviceID.Replace(@"\", @"\\")));
                         mo.Get();
 
                         DiskDrive diskDrive = GetValidDiskDrive(mo);
