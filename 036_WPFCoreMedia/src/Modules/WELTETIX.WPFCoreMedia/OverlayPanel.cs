@@ -119,6 +119,10 @@ namespace WELTETIX.WPFCoreMedia
                     element.Unloaded += OnOverlayElementUnloaded;
                     element.SizeChanged += OnOverlayElementSizeChanged;
                     element.IsVisibleChanged += OnOverlayElementIsVisibleChanged;
+                    if (element.IsLoaded)
+                    {
+                        OnOverlayElementLoaded(element, null);
+                    }
                 }
                 else
                 {
@@ -126,6 +130,15 @@ namespace WELTETIX.WPFCoreMedia
                     element.SizeChanged -= OnOverlayElementSizeChanged;
                     element.Loaded -= OnOverlayElementLoaded;
                     element.Unloaded -= OnOverlayElementUnloaded;
+                    if (element.IsLoaded)
+                    {
+                        OnOverlayElementUnloaded(element, null);
+                        OverlayPanel owner = WELTETIX.WPFCore.VisualTree.FindParent<OverlayPanel>(element);
+                        if (owner != null)
+                        {
+                            owner.InvalidateArrange();
+                        }
+                    }
                 }
             }
         }
