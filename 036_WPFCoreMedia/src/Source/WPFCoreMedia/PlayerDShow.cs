@@ -270,7 +270,8 @@ namespace WELTETIX.WPFCoreMedia
                 if (stream != null)
                 {
                     // set for current language (enable)
-                    stream.Enable(av.StreamIndex, (uint)AMStreamSelectEnableFlags.EnableOnly);
+                    if (av != null)
+                        stream.Enable(av.StreamIndex, (uint)AMStreamSelectEnableFlags.EnableOnly);
                 }
                 OnPropertyChanged("CurrentAudioInformation");
             }
@@ -597,7 +598,7 @@ namespace WELTETIX.WPFCoreMedia
         { 
             get 
             {
-                return m_MediaGraph as IBasicVideo;
+                return (m_MediaGraph as IBasicVideo) ?? (m_FilterGraph as IBasicVideo);
             } 
         }
         protected IMediaSeeking IMediaSeeking
