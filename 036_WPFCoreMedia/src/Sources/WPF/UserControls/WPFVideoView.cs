@@ -260,7 +260,10 @@ namespace WELTETIX.WPFCoreMedia {
       if (m_ViewAspectRatio.Ratio == 0.0)
         return System.Drawing.Size.Empty;
 
-      System.Drawing.Size size = m_MediaPlayer.CurrentVideoInformation.Size;
+      IVideoInformation videoInformation = m_MediaPlayer.CurrentVideoInformation;
+      if (videoInformation == null)
+        return System.Drawing.Size.Empty;
+      System.Drawing.Size size = videoInformation.Size;
       if (width != 0 || height != 0)
       {
         if (width == 0)
