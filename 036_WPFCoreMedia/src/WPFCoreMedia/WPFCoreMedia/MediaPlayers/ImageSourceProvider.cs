@@ -117,7 +117,8 @@ namespace WELTETIX.WPFCoreMedia
 	    protected virtual void Dispose(Boolean isDisposing)
 	    {
 		    CancelAll();
-		    while(m_WorkerThread != null)
+		    Thread worker;
+		    while((worker = m_WorkerThread) != null && worker != Thread.CurrentThread && worker.IsAlive)
 			    Thread.Sleep(100);
 	    }
 
