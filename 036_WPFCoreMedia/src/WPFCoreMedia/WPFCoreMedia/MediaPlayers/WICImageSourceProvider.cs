@@ -47,6 +47,7 @@ namespace WELTETIX.WPFCoreMedia
 		    catch(Exception ex)
 		    {
 			    PTrace.DERR(ex.ToString());
+			    bmp = null;
 		    }
     		
     		
