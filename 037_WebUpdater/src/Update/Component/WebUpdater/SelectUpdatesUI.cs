@@ -86,7 +86,10 @@ namespace WebUpdater
 
         protected override void OnActivated(EventArgs e)
         {
-            this.Invoke(new UpdateParserFile(UpdateParserAndList));
+            if (listViewUpdates.Items.Count == 0)
+            {
+                this.Invoke(new UpdateParserFile(UpdateParserAndList));
+            }
             if (m_Controller != null)
             {
                 ITranslator translator = Translator.Global;
