@@ -226,6 +226,8 @@ namespace WebUpdater
                 string str1 = ((ITranslate)Translator.Global).Localize("ERR_NOT_CONNECTED");
                 string str2 = ((ITranslate)Translator.Global).Localize("WIZARD_TITLE") + " " + ((ITranslate)Translator.Global).Localize("ERROR");
                 MessageBox.Show(str1, str2);
+                btnDownLoad.Text = ((ITranslate)Translator.Global).Localize("btnDownload.Text");
+                NextButtonEnabled = BackButtonEnabled = true;
             }
             bComplete = false;
         }
@@ -301,8 +303,8 @@ namespace WebUpdater
                 NextButtonEnabled   = true;
                 BackButtonEnabled   = true;
                 bPatchComplete = false;
-                StartPatchInstall(_listIndex-1);
                 _listIndex = 0;
+                StartPatchInstall(_listIndex);
             }
             else
             {
@@ -349,7 +351,10 @@ namespace WebUpdater
         private void SetupWaitTimer()
         {   
             if(_waitTimer != null)
+            {
+                _waitTimer.Start();
                 return;
+            }
 
             _waitTimer          = new Timer();
             _waitTimer.Interval = 1000;
@@ -665,6 +670,12 @@ namespace WebUpdater
                 }
                 else
                 {
+                    _waitTimer.Stop();
+                    if (StartPatchInstall(_listIndex + 1))
+                    {
+                        _listIndex++;
+                        return;
+                    }
                     labelDownLoadAction.Text = string.Format(((ITranslate)Translator.Global).Localize("WAIT_UPDATE_COMPLETE"), _patchInstallName);
                     CancelButtonEnabled = NextButtonEnabled = BackButtonEnabled = true;
                     page.FooterTextForPage(((ITranslate)Translator.Global).Localize("INSTALL_COMPLETE_NEXT"));
