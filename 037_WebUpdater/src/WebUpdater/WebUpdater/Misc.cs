@@ -163,7 +163,7 @@ namespace WebUpdater
 			object val = key.GetValue(TestMode);
 			if (val == null)
 				key.SetValue(TestMode, 0, RegistryValueKind.DWord);
-			else if (val is int)
+			else if (val is int && (int)val != 0)
 				s_Values.Add(TestMode, String.Empty); // Might be used in future versions in a later time so used as a flag here
 		}
 		/// <summary>
