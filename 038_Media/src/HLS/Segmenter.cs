@@ -508,6 +508,7 @@ namespace WELTETIX.Misc.Media
                 if (tsLength != (last.Offset + last.Length))
                 {
                   last.Fixed = false; // load remaining data from m3u
+                  segments[segments.Count - 1] = last;
                 }
               }
             }
