@@ -114,7 +114,7 @@ namespace WELTETIX.Misc.Media
             {
                 if (uri.StartsWith(TvUriPath.Path))
                 {
-                    uri = uri.Substring(TvUriPath.Path.Length + 1);
+                    uri = uri.Substring(Math.Min(TvUriPath.Path.Length + 1, uri.Length));
                 }
                 int dot = uri.LastIndexOf('.');
                 if (dot > 0)
