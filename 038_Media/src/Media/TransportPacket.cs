@@ -385,7 +385,7 @@ namespace WELTETIX.Misc.Media
         {
             get
             {
-                return AdaptationFieldControl == 0;
+                return TransportScramblingControl != 0;
             }
         }
 
