@@ -238,7 +238,7 @@ namespace WELTETIX.TV.Helper
             int nextChannelIndex = __FindAvailableChannelIdx(channelList, currentIndex, channelList.Count - 1);
             if (nextChannelIndex < 0)
             {
-                nextChannelIndex = __FindAvailableChannelIdx(channelList, 0, currentIndex);
+                nextChannelIndex = __FindAvailableChannelIdx(channelList, -1, currentIndex);
             }
 
             return nextChannelIndex;
@@ -352,7 +352,7 @@ namespace WELTETIX.TV.Helper
                         string originalName = reader.GetAttribute("Name");
                         try
                         {
-                            s_ChannelTranslator.Add(originalName, normalizedName);
+                            s_ChannelTranslator.Add(originalName.ToLower(), normalizedName);
                         }
                         catch
                         {
