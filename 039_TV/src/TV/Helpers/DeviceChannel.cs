@@ -265,6 +265,7 @@ namespace WELTETIX.TV.Helper
             this.CountryCode = deviceChannel.CountryCode;
             this.Scrambled = deviceChannel.Scrambled;
             this.m_VideoStandard = deviceChannel.VideoStandard;
+            this.AntennaConfig = deviceChannel.AntennaConfig;
         }
         #endregion private methods
 
