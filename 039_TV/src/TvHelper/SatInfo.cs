@@ -129,14 +129,14 @@ namespace WELTETIX.TV.Helper {
 			if (count == 0) {
 				antennaName = Translator.Global.Localize("Settings.Hardware.NoSatellite");
 			} else {
-				var satellite = GetSatelliteInfoFromId(antenna.Lnbs[0].SatelliteId);
+				var satellite = GetSatelliteInfoFromId(antenna.Lnbs[0].SatelliteId) ?? (SatelliteInfo?)new SatelliteInfo(antenna.Lnbs[0].SatelliteId.ToString());
 
 				antennaName = satellite.Value.DisplayName;
 				if (count == 1) {
 					antennaName += string.Format(" ({0})", Longitude2String(satellite.Value.Longitude));
 				}
 				if (count > 1) {
-					var satellite2 = GetSatelliteInfoFromId(antenna.Lnbs[1].SatelliteId);
+					var satellite2 = GetSatelliteInfoFromId(antenna.Lnbs[1].SatelliteId) ?? (SatelliteInfo?)new SatelliteInfo(antenna.Lnbs[1].SatelliteId.ToString());
 					antennaName += " | " + satellite2.Value.DisplayName;
 				}
 				if (count > 2) {
