@@ -110,7 +110,7 @@ namespace WELTETIX.Misc.Windows
             public uint IdleTimeoutAc, IdleTimeoutDc;
             public byte IdleSensitivityAc, IdleSensitivityDc, ThrottlePolicyAc, ThrottlePolicyDc;
             public int MaxSleepAc, MaxSleepDc;
-            public uint Reserved0, Reserved1, Reserved2;
+            public uint Reserved0, Reserved1;
             public uint VideoTimeoutAc, VideoTimeoutDc, SpindownTimeoutAc, SpindownTimeoutDc;
             public byte OptimizeForPowerAc, OptimizeForPowerDc, FanThrottleToleranceAc, FanThrottleToleranceDc, ForcedThrottleAc, ForcedThrottleDc;
         }
