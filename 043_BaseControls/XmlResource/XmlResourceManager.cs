@@ -121,9 +121,14 @@ namespace WELTETIX.BaseControls.XmlResource
       {
          List<Type> list = new List<Type>();
          foreach (string file in Directory.GetFiles(FullTrustPath ?? ".", FilePattern))
-            foreach (Type t in Assembly.LoadFrom(file).GetExportedTypes())
+         {
+            Type[] types;
+            try { types = Assembly.LoadFrom(file).GetExportedTypes(); }
+            catch { continue; }
+            foreach (Type t in types)
                if (t != type && type.IsAssignableFrom(t))
                   list.Add(t);
+         }
          return list.ToArray();
       }
 
