@@ -177,7 +177,7 @@ namespace WELTETIX.Mobile
             if (Item.MediaType == MediaTypes.Audio)
             {
                 IPPropertiesAudio Ia = Item as IPPropertiesAudio;
-                if ((Ia.aStreamSubtype == MediaSubType.MPEG1AudioPayload && Ia.aChannels != 2) ||
+                if ((Ia.aStreamSubtype == MediaSubType.MPEG1AudioPayload && Ia.aChannels <= 2) ||
                     Ia.aStreamSubtype == MediaSubType.WMA_V9 ||
                     Ia.aStreamSubtype == MediaSubType.WAVE)
                     return true;
