@@ -87,7 +87,7 @@ namespace WELTETIX.Transcode
 
         public override int GetHashCode()
         {
-            return ID.GetHashCode();
+            return ID == null ? 0 : ID.GetHashCode();
         }
 
         public override string ToString()
