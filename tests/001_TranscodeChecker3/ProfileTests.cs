@@ -67,5 +67,16 @@ namespace Tests.TranscodeChecker3
             Assert.False(psp.IsSupported(native));
             Directory.Delete(dir, true);
         }
+
+        // a stereo MP3, what the Archos' own MP3 profile makes, plays on it as it is
+        [Fact]
+        public void ArchosTakesAStereoMp3()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "da" + Guid.NewGuid().ToString("N"));
+            IPMediaItem mp3 = MediaDetect.CreateMediaItemFromFile(Clips.Make(dir, "song.mp3", "-f lavfi -i sine=duration=1 -ac 2 -c:a libmp3lame"));
+            Assert.True(TranscodeCheckerHelper.GetDeviceTranscodeChecker().Single(c => c.GroupID == DeviceGroupIDs.ArchosAV500).IsSupported(mp3));
+            Assert.True(StaticTranscodeCheckerArchosAV700TV.IsSupported(mp3));
+            Directory.Delete(dir, true);
+        }
     }
 }
