@@ -159,6 +159,27 @@ namespace Tests.Channels
             finally { m.Shutdown(); }
         }
 
+        // Choosing the audio track that already plays keeps it playing.
+        [Fact]
+        public void SelectingThePlayingAudioStreamKeepsIt()
+        {
+            var m = Start();
+            try
+            {
+                var ard = Scan(m)[0];
+                var player = m.GetPlayers(ard, 1, GetObjFlags.Default).Single();
+                player.PvrControl = new PvrControl3Class();
+                Assert.Equal(Result.Success, Wait(player.Run(null)));
+                Wait(player.SetChannel(ard, null));
+                var audio = player.AudioStreams;
+                audio.CurrentStream = audio.First();
+                Assert.Equal(258, player.AudioStreams.CurrentStream.Pid);
+                Wait(player.Stop(null));
+                player.Dispose();
+            }
+            finally { m.Shutdown(); }
+        }
+
         [Fact]
         public void RecordsTwoSecondsToAFile()
         {
