@@ -367,7 +367,7 @@ namespace WELTETIX.TV.MemoryStick
                     DiskDrive existingDiskDrive = m_DiskDrives.GetFromId(deviceID);
                     if (existingDiskDrive != null)
                     {
-                        ManagementObject mo = new ManagementObject(string.Format("win32_diskdrive.deviceid='{0}'", deviceID));
+                        ManagementObject mo = new ManagementObject(string.Format("win32_diskdrive.deviceid='{0}'", deviceID.Replace(@"\", @"\\")));
                         mo.Get();
 
                         DiskDrive newDiskDrive = GetValidDiskDrive(mo);
