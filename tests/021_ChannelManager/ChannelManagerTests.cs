@@ -96,6 +96,18 @@ namespace Tests.ChannelManagerTests
         }
 
         [Fact]
+        public void ChannelsRemovedFromSeveralPlacesLeaveTheRestInOrder()
+        {
+            ChannelManager cm = Open();
+            int[] ids = "ABCDEFGH".Select((n, i) => cm.DeviceChannelAdd(Dc(n.ToString(), 1000 * (i + 1), ServiceType.DTV, "Dev1"))).ToArray();
+            var list = new ChannelList(null, "Favourites");
+            cm.ChannelListAdd(list);
+            cm.ChannelListChannelsAdd(list.Id, ids, 0);
+            cm.ChannelListChannelsRemove(list.Id, new[] { ids[1], ids[2], ids[5] });
+            Assert.Equal(new[] { "A", "D", "E", "G", "H" }, Names(cm.ChannelListGet(list.Id, typeof(ChannelList))));
+        }
+
+        [Fact]
         public void ChannelsAreFilteredByTypeAndSkippedWhenUnavailable()
         {
             ChannelManager cm = Open();
@@ -115,6 +127,7 @@ namespace Tests.ChannelManagerTests
             Assert.Equal(new[] { 1, 0, 1 }, list.Channels.Select(ch => ch.Available).ToArray());
             Assert.Equal(2, ChannelHelper.FindNextAvailableChannelIndex(list, 0));
             Assert.Equal(0, ChannelHelper.FindPrevAvailableChannelIndex(list, 2));
+            Assert.Equal(0, ChannelHelper.FindNextAvailableChannelIndex(list, 2));
         }
 
         [Fact]

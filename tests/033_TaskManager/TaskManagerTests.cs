@@ -64,6 +64,20 @@ namespace Tests.TaskManagerTests
         }
 
         [Fact]
+        public void EachMissedRecurrenceOfADailyTaskGetsItsOwnId()
+        {
+            TaskManager tm = Start();
+            PlainTask daily = Task("Daily", DateTime.Now.AddDays(-2).AddHours(-1), TimeSpan.FromMinutes(10));
+            daily.IsRecurrent = true;
+            daily.RecurrenceMode = RecurrenceMode.Daily;
+            tm.Add(daily, EditOptions.None);
+            Func<IList<ITask>> missed = () => tm.GetTasks(typeof(ITask), TaskState.Missed, DateTime.MinValue, DateTime.MaxValue);
+            WaitFor(() => missed().Count == 3);
+            Assert.Equal(3, missed().Select(t => t.Id).Distinct().Count());
+            tm.Terminate(m_Init);
+        }
+
+        [Fact]
         public void TimerPreparesRunsAndFinishesATaskMarksAPastOneMissedAndTheListReloads()
         {
             TaskManager tm = Start();
