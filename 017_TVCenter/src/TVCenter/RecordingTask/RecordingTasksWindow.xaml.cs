@@ -103,6 +103,13 @@ namespace TvApp
             }
         }
 
+        protected override void OnClosed(EventArgs e)
+        {
+            Translator.Global.CultureChanged -= OnLocalize;
+            TaskManager.Global.TaskListChanged -= OnTaskListChanged;
+            base.OnClosed(e);
+        }
+
         //hyperlink events
         private void OnLinkEpgGuide_Click(object sender, RoutedEventArgs e)
         {
