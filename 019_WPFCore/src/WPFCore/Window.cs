@@ -626,6 +626,7 @@ namespace WELTETIX.WPFCore
         {
             IsAnimating = false;
             SyncBounds();
+            Hide();
             if (m_CloseOnAnimationEnd)
             {
                 Dispatcher.BeginInvoke(DispatcherPriority.Background, new MethodNoParam(() => Close()));
