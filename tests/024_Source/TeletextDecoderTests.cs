@@ -49,6 +49,19 @@ namespace Tests.Teletext
         }
 
         [Fact]
+        public void ARepeatedDoubleHeightCodeKeepsTheRowDoubleHeight()
+        {
+            var cache = new TeletextCache();
+            cache.AddPacket(Header(0x100, 0, 0, "Start"));
+            cache.AddPacket(Packet(1, 1, Text("\x0d\x01Gross\x0d\x02Gross")));
+            var decoder = new TeletextDecoder { VbiDecoder = new VbiDecoderFake(cache) };
+
+            TeletextPage page = decoder.GetPage(0x100, 0);
+            Assert.True(page.Characters[40 + 3].DoubleHeight);
+            Assert.True(page.Characters[40 + 10].DoubleHeight);
+        }
+
+        [Fact]
         public void ReadsFlofAndTopLinks()
         {
             var cache = new TeletextCache();

@@ -52,6 +52,20 @@ namespace Tests.IO
         }
 
         [Fact]
+        public void FileStorageTakesAFileAgainAfterReset()
+        {
+            string a = Path.Combine(m_Dir, "a.txt"), name = Path.Combine(m_Dir, "store");
+            File.WriteAllText(a, "data");
+            var storage = new FileStorage();
+            storage.Open(name, false);
+            storage.Add("a", a);
+            storage.Reset();
+            storage.Add("a", a);
+            Assert.Equal("data", Read(storage.GetFile("a")));
+            storage.Close();
+        }
+
+        [Fact]
         public void IniCallsReadAndWriteAStreamingServerIni()
         {
             // laid out as StreamingSettings finds it: a Windows-style sub path and a differently cased profile file
