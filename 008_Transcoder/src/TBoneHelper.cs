@@ -113,7 +113,7 @@ namespace WELTETIX.Transcode {
     /// </summary>
     public long Duration {
       get {
-        return (long) m_Duration;
+        return m_Duration;
       }
     }
     #endregion

@@ -144,26 +144,26 @@ namespace WELTETIX.Transcode
 		public void AddJob(ITranscodeJob Job, TranscodeJobAddMode Mode = TranscodeJobAddMode.Append)
 		{
 			ConnectServer();
-			((ITranscoder)m_Server).AddJob(Job, Mode);
+			m_Server.AddJob(Job, Mode);
 		}
 
 		public void RemoveWaitingJobs(Guid[] JobIDs)
 		{
 			ConnectServer();
-			((ITranscoder)m_Server).RemoveWaitingJobs(JobIDs);
+			m_Server.RemoveWaitingJobs(JobIDs);
 		}
 
 		public void MoveWaitingJobs(Guid[] JobIDs, int Newpos, bool NextJobFirst)
 		{
 			ConnectServer();
-			((ITranscoder)m_Server).MoveWaitingJobs(JobIDs, Newpos, NextJobFirst);
+			m_Server.MoveWaitingJobs(JobIDs, Newpos, NextJobFirst);
 		}
 
 		public ITranscodeJob[] GetWaitingJobs(Guid ClientID, bool NextJobFirst)
 		{
 			ConnectServer();
 			if (m_Server != null)
-				return ((ITranscoder)m_Server).GetWaitingJobs(ClientID, NextJobFirst);
+				return m_Server.GetWaitingJobs(ClientID, NextJobFirst);
 			return null;
 		}
 
@@ -173,7 +173,7 @@ namespace WELTETIX.Transcode
 			{
 				ConnectServer();
 				if (m_Server != null)
-					return ((ITranscoder)m_Server).ActiveJob;
+					return m_Server.ActiveJob;
 				return null;
 			}
 		}
@@ -181,49 +181,49 @@ namespace WELTETIX.Transcode
 		public void CancelActiveJob()
 		{
 			ConnectServer();
-			((ITranscoder)m_Server).CancelActiveJob();
+			m_Server.CancelActiveJob();
 		}
 
 		public void GetActiveJobStatistics(out double Progress, out TimeSpan ElapsedTime, out TimeSpan RemainingTime)
 		{
 			ConnectServer();
-			((ITranscoder)m_Server).GetActiveJobStatistics(out Progress, out ElapsedTime, out RemainingTime);
+			m_Server.GetActiveJobStatistics(out Progress, out ElapsedTime, out RemainingTime);
 		}
 
 		public ITranscodeJob[] GetFinishedJobs(Guid ClientID, bool bIncludeNonFailed, bool bIncludeFailed)
 		{
 			ConnectServer();
-			return ((ITranscoder)m_Server).GetFinishedJobs(ClientID, bIncludeNonFailed, bIncludeFailed);
+			return m_Server.GetFinishedJobs(ClientID, bIncludeNonFailed, bIncludeFailed);
 		}
 
 		public void RemoveFinishedJobs(Guid[] JobIDs)
 		{
 			ConnectServer();
-			((ITranscoder)m_Server).RemoveFinishedJobs(JobIDs);
+			m_Server.RemoveFinishedJobs(JobIDs);
 		}
 
 		public CompressionProfile[] GetSupportedCompressionProfiles(WELTETIX.BaseMedia.MediaTypes mediaType)
 		{
 			ConnectServer();
-			return ((ITranscoder)m_Server).GetSupportedCompressionProfiles(mediaType);
+			return m_Server.GetSupportedCompressionProfiles(mediaType);
 		}
 
 		public ITranscodeJob GetJobFromID(System.Guid JobID)
 		{
 			ConnectServer();
-			return ((ITranscoder)m_Server).GetJobFromID(JobID);
+			return m_Server.GetJobFromID(JobID);
 		}
 
 		public System.Guid GetScheduledJobID(string SourcePath, System.Guid ProfileID)
 		{
 			ConnectServer();
-			return ((ITranscoder)m_Server).GetScheduledJobID(SourcePath, ProfileID);
+			return m_Server.GetScheduledJobID(SourcePath, ProfileID);
 		}
 
 		public void GetOverAllJobStatistics(Guid JobID, out System.TimeSpan RemainingTime)
 		{
 			ConnectServer();
-			((ITranscoder)m_Server).GetOverAllJobStatistics(JobID, out RemainingTime);
+			m_Server.GetOverAllJobStatistics(JobID, out RemainingTime);
 		}
 
 		/// <summary>Get encoding statistics.</summary>
@@ -245,7 +245,7 @@ namespace WELTETIX.Transcode
 		public bool GetStatistics(System.Guid JobID, out TimeSpan EstimatedTime, out long EstimatedSize)
 		{
 			ConnectServer();
-			return ((ITranscoder)m_Server).GetStatistics(JobID, out EstimatedTime, out EstimatedSize);
+			return m_Server.GetStatistics(JobID, out EstimatedTime, out EstimatedSize);
 		}
 
 		/// <summary>Get encoding statistics for a given media file.</summary>
@@ -267,7 +267,7 @@ namespace WELTETIX.Transcode
 		public bool GetStatistics(string FilePath, Guid ProfileID, out TimeSpan ExstimatedTime, out long EstimatedSize)
 		{
 			ConnectServer();
-			return ((ITranscoder)m_Server).GetStatistics(FilePath, ProfileID, out ExstimatedTime, out EstimatedSize);
+			return m_Server.GetStatistics(FilePath, ProfileID, out ExstimatedTime, out EstimatedSize);
 		}
 
 		/// <summary>Get encoding statistics for a given media file.</summary>
@@ -289,7 +289,7 @@ namespace WELTETIX.Transcode
 		public bool GetStatistics(WELTETIX.BaseMedia.IPMediaItem Item, System.Guid ProfileID, out System.TimeSpan ExstimatedTime, out long EstimatedSize)
 		{
 			ConnectServer();
-			return ((ITranscoder)m_Server).GetStatistics(Item, ProfileID, out ExstimatedTime, out EstimatedSize);
+			return m_Server.GetStatistics(Item, ProfileID, out ExstimatedTime, out EstimatedSize);
 		}
 		#endregion
 
@@ -384,9 +384,9 @@ namespace WELTETIX.Transcode
 					{
 						m_Server = (ITranscodeServer)Activator.GetObject(typeof(ITranscodeServer), TranscodeServerHelper.ServiceUrl);
 						StateCore = m_Server.TranscodeServerState;
-						((ITranscoder)m_Server).WaitingJobsChanged += OnWaitingJobsChanged;
-						((ITranscoder)m_Server).FinishedJobsChanged += OnFinishedJobsChanged;
-						((ITranscoder)m_Server).ActiveJobChanged += OnActiveJobChanged;
+						m_Server.WaitingJobsChanged += OnWaitingJobsChanged;
+						m_Server.FinishedJobsChanged += OnFinishedJobsChanged;
+						m_Server.ActiveJobChanged += OnActiveJobChanged;
 						m_Server.TranscodeServerStateChanged += OnTranscodeServerStateChanged;
 					}
 					catch
@@ -440,9 +440,9 @@ namespace WELTETIX.Transcode
 					try
 					{
 						StateCore = TranscodeServerState.Down;
-						((ITranscoder)m_Server).WaitingJobsChanged -= OnWaitingJobsChanged;
-						((ITranscoder)m_Server).FinishedJobsChanged -= OnFinishedJobsChanged;
-						((ITranscoder)m_Server).ActiveJobChanged -= OnActiveJobChanged;
+						m_Server.WaitingJobsChanged -= OnWaitingJobsChanged;
+						m_Server.FinishedJobsChanged -= OnFinishedJobsChanged;
+						m_Server.ActiveJobChanged -= OnActiveJobChanged;
 						m_Server.TranscodeServerStateChanged -= OnTranscodeServerStateChanged;
 					}
 					catch
