@@ -159,10 +159,10 @@ namespace WELTETIX.BaseMedia
 
 				IntPtr hBitmap = IntPtr.Zero;
 				uint uiWidth = (uint)(size.Width/4 * 4);
-				uint uiRow = 0;
+				uint uiHeight = 0;
 				using (WELTETIX.QUASL.PWatch PW = new WELTETIX.QUASL.PWatch("TBone.GetThumbnail: " + FileName))
 				{
-					hBitmap = IMediaImporter.GetThumbnail(FileName, uiWidth, uiRow);
+					hBitmap = IMediaImporter.GetThumbnail(FileName, uiWidth, uiHeight);
 				}
 
 				try
