@@ -190,8 +190,7 @@ namespace WELTETIX.BaseMedia
 			{
 				MediaTag MT = MediaTag.CreateInstance(MediaTag.TypeFromFilename(FileName));
 				MT.ReadFromFile(FileName, MediaTag.Flags.Clear);
-				Image image = MT.GetTag(MediaTag.Tags.FrontCoverPicture) as System.Drawing.Image;
-				return image;
+				return MT.GetTag(MediaTag.Tags.FrontCoverPicture) as System.Drawing.Image;
 			}
 			catch (System.Exception){}
 
