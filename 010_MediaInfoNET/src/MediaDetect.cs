@@ -308,7 +308,7 @@ namespace WELTETIX.BaseMedia
 			}
 					
 			// Wave Header Format
-			if(iaudio.aCompressionType != 0x0050)	// WAVE_FORMAT_MPEG
+			if(iaudio.aCompressionType != (int)WAVE_FORMAT.WAVE_FORMAT_MPEG)
 			{
 				return false;
 			}
@@ -343,7 +343,7 @@ namespace WELTETIX.BaseMedia
 			IPPropertiesAudio iaudio = item as IPPropertiesAudio;
 
 			// PCM Audio
-			if(iaudio.aCompressionType != 0x0001)	// WAVE_FORMAT_PCM
+			if(iaudio.aCompressionType != FormatTag.PCM)
 			{
 				return false;
 			}
@@ -880,7 +880,7 @@ namespace WELTETIX.BaseMedia
 				{
 					throw new MediaDetectException(MediaDetectResult.UnsupportedAudioFormat);
 				}
-				if(iAudio.aCompressionType != 0x0001)	// WAVE_FORMAT_PCM
+				if(iAudio.aCompressionType != FormatTag.PCM)
 				{
 					throw new MediaDetectException(MediaDetectResult.UnsupportedAudioFormat);
 				}
@@ -940,7 +940,7 @@ namespace WELTETIX.BaseMedia
 			//---------------------------------------------------------------
 			//	MPEG Audio Stuff
 			//---------------------------------------------------------------
-			if(audioFormat.wFormatTag == 0x0050) // WAVE_FORMAT_MPEG
+			if(audioFormat.wFormatTag == (int)WAVE_FORMAT.WAVE_FORMAT_MPEG)
 			{
 				Mpeg1WaveFormat mp3Format = (Mpeg1WaveFormat)Marshal.PtrToStructure(mediaType.pbFormat, typeof(Mpeg1WaveFormat));
 				iAudio.aCompressionSubtype = mp3Format.fwHeadLayer;
