@@ -357,7 +357,7 @@ namespace WELTETIX.Transcode {
           Mpeg1AudioInfo.dwHeadBitrate = 192000;
           Mpeg1AudioInfo.fwHeadMode = 1;
 
-          Mpeg1AudioInfo.wfx.wFormatTag = 80;
+          Mpeg1AudioInfo.wfx.wFormatTag = (ushort)WAVE_FORMAT.WAVE_FORMAT_MPEG;
           Mpeg1AudioInfo.wfx.nChannels = 2;
           Mpeg1AudioInfo.wfx.wBitsPerSample = 16;
           Mpeg1AudioInfo.wfx.nSamplesPerSec = 44100;
