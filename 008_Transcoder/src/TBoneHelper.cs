@@ -433,32 +433,32 @@ namespace WELTETIX.Transcode {
         destParams.pbFormat = IntPtr.Zero;
         return;
       } else if(mediaType == MediaTypes.Image) {
-        VideoInfoHeader2 Mpeg1VideoInfo = new VideoInfoHeader2();
-        Mpeg1VideoInfo.bmiHeader.biWidth = (int)(double)profile[CompressionProfile.Param_IWidth];
-        int diff = Mpeg1VideoInfo.bmiHeader.biWidth % 8;
+        VideoInfoHeader2 imageInfo = new VideoInfoHeader2();
+        imageInfo.bmiHeader.biWidth = (int)(double)profile[CompressionProfile.Param_IWidth];
+        int diff = imageInfo.bmiHeader.biWidth % 8;
         if(diff != 0) {
-          Mpeg1VideoInfo.bmiHeader.biWidth -= diff; // some algorithm seems to dislike ..., 
+          imageInfo.bmiHeader.biWidth -= diff; // some algorithm seems to dislike ..., 
         }
-        Mpeg1VideoInfo.bmiHeader.biHeight = (int)(double)profile[CompressionProfile.Param_IHeight];
-        diff = Mpeg1VideoInfo.bmiHeader.biHeight % 8;
+        imageInfo.bmiHeader.biHeight = (int)(double)profile[CompressionProfile.Param_IHeight];
+        diff = imageInfo.bmiHeader.biHeight % 8;
         if(diff != 0) {
-          Mpeg1VideoInfo.bmiHeader.biHeight -= diff; // some algorithm seems to dislike ..., 
+          imageInfo.bmiHeader.biHeight -= diff; // some algorithm seems to dislike ..., 
         }
-        Mpeg1VideoInfo.dwPictAspectRatioX = (uint) Mpeg1VideoInfo.bmiHeader.biWidth;
-        Mpeg1VideoInfo.dwPictAspectRatioY = (uint) Mpeg1VideoInfo.bmiHeader.biHeight;
+        imageInfo.dwPictAspectRatioX = (uint) imageInfo.bmiHeader.biWidth;
+        imageInfo.dwPictAspectRatioY = (uint) imageInfo.bmiHeader.biHeight;
 
         if(profile.Contains(CompressionProfile.Param_IPixelAspectRatio)) {
           double factor = (double)profile[CompressionProfile.Param_IPixelAspectRatio];
-          Mpeg1VideoInfo.bmiHeader.biXPelsPerMeter = (int) (factor * 1000);
-          Mpeg1VideoInfo.bmiHeader.biYPelsPerMeter = 1000;
+          imageInfo.bmiHeader.biXPelsPerMeter = (int) (factor * 1000);
+          imageInfo.bmiHeader.biYPelsPerMeter = 1000;
           m_HandledParams.Add(CompressionProfile.Param_IPixelAspectRatio);
         } else {
           // 1-1 (for 320 x 240)
-          Mpeg1VideoInfo.bmiHeader.biXPelsPerMeter = Mpeg1VideoInfo.bmiHeader.biWidth;
-          Mpeg1VideoInfo.bmiHeader.biYPelsPerMeter = Mpeg1VideoInfo.bmiHeader.biHeight;
+          imageInfo.bmiHeader.biXPelsPerMeter = imageInfo.bmiHeader.biWidth;
+          imageInfo.bmiHeader.biYPelsPerMeter = imageInfo.bmiHeader.biHeight;
         }
         IntPtr buf = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(VideoInfoHeader2)));
-        Marshal.StructureToPtr(Mpeg1VideoInfo, buf, false);
+        Marshal.StructureToPtr(imageInfo, buf, false);
 
         destParams.majortype = MediaType.Image;
         destParams.subtype = MediaSubType.RGB32;
