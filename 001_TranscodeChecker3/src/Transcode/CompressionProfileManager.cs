@@ -494,7 +494,7 @@ namespace WELTETIX.Transcode
                 }
             }
 
-            if (fitQuality == 0)
+            if (fitQuality == ProfileFitQuality.Failed)
             {
                 double dClosest = double.MaxValue;
                 foreach (CompressionProfile prof in arrProfiles)
