@@ -851,28 +851,28 @@ namespace WELTETIX.Misc.Media
             match = m_RegexFormat.Match(line);
             if (match.Success)
             {
-                // Extract running codec type
-                FFMpegCodecType runningCodecType = FFMpegCodecType.Unknown;
-                string runningDecoder = match.Groups["Decoder"].Value;
-                string runningEncoder = match.Groups["Encoder"].Value;
-                string runningCodec = match.Groups["Codec"].Value;
-                if (runningCodec == "V")
+                // Extract codec type
+                FFMpegCodecType codecType = FFMpegCodecType.Unknown;
+                string decoder = match.Groups["Decoder"].Value;
+                string encoder = match.Groups["Encoder"].Value;
+                string codec = match.Groups["Codec"].Value;
+                if (codec == "V")
                 {
-                    runningCodecType = FFMpegCodecType.Video;
+                    codecType = FFMpegCodecType.Video;
                 }
-                else if (runningCodec == "A")
+                else if (codec == "A")
                 {
-                    runningCodecType = FFMpegCodecType.Audio;
+                    codecType = FFMpegCodecType.Audio;
                 }
-                else if (runningCodec == "S")
+                else if (codec == "S")
                 {
-                    runningCodecType = FFMpegCodecType.SubTitle;
+                    codecType = FFMpegCodecType.SubTitle;
                 }
 
                 // Add it
                 m_CodecInfos.Add(new FFMpegCodecInfo(match.Groups["Name"].Value,
-                    match.Groups["Description"].Value, runningDecoder == "D", runningEncoder == "E",
-                    runningCodecType));
+                    match.Groups["Description"].Value, decoder == "D", encoder == "E",
+                    codecType));
             }
         }
 
