@@ -983,15 +983,15 @@ namespace WELTETIX.TV.PvrManager
     // Methods.
     protected virtual void OnRun()
     {
-      ((Interop.TaldeVel.IPvr3)m_Pvr).Run();
+      m_Pvr.Run();
     }
     protected virtual void OnPause()
     {
-      ((Interop.TaldeVel.IPvr3)m_Pvr).Pause();
+      m_Pvr.Pause();
     }
     protected virtual void OnStop()
     {
-      ((Interop.TaldeVel.IPvr3)m_Pvr).Stop();
+      m_Pvr.Stop();
     }
 
     // Notify action via System.Message.

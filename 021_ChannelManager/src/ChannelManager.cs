@@ -89,7 +89,7 @@ namespace WELTETIX.TV.Channels
                     ChannelList channelList = Activator.CreateInstance(channelListClass) as ChannelList;
                     channelList.ChannelManager = this;
                     this.ReadChannelList(channelList, reader);
-                    if (filter == null || filter.Match((IChannelList)channelList))
+                    if (filter == null || filter.Match(channelList))
                     {
                         channelLists.Add(channelList);
                     }
@@ -435,7 +435,7 @@ namespace WELTETIX.TV.Channels
                 {
                     DeviceChannel newDeviceChannel = Activator.CreateInstance(deviceChannelClass) as DeviceChannel;
                     this.ReadDeviceChannel(newDeviceChannel, reader);
-                    if (filter == null || filter.Match((IChannelBase)newDeviceChannel))
+                    if (filter == null || filter.Match(newDeviceChannel))
                     {
                         deviceChannelList.Add(newDeviceChannel);
                     }

@@ -283,7 +283,7 @@ namespace Interop.TaldeVel
 				0xc9,
 				0x96});
 			m_ConnectionPointContainer.FindConnectionPoint(ref tempGUID, out tempConnectionPoint);
-			m_ConnectionPoint = (System.Runtime.InteropServices.ComTypes.IConnectionPoint) tempConnectionPoint;
+			m_ConnectionPoint = tempConnectionPoint;
             m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
 

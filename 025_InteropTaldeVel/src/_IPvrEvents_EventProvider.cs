@@ -41,7 +41,7 @@ namespace Interop.TaldeVel
 					0xba
 				});
 			m_ConnectionPointContainer.FindConnectionPoint(ref g, out pCP);
-			m_ConnectionPoint = (System.Runtime.InteropServices.ComTypes.IConnectionPoint)pCP;
+			m_ConnectionPoint = pCP;
 			m_aEventSinkHelpers = new ArrayList();
 		}
 		public void add_OnRun(_IPvrEvents_OnRunEventHandler handler)
