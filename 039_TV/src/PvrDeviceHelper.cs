@@ -16,8 +16,7 @@ namespace WELTETIX.TV.Helper
             int pos = sourceName.LastIndexOf('.');
             if (pos < 0) return sourceName;
 
-            string _sourceName = sourceName.Substring(0, pos);
-            return _sourceName;
+            return sourceName.Substring(0, pos);
         }
 
         public static int GetDeviceIndex(string sourceName)
