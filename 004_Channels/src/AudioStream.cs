@@ -38,7 +38,7 @@ namespace WELTETIX.TV.PvrManager
             public AudioStream(IGetSetParamDispWrapper pvrstream, Interop.TaldeVel._MediaStreamType type) 
                 : base(pvrstream, type)
             {
-                m_AudioType = (AudioType)pvrstream.GetLong(12321);
+                m_AudioType = (AudioType)pvrstream.GetLong((int)Interop.TaldeVel._MediaStreamProperty.propMediaStreamAudioType);
                 m_LanguageCode = MediaStream.GetLanguageCodeString(pvrstream);
             }
             public AudioType AudioType

@@ -18,13 +18,13 @@ namespace WELTETIX.TV.PvrManager
         public MediaStream(IGetSetParamDispWrapper pvrstream, _MediaStreamType type)
         {
             m_Type = type;
-            m_Id = pvrstream.GetLong(12288);
-            m_bScrambled = (pvrstream.GetLong(12290) != 0);
+            m_Id = pvrstream.GetLong((int)_MediaStreamProperty.propMediaStreamId);
+            m_bScrambled = (pvrstream.GetLong((int)_MediaStreamProperty.propMediaStreamScrambled) != 0);
 
             switch (m_Type)
             {
                 case _MediaStreamType.StreamTypeAudioMpeg:
-                    m_Pid = pvrstream.GetLong(12304);
+                    m_Pid = pvrstream.GetLong((int)_MediaStreamProperty.propMediaStreamPid);
                     break;
 
                 case _MediaStreamType.StreamTypeVideoMpeg1:
@@ -38,8 +38,8 @@ namespace WELTETIX.TV.PvrManager
                 case _MediaStreamType.StreamTypeSubtitleDvb:
                 case _MediaStreamType.StreamTypeSubtitleBitmap:
                 case _MediaStreamType.StreamTypeAudioDtsHd:
-                    m_Pid = pvrstream.GetLong(12304);
-                    m_TeletextType = (TeletextType)pvrstream.GetLong(12322);
+                    m_Pid = pvrstream.GetLong((int)_MediaStreamProperty.propMediaStreamPid);
+                    m_TeletextType = (TeletextType)pvrstream.GetLong((int)_MediaStreamProperty.propMediaStreamTeletextType);
                     break;
             }
         }
@@ -94,7 +94,7 @@ namespace WELTETIX.TV.PvrManager
         {
             string language = string.Empty;
 
-            int il = pvrstream.GetLong(12320);
+            int il = pvrstream.GetLong((int)_MediaStreamProperty.propMediaStreamLanguageCode);
             for (int i = 0; (i < 3) && (il != 0); il = il >> 8, ++i)
                 language = (char)(il & 0xff) + language;
 
@@ -104,7 +104,7 @@ namespace WELTETIX.TV.PvrManager
         public static bool IsSimilarType(LogicalType logtype, IGetSetParamDisp pvrstream)
         {
             int strtype = -1;
-            pvrstream.GetLongParam(12289, ref strtype);
+            pvrstream.GetLongParam((int)_MediaStreamProperty.propMediaStreamType, ref strtype);
             return (GetLogicalType((_MediaStreamType)strtype) == logtype);
         }
 

@@ -399,7 +399,7 @@ namespace WELTETIX.TV.PvrManager
 													try
 														{
 														int l_Val = 0; // dummy value; otherwise implicit marshaling causes errors with the call below
-														l_Ch.GetLongParam( 8194, ref l_Val );
+														l_Ch.GetLongParam( (int)Interop_TaldeVel._ChannelProperty.propChannelTunerType, ref l_Val );
 														l_Crit.m_TunerType = l_Val;
 														l_Criteria.Add( l_Crit );
 														}

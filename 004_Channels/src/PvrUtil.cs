@@ -37,7 +37,7 @@ namespace WELTETIX.TV.PvrManager
       int tunertype=0;
       if(p!=null)
       {
-        p.GetLongParam(16384,ref tunertype);
+        p.GetLongParam((int)Interop.TaldeVel._TunerProperty.propTunerType,ref tunertype);
       }
       else
       {
@@ -459,34 +459,34 @@ namespace WELTETIX.TV.PvrManager
           }
 
           string value=string.Empty;
-          antennaConnector.GetStringParam(3,ref value);
+          antennaConnector.GetStringParam((int)Interop.TaldeVel._ConnectorProperty.propConnectorDeviceConnector,ref value);
           if(value!=connectorId)
           {
             continue;
           }
 
-          antennaConnector.SetLongParam(5,(int)antennaType);
+          antennaConnector.SetLongParam((int)Interop.TaldeVel._ConnectorProperty.propConnectorAntennaType,(int)antennaType);
 
           int flags = 0;
 
           WELTETIX.TV.Configuration.DeviceFlags dflags = antennaConfig.PvrConnectorFlags;
 
-          if (((int)dflags & 1) != 0)
+          if ((dflags & WELTETIX.TV.Configuration.DeviceFlags.AmplifierEnable) != 0)
           {
             flags |= 1 << 1;
           }
 
-          if (((int)dflags & 2) != 0)
+          if ((dflags & WELTETIX.TV.Configuration.DeviceFlags.AntennaPowerEnable) != 0)
           {
             flags |= 1 << 0;
           }
 
-          if (((int)dflags & 4) != 0)
+          if ((dflags & WELTETIX.TV.Configuration.DeviceFlags.AmplifierAutoModeEnable) != 0)
           {
             flags |= 1 << 2;
           }
 
-          antennaConnector.SetLongParam(7, flags);
+          antennaConnector.SetLongParam((int)Interop.TaldeVel._ConnectorProperty.propConnectorAmplified, flags);
 
           break;
         }
@@ -780,7 +780,7 @@ namespace WELTETIX.TV.PvrManager
           if(p!=null)
           {
             int tunertype=0;
-            p.GetLongParam(16384,ref tunertype);
+            p.GetLongParam((int)Interop.TaldeVel._TunerProperty.propTunerType,ref tunertype);
             return((Interop.TaldeVel._TunerType)tunertype);
           }
         }

@@ -38,9 +38,9 @@ namespace WELTETIX.TV.PvrManager
             public SubtitleStream(IGetSetParamDispWrapper pvrstream, Interop.TaldeVel._MediaStreamType type) 
                 : base(pvrstream, type)
             {
-                m_SubtitleType = (SubtitleType)pvrstream.GetLong(12323);
-                m_SubtitlePage = pvrstream.GetLong(12324);
-                m_AncillaryPage = pvrstream.GetLong(12325);
+                m_SubtitleType = (SubtitleType)pvrstream.GetLong((int)Interop.TaldeVel._MediaStreamProperty.propMediaStreamSubtitleType);
+                m_SubtitlePage = pvrstream.GetLong((int)Interop.TaldeVel._MediaStreamProperty.propMediaStreamSubtitlePage);
+                m_AncillaryPage = pvrstream.GetLong((int)Interop.TaldeVel._MediaStreamProperty.propMediaStreamAncillaryPage);
                 m_LanguageCode = MediaStream.GetLanguageCodeString(pvrstream);
             }
 

@@ -89,7 +89,7 @@ namespace WELTETIX.TV.Helper
                         continue;
                     string s = string.Empty;
                     IGetSetParamDisp objgetsetparamdisp = antConfig.AntennaConnectors[1] as IGetSetParamDisp;
-                    objgetsetparamdisp.GetStringParam(2, ref s);
+                    objgetsetparamdisp.GetStringParam((int)_ConnectorProperty.propConnectorDeviceBoard, ref s);
                     if (PvrDeviceHelper.GetPvrId(source.Name, s) == pvrId)
                     {
                         return source.Name;
