@@ -49,11 +49,11 @@ namespace Interop.TaldeVel
         public MediaStreams(IEnumerable<object> items = null) : base(items) { }
         public object this[int i] { get { return Get(i); } }
         public object _NewEnum { get { return GetEnumerator(); } }
-        public void FindItem(int Id, ref object Item) { lock (L) Item = L.FirstOrDefault(s => (s as ParamObject)?.Long(12288) == Id); }
+        public void FindItem(int Id, ref object Item) { lock (L) Item = L.FirstOrDefault(s => (s as ParamObject)?.Long((int)_MediaStreamProperty.propMediaStreamId) == Id); }
         public void Add(object Item) { lock (L) L.Add(Item); }
         public void Remove(int Id) { lock (L) if (Id >= 1 && Id <= L.Count) L.RemoveAt(Id - 1); }   // by position, as callers pass it
         public void RemoveAll() { lock (L) L.Clear(); }
-        public void Create(_MediaStreamType type, ref object Item) { var s = new ParamObject(); s[12289] = (int)type; Item = s; }
+        public void Create(_MediaStreamType type, ref object Item) { var s = new ParamObject(); s[(int)_MediaStreamProperty.propMediaStreamType] = (int)type; Item = s; }
         public void Merge(IChannelList3 channellist) { foreach (object o in (IEnumerable)channellist) Add(o); }
         public void Create(ref object Channel) { Channel = new ParamObject(); }
     }
@@ -171,8 +171,8 @@ namespace Interop.TaldeVel
             {
                 var f = s.Split(':');
                 var st = new ParamObject();
-                st[12288] = ++n; st[12289] = int.Parse(f[0]); st[12304] = int.Parse(f[1]); st[12291] = st;
-                st[12320] = f.Length > 2 ? f[2].Aggregate(0, (a, ch) => a << 8 | ch) : 0;
+                st[(int)_MediaStreamProperty.propMediaStreamId] = ++n; st[(int)_MediaStreamProperty.propMediaStreamType] = int.Parse(f[0]); st[(int)_MediaStreamProperty.propMediaStreamPid] = int.Parse(f[1]); st[12291] = st;
+                st[(int)_MediaStreamProperty.propMediaStreamLanguageCode] = f.Length > 2 ? f[2].Aggregate(0, (a, ch) => a << 8 | ch) : 0;
                 streams.Add(st);
             }
             c[(int)_ChannelProperty.STREAM_COLLECTION] = streams;
@@ -528,22 +528,22 @@ namespace Interop.TaldeVel
             var channel = input?.GetChannel3() as ParamObject;
             var streams = channel?[(int)_ChannelProperty.STREAM_COLLECTION] as MediaStreams;
             if (streams != null)   // the decoder takes the first video and the first audio stream
-                ((Controller)Mode.Codec)[0] = new MediaStreams(streams.Cast<ParamObject>().GroupBy(s => s.Long(12289) < 13 || s.Long(12289) == 21).Select(g => (object)g.First()));
+                ((Controller)Mode.Codec)[0] = new MediaStreams(streams.Cast<ParamObject>().GroupBy(s => s.Long((int)_MediaStreamProperty.propMediaStreamType) < 13 || s.Long((int)_MediaStreamProperty.propMediaStreamType) == 21).Select(g => (object)g.First()));
             string file = (Mode.Destination as IFileDestination)?.File;
             if (Mode.Id.StartsWith("record.") && !string.IsNullOrEmpty(file) && m_Writer == null)
             {
                 // Debian's ffmpeg records in real time: a test picture (none for radio) and a tone, coded as the service's first
                 // video and audio streams, a TS with the service's PIDs for "record.mpeg.ts", MPEG audio for "record.mpa", else MPEG-PS.
                 var st = streams?.Cast<ParamObject>().ToList() ?? new List<ParamObject>();
-                ParamObject video = st.FirstOrDefault(s => s.Long(12289) >= 10 && s.Long(12289) <= 12 || s.Long(12289) == 21), audio = st.FirstOrDefault(s => s.Long(12289) == 13 || s.Long(12289) == 14);
+                ParamObject video = st.FirstOrDefault(s => s.Long((int)_MediaStreamProperty.propMediaStreamType) >= 10 && s.Long((int)_MediaStreamProperty.propMediaStreamType) <= 12 || s.Long((int)_MediaStreamProperty.propMediaStreamType) == 21), audio = st.FirstOrDefault(s => s.Long((int)_MediaStreamProperty.propMediaStreamType) == 13 || s.Long((int)_MediaStreamProperty.propMediaStreamType) == 14);
                 string mux = Mode.Id == "record.mpeg.ts" ? "mpegts" : Mode.Id == "record.mpa" ? "mp2" : "vob";
                 bool pictures = mux != "mp2" && (st.Count > 0 ? video != null : input?.Type != (int)_TunerType.tunerAnalogRadio);
                 string args = "-v error -y" + (pictures ? " -re -f lavfi -i testsrc=size=720x576:rate=25" : "") + " -re -f lavfi -i sine=sample_rate=48000 -ac 2" +
-                    (pictures ? video?.Long(12289) == 12 ? " -c:v libx264 -preset ultrafast -pix_fmt yuv420p" : " -c:v mpeg2video" : "") +
-                    (audio?.Long(12289) == 14 && mux != "mp2" ? " -c:a ac3" : " -c:a mp2");
+                    (pictures ? video?.Long((int)_MediaStreamProperty.propMediaStreamType) == 12 ? " -c:v libx264 -preset ultrafast -pix_fmt yuv420p" : " -c:v mpeg2video" : "") +
+                    (audio?.Long((int)_MediaStreamProperty.propMediaStreamType) == 14 && mux != "mp2" ? " -c:a ac3" : " -c:a mp2");
                 if (mux == "mpegts" && channel?.Long((int)_ChannelProperty.SERVICE_ID) > 0)   // a DVB service
                     args += string.Format(" -mpegts_service_id {0} -mpegts_pmt_start_pid {1} -metadata \"service_name={2}\"", channel.Long((int)_ChannelProperty.SERVICE_ID),
-                        channel.Long((int)_ChannelProperty.PMT_ID), channel[(int)_ChannelProperty.CHN_NAME]) + string.Concat(new[] { pictures ? video : null, audio }.Where(s => s != null).Select((s, i) => string.Format(" -streamid {0}:{1}", i, s.Long(12304))));
+                        channel.Long((int)_ChannelProperty.PMT_ID), channel[(int)_ChannelProperty.CHN_NAME]) + string.Concat(new[] { pictures ? video : null, audio }.Where(s => s != null).Select((s, i) => string.Format(" -streamid {0}:{1}", i, s.Long((int)_MediaStreamProperty.propMediaStreamPid))));
                 var p = m_Writer = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("ffmpeg", args + " -f " + mux + " -") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
                 var f = new FileStream(file, FileMode.Create, FileAccess.Write, FileShare.Read);
                 (m_Copy = new Thread(() => { using (f) { var b = new byte[65536]; for (int n; (n = p.StandardOutput.BaseStream.Read(b, 0, b.Length)) > 0; ) { f.Write(b, 0, n); f.Flush(); } } }) { IsBackground = true }).Start();
