@@ -239,7 +239,7 @@ namespace WELTETIX.TV.DistanTv
                         if (m_Terminate)
                             return;
 
-                        // filter out duplicate channels (TVCD-714)
+                        // filter out duplicate channels
                         var tempKey = lastKey;
                         lastKey = ChannelHelper.GetUniqueKey(deviceChannel);
                         if (tempKey == lastKey)
