@@ -261,8 +261,8 @@ namespace WELTETIX.TV.DistanTv
 
                                 // setup pvr lnb object
                                 pvrLnb = pvrLnbObject as Pvr.IGetSetParamDisp;
-                                pvrLnb.SetLongParam(8193, itemChannelList.Id);
-                                pvrLnb.SetLongParam(8192, itemChannelList.List.Count + 1);
+                                pvrLnb.SetLongParam((int)Pvr._ChannelProperty.propChannelChannelListId, itemChannelList.Id);
+                                pvrLnb.SetLongParam((int)Pvr._ChannelProperty.CHN_ID, itemChannelList.List.Count + 1);
 
                                 this.m_PvrLnbCache[deviceChannel.Antenna] = pvrLnb;
 
@@ -271,14 +271,14 @@ namespace WELTETIX.TV.DistanTv
                             }
 
                             // associate sat channel with lnb
-                            pvrChannel.SetObjectParam(8264, pvrLnb);
+                            pvrChannel.SetObjectParam((int)Pvr._ChannelProperty.DVB_LNB, pvrLnb);
                         }
 
                         PvrChannel.CopyDeviceChannelToPvrChannel(deviceChannel, pvrChannel);
 
                         // update pvr channel
-                        pvrChannel.SetLongParam(8193, channelList.Id);
-                        pvrChannel.SetLongParam(8192, channelList.List.Count + 1);
+                        pvrChannel.SetLongParam((int)Pvr._ChannelProperty.propChannelChannelListId, channelList.Id);
+                        pvrChannel.SetLongParam((int)Pvr._ChannelProperty.CHN_ID, channelList.List.Count + 1);
 
                         // add pvr channel to db
                         channelList.List.Add(pvrChannelObject);
