@@ -92,7 +92,7 @@ namespace WELTETIX.TV.DistanTv
             Process.Start(InstallPath.StreamingServerExe, "-start");
             RegistryKey localMachine = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run", true);
             if (localMachine != null)
-                localMachine.SetValue("StrmServer.exe", (object)InstallPath.StreamingServerExe);
+                localMachine.SetValue("StrmServer.exe", InstallPath.StreamingServerExe);
             this.OnPropertyChanged("IsServerRunning");
         }
 
@@ -200,7 +200,7 @@ namespace WELTETIX.TV.DistanTv
         {
             if (this.PropertyChanged == null)
                 return;
-            this.PropertyChanged((object)this, new PropertyChangedEventArgs(propertyName));
+            this.PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
         }
 
         private void SetupPvrChannelList() {
@@ -402,8 +402,8 @@ namespace WELTETIX.TV.DistanTv
                     channelLists.Add(allChannelsList);
 
                 if (!m_Terminate)
-                    this.m_Configuration.ChannelManager.ChannelListsGet((IList<IChannelList>)channelLists, typeof(ChannelList),
-                        (IChannelListFilter)null);
+                    this.m_Configuration.ChannelManager.ChannelListsGet(channelLists, typeof(ChannelList),
+                        null);
 
                 if (!m_Terminate)
                 {
@@ -530,7 +530,7 @@ namespace WELTETIX.TV.DistanTv
                 }
                 finally {
                     if (fileWriter != null)
-                        ((IDisposable)fileWriter).Dispose();
+                        fileWriter.Dispose();
                 }
             } catch (Exception ex) {
                 PTrace.DERR(ex);
