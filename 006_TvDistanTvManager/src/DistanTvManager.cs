@@ -90,9 +90,9 @@ namespace WELTETIX.TV.DistanTv
 
         public void StartServer() {
             Process.Start(InstallPath.StreamingServerExe, "-start");
-            RegistryKey localMachine = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run", true);
-            if (localMachine != null)
-                localMachine.SetValue("StrmServer.exe", InstallPath.StreamingServerExe);
+            RegistryKey runKey = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run", true);
+            if (runKey != null)
+                runKey.SetValue("StrmServer.exe", InstallPath.StreamingServerExe);
             this.OnPropertyChanged("IsServerRunning");
         }
 
@@ -106,9 +106,9 @@ namespace WELTETIX.TV.DistanTv
             Process.Start(InstallPath.StreamingServerExe, "-stop");
             while (this.IsServerRunning)
                 Thread.Sleep(500);
-            RegistryKey localMachine = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run", true);
-            if (localMachine != null)
-                localMachine.DeleteValue("StrmServer.exe", false);
+            RegistryKey runKey = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run", true);
+            if (runKey != null)
+                runKey.DeleteValue("StrmServer.exe", false);
             this.OnPropertyChanged("IsServerRunning");
         }
 
