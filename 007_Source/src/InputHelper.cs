@@ -40,7 +40,7 @@ namespace WELTETIX.TV.Assistant
 		public static string LocalizedInputName(string iuput, string device)
 		{
 			string input,source;
-			input = ((ITranslate)Translator.Global).Localize("TV." + iuput);
+			input = Translator.Global.Localize("TV." + iuput);
 			source = WELTETIX.TV.ProductManager.Global.Localize(device);
 			return string.Format("{0}\n{1}", input, source);
 		}
