@@ -37,10 +37,10 @@ namespace WELTETIX.TV.Assistant
 			return inputChannel;
 		}
 
-		public static string LocalizedInputName(string iuput, string device)
+		public static string LocalizedInputName(string inputName, string device)
 		{
 			string input,source;
-			input = Translator.Global.Localize("TV." + iuput);
+			input = Translator.Global.Localize("TV." + inputName);
 			source = WELTETIX.TV.ProductManager.Global.Localize(device);
 			return string.Format("{0}\n{1}", input, source);
 		}

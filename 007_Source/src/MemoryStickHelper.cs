@@ -737,10 +737,10 @@ namespace WELTETIX.TV.Assistant
 
         private static bool CopyFile(string srcFile, string destFile, CopyAysncResult<bool> ar)
         {
-            int pbCnacelCopy = 0;
+            int pbCancel = 0;
             CopyProgressRoutine progress = (a, b, c, d, e, f, g, h, u) => CopyFileProgressCallback(a, b, c, d, e, f, g, h, ar);
 
-            if (CopyFileEx(srcFile, destFile, progress, IntPtr.Zero, ref pbCnacelCopy, FileSystemHelper.COPY_FILE_ALLOW_DECRYPTED_DESTINATION) == 0)
+            if (CopyFileEx(srcFile, destFile, progress, IntPtr.Zero, ref pbCancel, FileSystemHelper.COPY_FILE_ALLOW_DECRYPTED_DESTINATION) == 0)
             {
                 int lastError = (int)Kernel32.GetLastError();
                 if (lastError == 1235) // error message indication that operation was canceled
