@@ -39,7 +39,7 @@ namespace System.Management
         {
             if (m_Element != null) return;
             string[] p = m_Path.Split(new[] { '.', '=' }, 3);
-            m_Element = Wmi.All().FirstOrDefault(e => Wmi.Is(e, p[0]) && string.Equals((string)e.Attributes().FirstOrDefault(a => Wmi.Is2(a.Name.LocalName, p[1])), p[2].Trim('\''), StringComparison.OrdinalIgnoreCase));
+            m_Element = Wmi.All().FirstOrDefault(e => Wmi.Is(e, p[0]) && string.Equals((string)e.Attributes().FirstOrDefault(a => Wmi.EqualsIgnoringCase(a.Name.LocalName, p[1])), p[2].Trim('\''), StringComparison.OrdinalIgnoreCase));
             if (m_Element == null) throw new ManagementException("Not found: " + m_Path);
         }
         public ManagementObjectCollection GetRelated(string relatedClass = null)
@@ -70,7 +70,7 @@ namespace System.Management
             m_Query = new SelectQuery(m.Groups[1].Value);
             if (m.Groups[2].Success) { m_Key = m.Groups[2].Value; m_Value = m.Groups[3].Value; }
         }
-        public ManagementObjectCollection Get() { return new ManagementObjectCollection(Wmi.Root().Where(e => Wmi.Is(e, m_Query.ClassName) && (m_Key == null || Wmi.Is2((string)e.Attribute(m_Key), m_Value)))); }
+        public ManagementObjectCollection Get() { return new ManagementObjectCollection(Wmi.Root().Where(e => Wmi.Is(e, m_Query.ClassName) && (m_Key == null || Wmi.EqualsIgnoringCase((string)e.Attribute(m_Key), m_Value)))); }
     }
 
     public class ManagementOperationObserver { }
@@ -91,8 +91,8 @@ namespace System.Management
 
     static class Wmi
     {
-        internal static bool Is(XElement e, string cls) { return Is2((string)e.Attribute("Class"), cls); }
-        internal static bool Is2(string a, string b) { return string.Equals(a, b, StringComparison.OrdinalIgnoreCase); }
+        internal static bool Is(XElement e, string cls) { return EqualsIgnoringCase((string)e.Attribute("Class"), cls); }
+        internal static bool EqualsIgnoringCase(string a, string b) { return string.Equals(a, b, StringComparison.OrdinalIgnoreCase); }
         internal static IEnumerable<XElement> Root()
         {
             string file = Environment.GetEnvironmentVariable("TVCENTER_WMI");
