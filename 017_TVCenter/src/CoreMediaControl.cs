@@ -738,9 +738,9 @@ namespace TvApp {
       app.InitializeComponent(mediaPlayer);
       mediaPlayer.ChannelMediaPlayerContext = this;
 
-      ((IMediaPlayerExt) mediaPlayer).PreferDXVA = app.SettingsBag.PreferDXVA;
-      ((INearEpgProvider) mediaPlayer).EpgDecodeFar = app.SettingsBag.EpgDecodeFar;
-      ((IMediaPlayerExt) mediaPlayer).PreferSPDIF = app.SettingsBag.PreferSPDIF;
+      mediaPlayer.PreferDXVA = app.SettingsBag.PreferDXVA;
+      mediaPlayer.EpgDecodeFar = app.SettingsBag.EpgDecodeFar;
+      mediaPlayer.PreferSPDIF = app.SettingsBag.PreferSPDIF;
       PvrPlayerInformation.SelectPreferredAudioStream(mediaPlayer, app.SettingsBag.PreferredAudioLanguage, app.SettingsBag.PreferredAudioFormat);
 
       return mediaPlayer;
@@ -856,7 +856,7 @@ namespace TvApp {
       App.Current.InitializeComponent(mediaPlayer);
       mediaPlayer.ChannelMediaPlayerContext = this;
 
-      ((IMediaPlayerExt) mediaPlayer).PreferSPDIF = app.SettingsBag.PreferSPDIF;
+      mediaPlayer.PreferSPDIF = app.SettingsBag.PreferSPDIF;
       PvrPlayerInformation.SelectPreferredAudioStream(mediaPlayer, app.SettingsBag.PreferredAudioLanguage, app.SettingsBag.PreferredAudioFormat);
      
       return mediaPlayer;

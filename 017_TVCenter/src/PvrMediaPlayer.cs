@@ -196,7 +196,7 @@ namespace TvApp
                 if (m_EpgDecoder == null && Player != null)
                 {
                     IList<IEpgDecoder> decoders = Configuration.PvrManager.GetEpgDecoders(
-                        ((IPvrChannelObj)Player).CurrentChannel, 1, GetObjFlags.CompatibleRecording);
+                        Player.CurrentChannel, 1, GetObjFlags.CompatibleRecording);
                     if (decoders.Count > 0)
                     {
                         lock (this)
