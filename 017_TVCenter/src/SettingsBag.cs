@@ -116,7 +116,7 @@ namespace TvApp
     {
       get
       {
-        // [Workaround] Fix VMR9 initialization failure issue [TVCT-638]
+        // [Workaround] Fix VMR9 initialization failure
         VideoRendererMode result = (VideoRendererMode)m_Settings.Get("VideoRendererMode", VideoRendererMode.VMR9Windowed);
         if (result == VideoRendererMode.VMR9Windowless)
           result = VideoRendererMode.VMR9Windowed;
