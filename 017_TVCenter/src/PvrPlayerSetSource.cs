@@ -519,8 +519,7 @@ namespace TvApp
 
             if (!releaseTuner)
             {
-                DataChangedAction action = e.Action;
-                if (action == DataChangedAction.Set)
+                if (e.Action == DataChangedAction.Set)
                 {
                     IDeviceChannel currentChannel = m_Player.CurrentChannel as IDeviceChannel;
 

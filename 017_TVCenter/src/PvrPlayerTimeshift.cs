@@ -67,8 +67,7 @@ namespace TvApp
 
         protected override void SetSourceFromExternDispatched(IChannelBase channel)
         {
-            bool isTimeshift = IsTimeshift;
-            if (!isTimeshift)
+            if (!IsTimeshift)
             {
                 base.SetSourceFromExternDispatched(channel);
             }

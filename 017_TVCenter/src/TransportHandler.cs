@@ -319,8 +319,7 @@ namespace TvApp
 
         private void ExecuteVolumeDown(Object sender, ExecutedRoutedEventArgs e)
         {
-            var value = Math.Max(m_MediaPlayer.Volume - VolumeStep, 0);
-            m_MediaPlayer.Volume = value;
+            m_MediaPlayer.Volume = Math.Max(m_MediaPlayer.Volume - VolumeStep, 0);
         } 
 
         #endregion
@@ -334,8 +333,7 @@ namespace TvApp
 
         private void ExecuteVolumeUp(Object sender, ExecutedRoutedEventArgs e)
         {
-            var value = Math.Min(m_MediaPlayer.Volume + VolumeStep, 1d);
-            m_MediaPlayer.Volume = value;
+            m_MediaPlayer.Volume = Math.Min(m_MediaPlayer.Volume + VolumeStep, 1d);
         }  
 
         #endregion

@@ -222,8 +222,7 @@ namespace TvApp.Gallery
         public bool FilterGalleryItem(object item)
         {
             GalleryItem galleryItem = (GalleryItem)item;
-            bool filterResult = galleryItem.GalleryItemType == m_SelectedGalleryItemType;
-            return filterResult;
+            return galleryItem.GalleryItemType == m_SelectedGalleryItemType;
         }
 
         private void OnGalleryItemsChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
