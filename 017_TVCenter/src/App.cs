@@ -207,8 +207,8 @@ namespace TvApp {
 				SetupLanguage();
 				SetupComponents();
 
-				var ciManager = PublicInterface.Get<IMemoryStickManager>();
-				if (ciManager != null && ciManager.Has280eWithIncompatibleSoftware)
+				var memoryStickManager = PublicInterface.Get<IMemoryStickManager>();
+				if (memoryStickManager != null && memoryStickManager.Has280eWithIncompatibleSoftware)
 				{
 					Handle280e();
 				}

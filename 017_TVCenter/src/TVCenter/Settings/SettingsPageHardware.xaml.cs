@@ -256,9 +256,9 @@ namespace TvApp
         private void OnInputConfig(object sender, RoutedEventArgs e)
         {
             IDevice device = m_ComboxBoxDevices.SelectedItem as IDevice;
-            VideoInputPage standarDialog = new VideoInputPage(device);
+            VideoInputPage videoInputPage = new VideoInputPage(device);
             StandardDialog dialog = new StandardDialog();
-            dialog.Content = standarDialog;
+            dialog.Content = videoInputPage;
             dialog.CustomWindowStyle = CustomWindowStyle.NoTaskbar;
             dialog.Owner = System.Windows.Window.GetWindow(this);
             dialog.ResizeMode = ResizeMode.NoResize;
