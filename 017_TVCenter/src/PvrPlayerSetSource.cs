@@ -690,7 +690,7 @@ namespace TvApp
             this.UpdateAssociatedRecorder();
         }
 
-        // A player for one of the channels (007's PlayerHelper), tuned and joined to this view's events and control
+        // A player for one of the channels (PlayerHelper of WELTETIX.TV.Assistant), tuned and joined to this view's events and control
         private void AllocPvrPlayer(IList<IChannelBase> channels)
         {
             var player = PlayerHelper.AllocPvrPlayer(Configuration.PvrManager, channels, PlayerAllocFlags.DefaultApp);
