@@ -137,7 +137,7 @@ namespace WELTETIX.WPFCore
 
             if(m_CheckBox != null)
             {
-                m_CheckBox.Content = ((Translation.ITranslate)Translation.Translator.Global).Localize("DontShowAgain");
+                m_CheckBox.Content = Translation.Translator.Global.Localize("DontShowAgain");
                 m_CheckBox.Tag = m_DontAskAgainId;
 
                 if(m_DontAskAgainId == null)
@@ -151,7 +151,7 @@ namespace WELTETIX.WPFCore
                 case MessageBoxButton.OK:
                     if(m_Button1 != null)
                     {
-                        m_Button1.Content = ((Translation.ITranslate)Translation.Translator.Global).Localize("OK");
+                        m_Button1.Content = Translation.Translator.Global.Localize("OK");
                         m_Button1.Tag = MessageBoxResult.OK;
                         m_Button1.Visibility = Visibility.Visible;
                         m_Button1.IsDefault = true;                    
@@ -160,7 +160,7 @@ namespace WELTETIX.WPFCore
                 case MessageBoxButton.OKCancel:
                     if(m_Button1 != null)
                     {
-                        m_Button1.Content = ((Translation.ITranslate)Translation.Translator.Global).Localize("Cancel");
+                        m_Button1.Content = Translation.Translator.Global.Localize("Cancel");
                         m_Button1.Tag = MessageBoxResult.Cancel;
                         Button1Visibility = Visibility.Visible;
                         m_Button1.IsDefault = (m_DefaultResult == MessageBoxResult.Cancel);
@@ -169,7 +169,7 @@ namespace WELTETIX.WPFCore
 
                     if(m_Button2 != null)
                     {
-                        m_Button2.Content = ((Translation.ITranslate)Translation.Translator.Global).Localize("OK");
+                        m_Button2.Content = Translation.Translator.Global.Localize("OK");
                         m_Button2.Tag = MessageBoxResult.OK;
                         Button2Visibility = Visibility.Visible;
                         m_Button2.IsDefault = (m_DefaultResult == MessageBoxResult.OK);
@@ -178,7 +178,7 @@ namespace WELTETIX.WPFCore
                 case MessageBoxButton.YesNo:
                     if(m_Button1 != null)
                     {
-                        m_Button1.Content = ((Translation.ITranslate)Translation.Translator.Global).Localize("No");
+                        m_Button1.Content = Translation.Translator.Global.Localize("No");
                         m_Button1.Tag = MessageBoxResult.No;
                         Button1Visibility = Visibility.Visible;
                         m_Button1.IsDefault = (m_DefaultResult == MessageBoxResult.No);
@@ -186,7 +186,7 @@ namespace WELTETIX.WPFCore
 
                     if(m_Button2 != null)
                     {
-                        m_Button2.Content = ((Translation.ITranslate)Translation.Translator.Global).Localize("Yes");
+                        m_Button2.Content = Translation.Translator.Global.Localize("Yes");
                         m_Button2.Tag = MessageBoxResult.Yes;
                         Button2Visibility = Visibility.Visible;
                         m_Button2.IsDefault = (m_DefaultResult == MessageBoxResult.Yes);
@@ -195,7 +195,7 @@ namespace WELTETIX.WPFCore
                 case MessageBoxButton.YesNoCancel:
                     if(m_Button1 != null)
                     {
-                        m_Button1.Content = ((Translation.ITranslate)Translation.Translator.Global).Localize("Cancel");
+                        m_Button1.Content = Translation.Translator.Global.Localize("Cancel");
                         m_Button1.Tag = MessageBoxResult.Cancel;
                         Button1Visibility = Visibility.Visible;
                         m_Button1.IsDefault = (m_DefaultResult == MessageBoxResult.Cancel);
@@ -204,7 +204,7 @@ namespace WELTETIX.WPFCore
 
                     if(m_Button2 != null)
                     {
-                        m_Button2.Content = ((Translation.ITranslate)Translation.Translator.Global).Localize("No");
+                        m_Button2.Content = Translation.Translator.Global.Localize("No");
                         m_Button2.Tag = MessageBoxResult.No;
                         Button2Visibility = Visibility.Visible;
                         m_Button2.IsDefault = (m_DefaultResult == MessageBoxResult.No);
@@ -212,7 +212,7 @@ namespace WELTETIX.WPFCore
 
                     if(m_Button3 != null)
                     {
-                        m_Button3.Content = ((Translation.ITranslate)Translation.Translator.Global).Localize("Yes");
+                        m_Button3.Content = Translation.Translator.Global.Localize("Yes");
                         m_Button3.Tag = MessageBoxResult.Yes;
                         Button3Visibility = Visibility.Visible;
                         m_Button3.IsDefault = (m_DefaultResult == MessageBoxResult.Yes);

@@ -38,7 +38,7 @@ namespace WELTETIX.WPFCore
             SettingsPageInfoAttribute info = SettingsPageInfoAttribute.GetForType(aType);
             if (info != null)
             {
-                String displayName = ((ITranslate)Translator.Global).Localize(info.Name);
+                String displayName = Translator.Global.Localize(info.Name);
                 return new SettingsPageItem(aType, info.Name, displayName, info.ImagePackURI, new Size(info.MinWidth, info.MinHeight), initData);
             }
             return null;

@@ -60,7 +60,7 @@ namespace WELTETIX.WPFCore
             FlowDocument flowDocument = null;
             try
             {
-                string documentContent = ((ITranslate)Translator.Global).Localize(Key);
+                string documentContent = Translator.Global.Localize(Key);
                 string flowDocText = string.Format(c_FlowDocumentFormatString, documentContent);
                 flowDocument = (FlowDocument)System.Windows.Markup.XamlReader.Parse(flowDocText);
             }

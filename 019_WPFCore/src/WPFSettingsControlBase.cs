@@ -250,7 +250,7 @@ namespace WELTETIX.WPFCore
 		{
 			foreach (SettingsPageItem page in m_Pages)
 			{
-				page.DisplayName = ((ITranslate) WELTETIX.Translation.Translator.Global).Localize(page.Name);
+				page.DisplayName = WELTETIX.Translation.Translator.Global.Localize(page.Name);
 			}
 		}
 	}

@@ -152,9 +152,9 @@ namespace WELTETIX.WPFCore
 		{
 			base.OnLocalize(cultureInfo);
 			
-			if (m_ButtonOK != null) m_ButtonOK.Content = ((ITranslate) Translator.Global).Localize("OK");
-			if (m_ButtonCancel != null) m_ButtonCancel.Content = ((ITranslate) Translator.Global).Localize("Cancel");
-			if (m_ButtonApply != null) m_ButtonApply.Content = ((ITranslate) Translator.Global).Localize("Apply");
+			if (m_ButtonOK != null) m_ButtonOK.Content = Translator.Global.Localize("OK");
+			if (m_ButtonCancel != null) m_ButtonCancel.Content = Translator.Global.Localize("Cancel");
+			if (m_ButtonApply != null) m_ButtonApply.Content = Translator.Global.Localize("Apply");
 		}
 		
 		private void UpdateMinSize()

@@ -272,13 +272,13 @@ namespace WELTETIX.WPFCore
 			base.OnLocalize(cultureInfo);
 			
 			if (m_ButtonBack != null)
-				m_ButtonBack.Content = ((ITranslate)Translator.Global).Localize("Back");
+				m_ButtonBack.Content = Translator.Global.Localize("Back");
 			
 			if (m_ButtonFinish != null)
-				m_ButtonFinish.Content = ((ITranslate)Translator.Global).Localize("Finish");
+				m_ButtonFinish.Content = Translator.Global.Localize("Finish");
 			
 			if (m_ButtonCancel != null)
-				m_ButtonCancel.Content = ((ITranslate)Translator.Global).Localize("Cancel");
+				m_ButtonCancel.Content = Translator.Global.Localize("Cancel");
 			
 			UpdateForwardButton();
 		}
@@ -350,11 +350,11 @@ namespace WELTETIX.WPFCore
 			{
 				if (!HasFinish && IsWizardEnd)
 				{
-					m_ButtonForward.Content = ((ITranslate)Translator.Global).Localize("Finish");
+					m_ButtonForward.Content = Translator.Global.Localize("Finish");
 				}
 				else
 				{
-					m_ButtonForward.Content = ((ITranslate)Translator.Global).Localize("Next");
+					m_ButtonForward.Content = Translator.Global.Localize("Next");
 				}
 			}
 		}

@@ -88,15 +88,15 @@ namespace WebUpdater
             
             InitializeComponent();
 
-            Text = ((ITranslate)Translator.Global).Localize("WIZARD_TITLE");
+            Text = Translator.Global.Localize("WIZARD_TITLE");
             WebUpdaterMain.LocalizeControl(this, true);
             BackButtonEnabled = true;
             NextButtonEnabled = true;
             page.Next  += new CanProceedHandler(this.OnNext);    
             page.Cancel += new CanProceedHandler(this.OnPageCancel);
-            ExplainText.Text = ((ITranslate)Translator.Global).Localize("DOWNLOAD");
-            m_GroupBox2.Text = ((ITranslate)Translator.Global).Localize("DOWNLOAD_PROGRESS");
-            btnDownLoad.Text = ((ITranslate)Translator.Global).Localize("btnDownload.Text");
+            ExplainText.Text = Translator.Global.Localize("DOWNLOAD");
+            m_GroupBox2.Text = Translator.Global.Localize("DOWNLOAD_PROGRESS");
+            btnDownLoad.Text = Translator.Global.Localize("btnDownload.Text");
             page.FooterTextForPage(string.Empty);
         }
         string GetDownloadTime(long length, int kBits) 
@@ -113,7 +113,7 @@ namespace WebUpdater
         bool StartDownloadFromList(int index)
         {
             Cursor.Current  = Cursors.WaitCursor;
-            btnDownLoad.Text = ((ITranslate)Translator.Global).Localize("btnCancel.Text");
+            btnDownLoad.Text = Translator.Global.Localize("btnCancel.Text");
             int nCount = m_UpdateList.Count;
             if (index >= nCount)
             {
@@ -124,7 +124,7 @@ namespace WebUpdater
 
             // get task from list 
             UpdateTask task = m_UpdateList[index];
-            labelDownLoadAction.Text = string.Format(((ITranslate)Translator.Global).Localize("DOWNLOADING_FILE"), SetupDestinationFile(task.TaskFile, false ) );
+            labelDownLoadAction.Text = string.Format(Translator.Global.Localize("DOWNLOADING_FILE"), SetupDestinationFile(task.TaskFile, false ) );
 
             if (task.TaskUrl != null)
             {
@@ -223,10 +223,10 @@ namespace WebUpdater
             }
             catch
             {
-                string str1 = ((ITranslate)Translator.Global).Localize("ERR_NOT_CONNECTED");
-                string str2 = ((ITranslate)Translator.Global).Localize("WIZARD_TITLE") + " " + ((ITranslate)Translator.Global).Localize("ERROR");
+                string str1 = Translator.Global.Localize("ERR_NOT_CONNECTED");
+                string str2 = Translator.Global.Localize("WIZARD_TITLE") + " " + Translator.Global.Localize("ERROR");
                 MessageBox.Show(str1, str2);
-                btnDownLoad.Text = ((ITranslate)Translator.Global).Localize("btnDownload.Text");
+                btnDownLoad.Text = Translator.Global.Localize("btnDownload.Text");
                 NextButtonEnabled = BackButtonEnabled = true;
             }
             bComplete = false;
@@ -263,9 +263,9 @@ namespace WebUpdater
                        
                 TimeSpan ts = TimeSpan.FromSeconds((totalBytes - bytesSoFar)/elapsedSeconds);
                 DateTime dt = new DateTime( ts.Ticks );
-                string msgFirst = ((ITranslate)Translator.Global).Localize("RECEIVED_SOFAR");
+                string msgFirst = Translator.Global.Localize("RECEIVED_SOFAR");
                 labelDownLoadProgress.Text = string.Format(msgFirst, (bytesSoFar / 1024).ToString("#,#0"), (elapsedSeconds / 1024.0).ToString("#,#0"), dt.ToString("HH:mm:ss"));
-                string msgSecond = ((ITranslate)Translator.Global).Localize("ESTIMATED_TIME");
+                string msgSecond = Translator.Global.Localize("ESTIMATED_TIME");
                 label3.Text = string.Format(msgSecond, GetDownloadTime(totalBytes, 56), GetDownloadTime(totalBytes, 64), GetDownloadTime(totalBytes, 1000) );
                 label1.Text = string.Format("{0}%", bytesSoFar * 100 / totalBytes);
                 progressBar.Visible = true;
@@ -327,9 +327,9 @@ namespace WebUpdater
                         _lastError = ErrorCodes.ERR_NOT_CONNECTED;
                     }
                 }
-                labelDownLoadAction.Text = ((ITranslate)Translator.Global).Localize("DOWNLOAD_ABORTED");
+                labelDownLoadAction.Text = Translator.Global.Localize("DOWNLOAD_ABORTED");
                 labelDownLoadProgress.Text = label3.Text = label1.Text = string.Empty;
-                btnDownLoad.Text = ((ITranslate)Translator.Global).Localize("btnDownload.Text");
+                btnDownLoad.Text = Translator.Global.Localize("btnDownload.Text");
                 progressBar.Visible = false;
                 progressBar.Minimum = 0;
                 progressBar.Maximum = 0;
@@ -338,8 +338,8 @@ namespace WebUpdater
                 BackButtonEnabled   = true;
                 if((int)_lastError > 0)
                 {
-                    string msg   = ((ITranslate)Translator.Global).Localize(_lastError.ToString() );
-                    string title = ((ITranslate)Translator.Global).Localize("WIZARD_TITLE") + " " + ((ITranslate)Translator.Global).Localize("ERROR");
+                    string msg   = Translator.Global.Localize(_lastError.ToString() );
+                    string title = Translator.Global.Localize("WIZARD_TITLE") + " " + Translator.Global.Localize("ERROR");
                     System.Windows.Forms.MessageBox.Show(msg, title);
                 }
                 UpdateTask task = m_UpdateList[_listIndex];
@@ -382,7 +382,7 @@ namespace WebUpdater
                 psi.WindowStyle = System.Diagnostics.ProcessWindowStyle.Normal;
 
                 _patchInstallName            = SetupDestinationFile(sFilename, false);
-                labelDownLoadAction.Text     = string.Format(((ITranslate)Translator.Global).Localize("INSTALL_UPDATE"), _patchInstallName);
+                labelDownLoadAction.Text     = string.Format(Translator.Global.Localize("INSTALL_UPDATE"), _patchInstallName);
                 labelDownLoadProgress.Text   = label3.Text = label1.Text = "";
                 progressBar.Visible    = false;        
                 Refresh();
@@ -401,7 +401,7 @@ namespace WebUpdater
                     WebUpdaterController.SetFeatureUpdateState(key, UpdateStates.STATUS_INSTALLED);
                 }
 
-                labelDownLoadAction.Text = string.Format(((ITranslate)Translator.Global).Localize("WAIT_UPDATE"), _patchInstallName);
+                labelDownLoadAction.Text = string.Format(Translator.Global.Localize("WAIT_UPDATE"), _patchInstallName);
                 Refresh();
                 SetupWaitTimer();
                 CancelButtonEnabled = NextButtonEnabled = BackButtonEnabled = false;
@@ -435,14 +435,14 @@ namespace WebUpdater
             base.OnActivated (e);
             if(bPatchComplete)
             {
-                labelDownLoadAction.Text   = ((ITranslate)Translator.Global).Localize("INSTALL_COMPLETE");
-                page.FooterTextForPage(((ITranslate)Translator.Global).Localize("INSTALL_COMPLETE_NEXT"));
+                labelDownLoadAction.Text   = Translator.Global.Localize("INSTALL_COMPLETE");
+                page.FooterTextForPage(Translator.Global.Localize("INSTALL_COMPLETE_NEXT"));
             }
             else
             {
                 progressBar.Visible  = false;
                 labelDownLoadProgress.Text = label3.Text = label1.Text = "";
-                labelDownLoadAction.Text = ((ITranslate)Translator.Global).Localize("INSTALL_TOSTART");
+                labelDownLoadAction.Text = Translator.Global.Localize("INSTALL_TOSTART");
                 page.FooterTextForPage("");
             }
         }
@@ -666,7 +666,7 @@ namespace WebUpdater
                 bool bRun = CheckRunningInstall(_proc);
                 if(bRun)
                 {
-                    labelDownLoadAction.Text = string.Format(((ITranslate)Translator.Global).Localize("WAIT_UPDATE"), _patchInstallName);
+                    labelDownLoadAction.Text = string.Format(Translator.Global.Localize("WAIT_UPDATE"), _patchInstallName);
                 }
                 else
                 {
@@ -676,12 +676,12 @@ namespace WebUpdater
                         _listIndex++;
                         return;
                     }
-                    labelDownLoadAction.Text = string.Format(((ITranslate)Translator.Global).Localize("WAIT_UPDATE_COMPLETE"), _patchInstallName);
+                    labelDownLoadAction.Text = string.Format(Translator.Global.Localize("WAIT_UPDATE_COMPLETE"), _patchInstallName);
                     CancelButtonEnabled = NextButtonEnabled = BackButtonEnabled = true;
-                    page.FooterTextForPage(((ITranslate)Translator.Global).Localize("INSTALL_COMPLETE_NEXT"));
+                    page.FooterTextForPage(Translator.Global.Localize("INSTALL_COMPLETE_NEXT"));
                     bPatchComplete = false;
                     bComplete = true;
-                    btnDownLoad.Text = ((ITranslate)Translator.Global).Localize("btnDownload.Text");
+                    btnDownLoad.Text = Translator.Global.Localize("btnDownload.Text");
                     _waitTimer.Stop();
                 }
                 Refresh();
