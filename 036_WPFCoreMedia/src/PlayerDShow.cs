@@ -671,7 +671,7 @@ namespace WELTETIX.WPFCoreMedia
 
             if (ShowGraphInROT)
             {
-                m_DsROTEntry = new DsROTEntry((IFilterGraph)graph);
+                m_DsROTEntry = new DsROTEntry(graph);
             }
 
             IVideoWindow playerVideoWindow = null;
