@@ -18,21 +18,21 @@ namespace WELTETIX.Misc.ActiveX {
 				if (h != null) {
 					NativeMethods.SubclassAndAttachControl(this.m_pAxWindow, h);
 				} else {
-					ATL.CWindow* pWindow_ = (ATL.CWindow*)((IntPtr)this.m_pAxWindow + 4);
-					NativeMethods.DetachControl(pWindow_);
+					ATL.CWindow* pWindow = (ATL.CWindow*)((IntPtr)this.m_pAxWindow + 4);
+					NativeMethods.DetachControl(pWindow);
 				}
 			}
 		}
 
 		public unsafe void Detach() {
 			if (this.m_pAxWindow != null) {
-				ATL.CWindow* pWindow_ = (ATL.CWindow*)((IntPtr)this.m_pAxWindow + 4);
-				NativeMethods.DetachControl(pWindow_);
+				ATL.CWindow* pWindow = (ATL.CWindow*)((IntPtr)this.m_pAxWindow + 4);
+				NativeMethods.DetachControl(pWindow);
 			}
 		}
 
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool h) {
-			if (h) {
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
+			if (disposing) {
 				ReleaseHost();
 			} else {
 				DisposeAxWindow();
