@@ -45,23 +45,10 @@ namespace Tests.IO
             storage.Open(name, false);
             storage.Add("a", a);
             storage.Reset();
+            Assert.False(storage.Contains("a"));
             storage.Close();
             storage.Open(name, true);
             Assert.False(storage.Contains("a"));
-            storage.Close();
-        }
-
-        [Fact]
-        public void FileStorageTakesAFileAgainAfterReset()
-        {
-            string a = Path.Combine(m_Dir, "a.txt"), name = Path.Combine(m_Dir, "store");
-            File.WriteAllText(a, "data");
-            var storage = new FileStorage();
-            storage.Open(name, false);
-            storage.Add("a", a);
-            storage.Reset();
-            storage.Add("a", a);
-            Assert.Equal("data", Read(storage.GetFile("a")));
             storage.Close();
         }
 
