@@ -148,33 +148,14 @@ namespace Tests.Channels
                 var audio = player.AudioStreams;
                 Assert.Equal(new[] { "deu", "eng" }, audio.Select(s => s.LanguageCode));
                 Assert.Equal(258, audio.CurrentStream.Pid);
+                audio.CurrentStream = audio.First(); // the stream that plays: it stays
+                Assert.Equal(258, player.AudioStreams.CurrentStream.Pid);
                 audio.CurrentStream = audio.Last();
                 Assert.Equal(259, player.AudioStreams.CurrentStream.Pid);
                 player.Volume = 40;
                 Assert.Equal(0L, player.MinPosition);
                 Assert.Equal(Result.Success, Wait(player.Stop(null)));
                 Assert.Equal(new[] { WorkState.Run, WorkState.Stop }, states.ToArray());
-                player.Dispose();
-            }
-            finally { m.Shutdown(); }
-        }
-
-        // Choosing the audio track that already plays keeps it playing.
-        [Fact]
-        public void SelectingThePlayingAudioStreamKeepsIt()
-        {
-            var m = Start();
-            try
-            {
-                var ard = Scan(m)[0];
-                var player = m.GetPlayers(ard, 1, GetObjFlags.Default).Single();
-                player.PvrControl = new PvrControl3Class();
-                Assert.Equal(Result.Success, Wait(player.Run(null)));
-                Wait(player.SetChannel(ard, null));
-                var audio = player.AudioStreams;
-                audio.CurrentStream = audio.First();
-                Assert.Equal(258, player.AudioStreams.CurrentStream.Pid);
-                Wait(player.Stop(null));
                 player.Dispose();
             }
             finally { m.Shutdown(); }
