@@ -81,9 +81,6 @@ namespace WELTETIX.WPFCore
 			if (includeNode &&type.IsAssignableFrom(node.GetType())) {
 				return node;
 			}
-			if (includeNode) {
-				return FindAssignableChild(node, type);
-			}
 			for (int count = 0; count < VisualTreeHelper.GetChildrenCount(node); count++) {
 				DependencyObject result = FindAssignableChild(VisualTreeHelper.GetChild(node, count), type);
 				if (null != result) {
@@ -122,9 +119,6 @@ namespace WELTETIX.WPFCore
 		public static DependencyObject FindChild(DependencyObject node, Type type, bool includeNode) {
 			if (includeNode && type == node.GetType()) {
 				return node;
-			}
-			if (includeNode) {
-				return FindChild(node, type);
 			}
 			for (int count = 0; count < VisualTreeHelper.GetChildrenCount(node); count++) {
 				DependencyObject result = FindChild(VisualTreeHelper.GetChild(node, count), type);
