@@ -214,11 +214,6 @@ namespace TvApp.SetupWizard
 					break;
 
 				deviceManager.GetDevicesWithConfigurations(devices, globalConfigurationManager, applicationConfiguration);
-				if (worker.CancellationPending)
-				{
-					e.Cancel = true;
-					return;
-				}
 
 				// Only take first entry for assistance
 				foreach (IDevice device in devices)
