@@ -670,7 +670,6 @@ namespace WebUpdater
                 }
                 else
                 {
-                    _waitTimer.Stop();
                     if (StartPatchInstall(_listIndex + 1))
                     {
                         _listIndex++;
