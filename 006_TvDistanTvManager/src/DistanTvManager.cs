@@ -170,9 +170,7 @@ namespace WELTETIX.TV.DistanTv
 
                
                     this.m_Terminate = false;
-                    this.m_Thread = new Thread(new ThreadStart(this.UpdateChannelListsAsync));
-                    this.m_Thread.Priority = ThreadPriority.BelowNormal;
-                    this.m_Thread.Start();
+                    StartUpdateThread();
                 }
             }
         }
@@ -365,6 +363,12 @@ namespace WELTETIX.TV.DistanTv
         }
 
 
+        private void StartUpdateThread() {
+            this.m_Thread = new Thread(new ThreadStart(this.UpdateChannelListsAsync));
+            this.m_Thread.Priority = ThreadPriority.BelowNormal;
+            this.m_Thread.Start();
+        }
+
         private void UpdateChannelListsAsync() {
             try
             {
@@ -448,11 +452,7 @@ namespace WELTETIX.TV.DistanTv
                 lock (this)
                 {
                     if (this.m_ThreadAsyncDelay != 0 && !this.m_Terminate)
-                    {
-                        this.m_Thread = new Thread(new ThreadStart(this.UpdateChannelListsAsync));
-                        this.m_Thread.Priority = ThreadPriority.BelowNormal;
-                        this.m_Thread.Start();
-                    }
+                        StartUpdateThread();
                     else
                         this.m_Thread = null;
                 }
