@@ -103,17 +103,14 @@ namespace WELTETIX.TV.Record
         PvrManager.IRecorder recorder = RecorderHelper.AllocPvrRecorder(
           m_Configuration.PvrManager, Channels, allocFlags);
 
-        bool canRecord = recorder != null;
-        if (recorder != null)
+        if (recorder == null)
+          return false;
+        if (recorder.IsAcquired)
         {
-          if (recorder.IsAcquired)
-          {
-            recorder.Release();
-          }
-          recorder.Dispose();
+          recorder.Release();
         }
-        return
-          canRecord;
+        recorder.Dispose();
+        return true;
       }
     }
 
