@@ -485,6 +485,7 @@ namespace WELTETIX.Transcode
 			FileStream fileStream = null;
 			try{
 				BinaryFormatter formater = new BinaryFormatter();
+				formater.Binder = new KnownTypesBinder();
 				fileStream = new FileStream(SettingsFilePath, FileMode.Open);
 				TranscoderSettings settings = (TranscoderSettings)formater.Deserialize(fileStream);
 				m_Jobs = settings.WaitingJobs;
@@ -530,6 +531,7 @@ namespace WELTETIX.Transcode
 			FileStream fileStream = null;
 			try{
 				BinaryFormatter formater = new BinaryFormatter();
+				formater.Binder = new KnownTypesBinder();
 				fileStream = new FileStream(StatisticsFilePath, FileMode.Open);
 				m_Statistics = (Hashtable)formater.Deserialize(fileStream);
 				fileStream.Close();

@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
+using WELTETIX.Misc.Util;
 
 namespace WELTETIX.Misc.Windows
 {
@@ -139,7 +140,7 @@ namespace WELTETIX.Misc.Windows
                     {
                         client.ReceiveTimeout = client.SendTimeout = c_TimeoutMs;
                         NetworkStream stream = client.GetStream();
-                        var message = (object[])new BinaryFormatter().Deserialize(stream);
+                        var message = (object[])new BinaryFormatter { Binder = new KnownTypesBinder() }.Deserialize(stream);
                         bool listening = IsListening((string)message[0]);
                         if (listening) Raise((string)message[0], (string)message[1], message[2]);
                         stream.WriteByte(listening ? (byte)1 : (byte)0);

@@ -5,6 +5,7 @@ using WELTETIX.QUASL;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 using WELTETIX.Mobile;
+using WELTETIX.Misc.Util;
 using System.Drawing;
 
 namespace WELTETIX.Transcode
@@ -609,6 +610,7 @@ namespace WELTETIX.Transcode
             try
             {
                 BinaryFormatter bf = new BinaryFormatter();
+                bf.Binder = new KnownTypesBinder();
                 fo = new FileStream(SettingsFilePath, FileMode.Open);
                 CPMSettings Settings = (CPMSettings)bf.Deserialize(fo);
 
