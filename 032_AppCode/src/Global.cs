@@ -116,7 +116,7 @@ namespace iTVCenter
 
         private void CreateTranslator()
         {
-            ITranslator translator = Translator.Global;
+            ITranslator translator = new Translator();
             
             // translations must be copied to those folders.
             string root = AppDomain.CurrentDomain.BaseDirectory;

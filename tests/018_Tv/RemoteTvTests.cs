@@ -204,19 +204,30 @@ namespace Tests.RemoteTv
                 try { return (HttpWebResponse)request.GetResponse(); }
                 catch (WebException ex) when (ex.Response != null) { return (HttpWebResponse)ex.Response; }
             };
-            Serve(http =>
+            string table = Path.Combine(m_Init.AppSettingsFolder, "DocRoot/iTVCenter/Translation/iTVCenter.xml"), english = File.ReadAllText(table);
+            File.WriteAllText(table, english.Replace("</Translation>", "<Language Culture=\"de\"><String Key=\"Login.Description\">Bitte die PIN eingeben.</String></Language></Translation>"));
+            try { Serve(http =>
             {
                 http.Pin = 1234;
                 using (HttpWebResponse first = send("/index.html", null)) Assert.Equal(HttpStatusCode.Found, first.StatusCode);
                 string html = System.Text.Encoding.UTF8.GetString(Body(send("/iTVCenter/Login.aspx?request=%2Findex.html", null)));
                 string state = "__VIEWSTATE=" + Uri.EscapeDataString(System.Text.RegularExpressions.Regex.Match(html, "id=\"__VIEWSTATE\" value=\"([^\"]*)\"").Groups[1].Value);
-                Assert.Contains("The PIN is not correct", System.Text.Encoding.UTF8.GetString(Body(send("/iTVCenter/Login.aspx?request=%2Findex.html", state + "&inputpin=1111"))));
+                // a second client, whose user reads German, starts its session meanwhile
+                CookieContainer firstClient = cookies; cookies = new CookieContainer();
+                send("/index.html", null).Close();
+                http.CreateUser(cookies.GetCookies(new Uri(string.Format("http://{0}:{1}/", addresses[0], m_Port)))["__tiny_sessid"].Value, "de");
+                Assert.Contains("Bitte die PIN", System.Text.Encoding.UTF8.GetString(Body(send("/iTVCenter/Login.aspx", null))));
+                cookies = firstClient;
+                html = System.Text.Encoding.UTF8.GetString(Body(send("/iTVCenter/Login.aspx?request=%2Findex.html", state + "&inputpin=1111")));
+                Assert.Contains("The PIN is not correct", html);
+                Assert.Contains("Please enter the PIN", html);
                 HttpWebResponse ok = send("/iTVCenter/Login.aspx?request=%2Findex.html", state + "&inputpin=1234");
                 Assert.Equal(HttpStatusCode.Found, ok.StatusCode);
                 Assert.Equal("/index.html", ok.Headers["Location"]);
                 ok.Close();
                 using (HttpWebResponse index = send("/index.html", null)) Assert.Equal(HttpStatusCode.OK, index.StatusCode);
-            });
+            }); }
+            finally { File.WriteAllText(table, english); }
             ChannelServices.UnregisterChannel(channel);
         }
     }
