@@ -412,6 +412,7 @@ namespace WELTETIX.TV.PvrManager
             if ((newFormat == oldFormat) && ((newFormat != Misc.Media.PreviewFormat.DigitalTV) || !bChannelWasSwitched))
                 return Result.S_OK;
 
+            Result hr = Result.S_OK;
             StateEventsEnabled = false;
             try
             {
@@ -515,9 +516,10 @@ namespace WELTETIX.TV.PvrManager
             {
                 m_PreviewFormat = oldFormat;
                 PTrace.DERR(e.Message);
+                hr = e is PvrMgrException ? ((PvrMgrException)e).Result : Result.Fail;
             }
             StateEventsEnabled = true;
-            return Result.S_OK;
+            return hr;
         }
 
         protected override Result OnPrepare()

@@ -135,7 +135,8 @@ namespace Tests.Channels
             var m = Start();
             try
             {
-                var ard = Scan(m)[0];
+                var found = Scan(m);
+                var ard = found[0];
                 var player = m.GetPlayers(ard, 1, GetObjFlags.Default).Single();
                 var states = new List<WorkState>();
                 player.StateChanged += o => states.Add(o.State);
@@ -156,6 +157,8 @@ namespace Tests.Channels
                 Assert.Equal(0L, player.MinPosition);
                 Assert.Equal(Result.Success, Wait(player.Stop(null)));
                 Assert.Equal(new[] { WorkState.Run, WorkState.Stop }, states.ToArray());
+                player.VideoRendererMode = VideoRendererMode.Network; // the preview mode then needs a destination
+                Assert.Equal(Result.Pvr_MissingParameter, Wait(player.SetChannel(found[1], null)));
                 player.Dispose();
             }
             finally { m.Shutdown(); }
