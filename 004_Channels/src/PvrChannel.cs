@@ -149,6 +149,7 @@ namespace WELTETIX.TV.PvrManager
 						deviceChannel.ServiceId = pvrchwrap.GetLong((int)Interop.TaldeVel._ChannelProperty.SERVICE_ID);
 						deviceChannel.OriginalNetworkId = pvrchwrap.GetLong((int)Interop.TaldeVel._ChannelProperty.ORIG_ID);
 						deviceChannel.TransportStreamId = pvrchwrap.GetLong((int)Interop.TaldeVel._ChannelProperty.TS_ID);
+						deviceChannel.SourceId = pvrchwrap.GetLong((int)Interop.TaldeVel._ChannelProperty.SOURCE_ID);
 						deviceChannel.PmtPid = pvrchwrap.GetLong((int)Interop.TaldeVel._ChannelProperty.PMT_ID);
 						deviceChannel.PcrPid = pvrchwrap.GetLong((int)Interop.TaldeVel._ChannelProperty.PCR_ID);
 						deviceChannel.ServiceType = (ServiceType)pvrchwrap.GetLong((int)Interop.TaldeVel._ChannelProperty.SERVICE_TYPE);
@@ -156,6 +157,8 @@ namespace WELTETIX.TV.PvrManager
 						deviceChannel.StreamCount = streams.Count;
 						deviceChannel.StreamInfo = PvrMediaStreams.Serialize(streams);
 						deviceChannel.Scrambled = (ScrambleMode)pvrchwrap.GetLong((int)Interop.TaldeVel._ChannelProperty.SCRAMBLED);
+						deviceChannel.MajorChannelNo = pvrchwrap.GetLong((int)Interop.TaldeVel._ChannelProperty.ATSC_CHANNEL_NUMBER);
+						deviceChannel.MinorChannelNo = pvrchwrap.GetLong((int)Interop.TaldeVel._ChannelProperty.ATSC_PROGRAM_NUMBER);
 						break;
 					case Interop.TaldeVel._TunerType.TUNER_DVB_S:
 					case Interop.TaldeVel._TunerType.TUNER_DVB_S2:
@@ -266,11 +269,14 @@ namespace WELTETIX.TV.PvrManager
 					pvrch.SetLongParam((int)Interop.TaldeVel._ChannelProperty.SERVICE_ID, devch.ServiceId);
 					pvrch.SetLongParam((int)Interop.TaldeVel._ChannelProperty.ORIG_ID, devch.OriginalNetworkId);
 					pvrch.SetLongParam((int)Interop.TaldeVel._ChannelProperty.TS_ID, devch.TransportStreamId);
+					pvrch.SetLongParam((int)Interop.TaldeVel._ChannelProperty.SOURCE_ID, devch.SourceId);
 					pvrch.SetLongParam((int)Interop.TaldeVel._ChannelProperty.PMT_ID, devch.PmtPid);
 					pvrch.SetLongParam((int)Interop.TaldeVel._ChannelProperty.PCR_ID, devch.PcrPid);
 					pvrch.SetLongParam((int)Interop.TaldeVel._ChannelProperty.SERVICE_TYPE, (int)devch.ServiceType);
 					CopyMediaStreamsToPvrChannel(devch, pvrch);
 					pvrch.SetLongParam((int)Interop.TaldeVel._ChannelProperty.SCRAMBLED, (int)devch.Scrambled);
+					pvrch.SetLongParam((int)Interop.TaldeVel._ChannelProperty.ATSC_CHANNEL_NUMBER, devch.MajorChannelNo);
+					pvrch.SetLongParam((int)Interop.TaldeVel._ChannelProperty.ATSC_PROGRAM_NUMBER, devch.MinorChannelNo);
 					break;
 				case Interop.TaldeVel._TunerType.TUNER_DVB_S:
 				case Interop.TaldeVel._TunerType.TUNER_DVB_S2:
