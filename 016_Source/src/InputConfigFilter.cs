@@ -20,7 +20,7 @@ namespace WELTETIX.TV.Configuration
 
         public string PvrInputName { get; set; }
 
-        public List<IInputConfig> SubFilter { get; set; }
+        public List<IInputConfigFilter> SubFilter { get; set; }
 
         public bool Match(IInputConfig inputConfig)
         {

@@ -37,6 +37,10 @@ namespace Tests.Assistant
             var inputs = new List<IInputConfig>();
             profile.InputConfigManager.Get(inputs, typeof(InputConfig), null);
             Assert.Contains(inputs, i => i.PvrInputName == "SVideo Input" && i.PvrSourceName == Source + ".1");
+            var nested = new List<IInputConfig>(); // a filter made of sub-filters
+            profile.InputConfigManager.Get(nested, typeof(InputConfig), new InputConfigFilter { Operand = FilterOperand.Or,
+                SubFilter = new List<IInputConfigFilter> { new InputConfigFilter { Operand = FilterOperand.And, PvrInputName = "SVideo Input" } } });
+            Assert.Equal(inputs.Where(i => i.PvrInputName == "SVideo Input").Select(i => i.Id), nested.Select(i => i.Id));
             var antennas = new List<IAntennaConfig>();
             profile.AntennaConfigManager.Get(antennas, typeof(AntennaConfig), null);
             var dvbt = antennas.Single(a => a.TunerType == _TunerType.tunerDvbT);

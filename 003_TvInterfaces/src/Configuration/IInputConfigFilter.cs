@@ -30,7 +30,7 @@ namespace WELTETIX.TV.Configuration
     /// <summary>
     /// Gets the SubFilter.
     /// </summary>
-    List<IInputConfig> SubFilter { get; }
+    List<IInputConfigFilter> SubFilter { get; }
 
     /// <summary>
     /// Matches the specified IInputConfig instance with the InputConfigFilter.
