@@ -5,7 +5,7 @@ namespace WELTETIX.TV.Epg
   /// </summary>
   public struct Genre
   {
-    private Category Category { get; set; }
-    private SubCategory SubCategory { get; set; }
+    public Category Category { get; set; }
+    public SubCategory SubCategory { get; set; }
   }
 }
