@@ -41,9 +41,9 @@ namespace WELTETIX.WPFCore
             DependencyProperty.RegisterAttached("NormalTemplate", typeof(ControlTemplate), typeof(ControlAttach),
             new FrameworkPropertyMetadata(null));
 
-        public static void SetNormalTemplate(DependencyObject dependencyObject, Geometry geometry)
+        public static void SetNormalTemplate(DependencyObject dependencyObject, ControlTemplate template)
         {
-            dependencyObject.SetValue(NormalTemplateProperty, geometry);
+            dependencyObject.SetValue(NormalTemplateProperty, template);
         }
 
         public static object GetNormalTemplate(DependencyObject dependencyObject)
