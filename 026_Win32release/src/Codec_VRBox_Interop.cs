@@ -3,6 +3,7 @@ namespace CODEC.VRBox
     using System;
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
+    using System.Text;
 
     [ComImport, Guid("F0FD0820-2AC0-40A8-B3D1-128D1469299A"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IGetSetUParam
@@ -10,7 +11,7 @@ namespace CODEC.VRBox
         [MethodImpl(MethodImplOptions.InternalCall)]
         void set_UParam([In] int command, [In, MarshalAs(UnmanagedType.LPWStr)] string str);
         [MethodImpl(MethodImplOptions.InternalCall)]
-        void get_UParam([In] int command, [Out, MarshalAs(UnmanagedType.LPWStr)] string str, [In, Out] ref uint pSize);
+        void get_UParam([In] int command, [Out, MarshalAs(UnmanagedType.LPWStr)] StringBuilder str, [In, Out] ref uint pSize);
     }
 
     [ComImport, Guid("56A868A9-0AD4-11CE-B03A-0020AF0BA770"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]

@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
+using System.Text;
 
 namespace CODEC.VRBox
 {
@@ -26,7 +27,7 @@ namespace CODEC.VRBox
         [MethodImpl(MethodImplOptions.InternalCall)]
         public virtual extern void set_strParam([In] int command, [In, MarshalAs(UnmanagedType.LPWStr)] string str);
         [MethodImpl(MethodImplOptions.InternalCall)]
-        public virtual extern void get_strParam([In] int command, [Out, MarshalAs(UnmanagedType.LPStr)] string str, [In, Out] ref uint pSize);
+        public virtual extern void get_strParam([In] int command, [Out, MarshalAs(UnmanagedType.LPWStr)] StringBuilder str, [In, Out] ref uint pSize);
         [MethodImpl(MethodImplOptions.InternalCall)]
         public virtual extern void Take([In] int id, [In] long hbitmap, [In] long At);
 

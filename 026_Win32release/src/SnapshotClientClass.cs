@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
+using System.Text;
 
 namespace CODEC.VRBox
 {
@@ -20,6 +21,6 @@ namespace CODEC.VRBox
         [MethodImpl(MethodImplOptions.InternalCall)]
         public virtual extern void set_strParam([In] int command, [In, MarshalAs(UnmanagedType.LPWStr)] string str);
         [MethodImpl(MethodImplOptions.InternalCall)]
-        public virtual extern void get_strParam([In] int command, [MarshalAs(UnmanagedType.LPStr), Out] string str, [Out, In] ref uint pSize);
+        public virtual extern void get_strParam([In] int command, [MarshalAs(UnmanagedType.LPWStr), Out] StringBuilder str, [Out, In] ref uint pSize);
     }
 }

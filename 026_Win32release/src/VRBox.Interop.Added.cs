@@ -4,6 +4,7 @@ namespace CODEC.VRBox
     using System;
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
+    using System.Text;
 
     [ComImport, Guid("1AAA42DB-3ED0-4C56-BD86-7C3C0877CC44"), CoClass(typeof(VRManagerClass))]
     public interface VRManager : IOsdClient, INotificationSink_Event { }
@@ -33,7 +34,7 @@ namespace CODEC.VRBox
         void set_dfParam([In] int command, [In] double dfvalue);
         void get_dfParam([In] int command, out double dfvalue);
         void set_strParam([In] int command, [In, MarshalAs(UnmanagedType.LPWStr)] string str);
-        void get_strParam([In] int command, [Out, MarshalAs(UnmanagedType.LPStr)] string str, [In, Out] ref uint pSize);
+        void get_strParam([In] int command, [Out, MarshalAs(UnmanagedType.LPWStr)] StringBuilder str, [In, Out] ref uint pSize);
     }
 
     // Internal: the same interface is Interop.TaldeVel's, which callers that import both namespaces mean.
