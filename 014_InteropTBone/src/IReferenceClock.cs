@@ -15,12 +15,12 @@ namespace WELTETIX.TBone
         void GetTime(out long pTime);
         
         [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
-        void AdviseTime([System.Runtime.InteropServices.InAttribute()] long baseTime, [System.Runtime.InteropServices.InAttribute()] long streamTime, [System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.ComAliasNameAttribute("WELTETIX.TBone.ULONG_PTR")] uint hEvent, [System.Runtime.InteropServices.ComAliasNameAttribute("WELTETIX.TBone.ULONG_PTR")] out uint pdwAdviseCookie);
+        void AdviseTime([System.Runtime.InteropServices.InAttribute()] long baseTime, [System.Runtime.InteropServices.InAttribute()] long streamTime, [System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.ComAliasNameAttribute("WELTETIX.TBone.ULONG_PTR")] System.IntPtr hEvent, [System.Runtime.InteropServices.ComAliasNameAttribute("WELTETIX.TBone.ULONG_PTR")] out System.IntPtr pdwAdviseCookie);
         
         [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
-        void AdvisePeriodic([System.Runtime.InteropServices.InAttribute()] long startTime, [System.Runtime.InteropServices.InAttribute()] long periodTime, [System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.ComAliasNameAttribute("WELTETIX.TBone.ULONG_PTR")] uint hSemaphore, [System.Runtime.InteropServices.ComAliasNameAttribute("WELTETIX.TBone.ULONG_PTR")] out uint pdwAdviseCookie);
+        void AdvisePeriodic([System.Runtime.InteropServices.InAttribute()] long startTime, [System.Runtime.InteropServices.InAttribute()] long periodTime, [System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.ComAliasNameAttribute("WELTETIX.TBone.ULONG_PTR")] System.IntPtr hSemaphore, [System.Runtime.InteropServices.ComAliasNameAttribute("WELTETIX.TBone.ULONG_PTR")] out System.IntPtr pdwAdviseCookie);
         
         [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
-        void Unadvise([System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.ComAliasNameAttribute("WELTETIX.TBone.ULONG_PTR")] uint dwAdviseCookie);
+        void Unadvise([System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.ComAliasNameAttribute("WELTETIX.TBone.ULONG_PTR")] System.IntPtr dwAdviseCookie);
     }
 }

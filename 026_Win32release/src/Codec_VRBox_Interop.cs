@@ -147,7 +147,7 @@ namespace CODEC.VRBox
         [MethodImpl(MethodImplOptions.InternalCall)]
         void EnumMediaTypes([MarshalAs(UnmanagedType.Interface)] out IEnumMediaTypes ppEnum);
         [MethodImpl(MethodImplOptions.InternalCall)]
-        void QueryInternalConnections([MarshalAs(UnmanagedType.Interface)] out IPin apPin, [In, Out] ref uint nPin);
+        void QueryInternalConnections([Out, MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Interface)] IPin[] apPin, [In, Out] ref uint nPin);
         [MethodImpl(MethodImplOptions.InternalCall)]
         void EndOfStream();
         [MethodImpl(MethodImplOptions.InternalCall)]
@@ -164,11 +164,11 @@ namespace CODEC.VRBox
         [MethodImpl(MethodImplOptions.InternalCall)]
         void GetTime(out long pTime);
         [MethodImpl(MethodImplOptions.InternalCall)]
-        void AdviseTime([In] long baseTime, [In] long streamTime, [In, ComAliasName("CODEC.VRBox.ULONG_PTR")] uint hEvent, [ComAliasName("CODEC.VRBox.ULONG_PTR")] out uint pdwAdviseCookie);
+        void AdviseTime([In] long baseTime, [In] long streamTime, [In, ComAliasName("CODEC.VRBox.ULONG_PTR")] IntPtr hEvent, [ComAliasName("CODEC.VRBox.ULONG_PTR")] out IntPtr pdwAdviseCookie);
         [MethodImpl(MethodImplOptions.InternalCall)]
-        void AdvisePeriodic([In] long startTime, [In] long periodTime, [In, ComAliasName("CODEC.VRBox.ULONG_PTR")] uint hSemaphore, [ComAliasName("CODEC.VRBox.ULONG_PTR")] out uint pdwAdviseCookie);
+        void AdvisePeriodic([In] long startTime, [In] long periodTime, [In, ComAliasName("CODEC.VRBox.ULONG_PTR")] IntPtr hSemaphore, [ComAliasName("CODEC.VRBox.ULONG_PTR")] out IntPtr pdwAdviseCookie);
         [MethodImpl(MethodImplOptions.InternalCall)]
-        void Unadvise([In, ComAliasName("CODEC.VRBox.ULONG_PTR")] uint dwAdviseCookie);
+        void Unadvise([In, ComAliasName("CODEC.VRBox.ULONG_PTR")] IntPtr dwAdviseCookie);
     }
 
     [ComImport, Guid("36253086-141C-4B60-BEDE-3B66D456C18A"), TypeLibType(TypeLibTypeFlags.FNonExtensible), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
