@@ -270,7 +270,7 @@ namespace TvApp.SetupWizard
             {
                 if (UseStoredConfig)
                 {
-                    RestoreMemoryStickConfiguration();
+                    UseStoredConfig = RestoreMemoryStickConfiguration();
                 }
 
                 if (wizardControl.PageStorage.ContainsKey("SkipChannelScan"))
@@ -431,9 +431,9 @@ namespace TvApp.SetupWizard
         }
 
         /// <summary>
-        /// Restore the stored configuration from the memory stick.
+        /// Restore the stored configuration from the memory stick; false, after telling the user why, if it failed.
         /// </summary>
-        void RestoreMemoryStickConfiguration()
+        bool RestoreMemoryStickConfiguration()
         {
             String basePath = MemoryStickHelper.GetDefaultBasePathFromDriveLetter(m_AssociatedLogicalDisk.Path + "\\");
 
@@ -442,6 +442,15 @@ namespace TvApp.SetupWizard
                 basePath, m_AssociatedLogicalDisk, null, null);
 
             result.AsyncWaitHandle.WaitOne();
+            try
+            {
+                return MemoryStickHelper.EndReadSyncData(result);
+            }
+            catch (Exception e)
+            {
+                WELTETIX.WPFCore.MessageBox.Show(ControlHelper.GetWindowForFocusedElement(), e.Message, Translator.Global.Localize("Error"));
+                return false;
+            }
         }
     }
 }
