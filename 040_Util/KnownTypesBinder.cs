@@ -29,10 +29,12 @@ namespace WELTETIX.Misc.Util
         {
             if (type.IsArray)
                 return IsKnown(type.GetElementType());
-            if (type.IsGenericType && !Array.TrueForAll(type.GetGenericArguments(), IsKnown))
-                return false;
             if (type.IsGenericType)
+            {
+                if (!Array.TrueForAll(type.GetGenericArguments(), IsKnown))
+                    return false;
                 type = type.GetGenericTypeDefinition();
+            }
             string assembly = type.Assembly.GetName().Name;
             bool framework = assembly == "mscorlib" || assembly == "WindowsBase" || assembly.StartsWith("System") || assembly.StartsWith("Microsoft") || assembly.StartsWith("Presentation");
             return !framework || type.IsPrimitive || type.IsEnum || Array.IndexOf(s_FrameworkTypes, type.FullName) >= 0;
